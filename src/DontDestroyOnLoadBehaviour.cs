@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DontDestroyOnLoadBehaviour : MonoBehaviour
+{
+    private void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
+}
