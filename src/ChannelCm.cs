@@ -103,7 +103,7 @@ public class ChannelCm : Channel
     {
         if (this.__onLoginComplete != null)
         {
-            this.__onLoginComplete(new ChannelUser("fuck", "shit"));
+            this.__onLoginComplete(new ChannelUser(SystemInfo.deviceUniqueIdentifier, string.Empty));
         }
     }
 }

@@ -27,7 +27,17 @@ public class GameClient : MasterLobbyClient
         /// <summary>
         /// 게임 종료 상태
         /// </summary>
-        Finish
+        Finish,
+
+        /// <summary>대기 상태: 로비가 Replay를 기다린다.</summary>
+        Standby
+    }
+
+    /// <summary>게임 메시지 (EventCode와 같은 번호)</summary>
+    public enum Message
+    {
+        Init = 4,
+        Finish = 17
     }
 
     /// <summary>
@@ -292,6 +302,7 @@ public class GameClient : MasterLobbyClient
             yield return main.LoadScene(offlineSceneName);
         }
 
+        status = Status.Standby;
         _OnOfflineSceneLoadedComplete();
 
         var userData = GameUserData.instance;

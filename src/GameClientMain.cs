@@ -92,7 +92,7 @@ public class GameClientMain : MonoBehaviour
         }
     }
 
-    public void LoadMainScene(Action onComplete)
+    public void LoadMainScene(Action onComplete = null)
     {
         ShowProgressbar();
 
@@ -180,7 +180,7 @@ public class GameClientMain : MonoBehaviour
     /// The progress bar is updated after each yield, so the first frame keeps the value set by
     /// ShowProgressbar. The root is hidden and onComplete runs even if LoadSceneAsync returns null.
     /// </summary>
-    public IEnumerator LoadScene(string sceneName, Action onComplete)
+    public IEnumerator LoadScene(string sceneName, Action onComplete = null)
     {
         AsyncOperation sceneLoader = SceneManager.LoadSceneAsync(sceneName);
         if (sceneLoader != null)

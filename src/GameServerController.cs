@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
+using NetworkSystem = UnityEngine.Networking.NetworkSystem;
 using System.Collections.Generic;
 
 public class GameServerController : MasterLobbyBehaviour

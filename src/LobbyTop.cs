@@ -139,7 +139,7 @@ public class LobbyTop : MonoBehaviour
             // Only plain goods with no time limit are shown. The first six become money items (num
             // 0 to 5), the next four become gold items (num 6 to 9), and anything after that is
             // left out.
-            if (goods[i].type == GameUserData.GoodType.None && database.goods[i].time == string.Empty && num <= 5)
+            if (goods[i].type == GameUserData.GoodType.Normal && database.goods[i].time == string.Empty && num <= 5)
             {
                 Sprite sp = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
                 GameObject obj = Instantiate(PayItem);
@@ -152,7 +152,7 @@ public class LobbyTop : MonoBehaviour
                 obj.GetComponent<Image>().sprite = sp;
                 num++;
             }
-            else if (goods[i].type == GameUserData.GoodType.None && database.goods[i].time == string.Empty && num >= 6 && num < 10)
+            else if (goods[i].type == GameUserData.GoodType.Normal && database.goods[i].time == string.Empty && num >= 6 && num < 10)
             {
                 Sprite sp = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
                 GameObject obj = Instantiate(PayItem);

@@ -60,8 +60,8 @@ public class TargetPanelControl : MonoBehaviour
             item.transform.SetParent(Group);
             item.transform.localScale = new Vector2(1, 1);
             var id = task[i].id;
-            // Any type other than NormalShoot or Rebound is given the third label.
-            if (task[i].type == GameUserData.TaskType.NormalShoot)
+            // Any type other than Normal or Rebound is given the third label.
+            if (task[i].type == GameUserData.TaskType.Normal)
             {
                 ReadTargetList(id, task, i, item, normalShoot);
             }

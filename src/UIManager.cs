@@ -381,7 +381,7 @@ public class UIManager : MonoBehaviour {
 		// The first six matching goods (payTime 0 to 5) become money items and later ones become
 		// gold items; timed catalogue entries are left out.
 		for (int i = 0; i < goods.Length; i++) {
-			if (goods[i].type == GameUserData.GoodType.OnePayToThousandZhen
+			if (goods[i].type == GameUserData.GoodType.Normal
 				&& database.goods[i].time == string.Empty && payTime <= 5) {
 				GameObject obj2 = Instantiate(PayItem);
 				obj2.transform.SetParent(Group_pay);
@@ -391,7 +391,7 @@ public class UIManager : MonoBehaviour {
 				obj2.GetComponent<Image>().sprite = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
 				payTime++;
 			}
-			else if (goods[i].type == GameUserData.GoodType.OnePayToThousandZhen
+			else if (goods[i].type == GameUserData.GoodType.Normal
 				 && database.goods[i].time == string.Empty && payTime >= 6) {
 				GameObject obj2 = Instantiate(PayItem);
 				obj2.transform.SetParent(Group_pay);
@@ -480,7 +480,7 @@ public class UIManager : MonoBehaviour {
 		PayIsOpen = true;
 		int payTime = 0;
 		for (int i = 0; i < goods.Length; i++) {
-			if (goods[i].type == GameUserData.GoodType.OnePayToThousandZhen
+			if (goods[i].type == GameUserData.GoodType.Normal
 				&& database.goods[i].time == string.Empty && payTime <= 5) {
 				Sprite error = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
 				GameObject obj = Instantiate(PayItem);
@@ -491,7 +491,7 @@ public class UIManager : MonoBehaviour {
 				obj.GetComponent<Image>().sprite = error;
 				payTime++;
 			}
-			else if (goods[i].type == GameUserData.GoodType.OnePayToThousandZhen
+			else if (goods[i].type == GameUserData.GoodType.Normal
 				 && database.goods[i].time == string.Empty && payTime >= 6 && payTime < 10) {
 				Sprite sprite = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
 				GameObject obj = Instantiate(PayItem);
