@@ -154,4 +154,36 @@ public class GameRulesTests : IDisposable
         Assert.False(board.Set(5));
         Assert.Equal("plain", go.GetComponent<Renderer>().material.mainTexture.name);
     }
+
+    [Fact]
+    public void ActorLanesAccumulateAndPowerDrainsOff()
+    {
+        GameObject go = new GameObject("actor");
+        go.SetActive(false);
+        GameActor actor = go.AddComponent<GameActor>();
+        actor.moveOffset = new Vector3(1f, 0f, 0f);
+        actor.smoothTime = 0.05f;
+        actor.maxSpeed = 100f;
+        GameObject held = new GameObject("ball");
+        held.transform.SetParent(go.transform, false);
+        GameClientBall ball = held.AddComponent<GameClientBall>();
+        ball.powerEffect = held.AddComponent<ParticleSystem>();
+        ball.powerEffect.playOnAwake = false;
+        go.SetActive(true);
+        EngineLoop.Step();
+
+        actor.MoveLeft(false);
+        actor.MoveLeft(false);
+        EngineLoop.StepUntil(() => false, 100);
+        Assert.Equal(-2f, go.transform.localPosition.x, 2);
+        actor.MoveMiddle();
+        Assert.Equal(Vector3.zero, go.transform.localPosition);
+
+        actor.Goal(true, true, 1f, 0.5f);
+        Assert.True(ball.isPower);
+        EngineLoop.StepUntil(() => false, 90);
+        Assert.True(ball.isPower);
+        EngineLoop.StepUntil(() => !ball.isPower, 20);
+        Assert.False(ball.isPower);
+    }
 }
