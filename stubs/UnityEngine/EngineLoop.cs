@@ -47,6 +47,7 @@ namespace UnityEngine
             }
             __Each("Update", true);
             __StepSystems();
+            AndroidJavaObject.__Flush();
             SceneManagement.SceneManager.__Step();
             foreach (Coroutine c in Coroutine.__running.ToArray())
             {

@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using cn.cmgame.billing.api;
+using UnityEngine;
+using Xunit;
+
+// C26, C27: each channel through its own code. The Yijie SDKs are native Android libraries: their calls are
+// followed through the code, and their callbacks get the SDK's JSON answers as UnitySendMessage would bring them.
+public class ChannelTests : IDisposable
+{
+    private readonly List<GameObject> __objects = new List<GameObject>();
+
+    public ChannelTests()
+    {
+        Time.captureDeltaTime = 0.02f;
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "channel-tests-" + Guid.NewGuid().ToString("N"));
+    }
+
+    public void Dispose()
+    {
+        foreach (GameObject go in __objects)
+        {
+            UnityEngine.Object.DestroyImmediate(go);
+        }
+    }
+
+    private T __Create<T>(string name) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        __objects.Add(go);
+        return go.AddComponent<T>();
+    }
+
+    private static ChannelUser __Login(Channel channel)
+    {
+        ChannelUser? user = null;
+        channel.Login(u => user = u);
+        Assert.True(EngineLoop.StepUntil(() => user.HasValue, 5));
+        return user.Value;
+    }
+
+    private static bool? __Pay(Channel channel, int index)
+    {
+        bool? paid = null;
+        channel.Pay(index, ok => paid = ok);
+        EngineLoop.StepUntil(() => paid.HasValue, 5);
+        return paid;
+    }
+
+    // The state the channel is in once its native SDK call has returned.
+    private static void __Listen(Channel channel, string field, Delegate handler)
+    {
+        channel.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(channel, handler);
+    }
+
+    [Fact]
+    public void ChannelCm_SignsInAsTheDeviceAndBillingAnswersUnpaid()
+    {
+        ChannelCm channel = __Create<ChannelCm>("ChannelCmTest");
+
+        Assert.Equal(SystemInfo.deviceUniqueIdentifier, __Login(channel).id);
+        Assert.False(__Pay(channel, 3));
+        GamePayUnity.paid = true;
+        try
+        {
+            Assert.True(__Pay(channel, 3));
+        }
+        finally
+        {
+            GamePayUnity.paid = false;
+        }
+    }
+
+    [Fact]
+    public void ChannelGameComb_SignsInAsTheSdkUserAndPayAnswersUnpaid()
+    {
+        ChannelGameComb channel = __Create<ChannelGameComb>("ChannelGameCombTest");
+        channel.goods = new[] { new ChannelGameComb.Good { payMoney = 600, productName = "gold", orderId = "7", extraData = "x" } };
+        EngineLoop.Step();
+
+        ChannelUser user = __Login(channel);
+        Assert.False(string.IsNullOrEmpty(user.id));
+        Assert.NotEqual(SystemInfo.deviceUniqueIdentifier, user.id);
+        Assert.False(__Pay(channel, 0));
+    }
+
+    [Fact]
+    public void ChannelMi_SignsInAsTheSdkUserAndPayAnswersUnpaid()
+    {
+        ChannelMi channel = __Create<ChannelMi>("ChannelMiTest");
+        EngineLoop.Step();
+
+        ChannelUser user = __Login(channel);
+        Assert.False(string.IsNullOrEmpty(user.id));
+        Assert.False(__Pay(channel, 0));
+    }
+
+    [Fact]
+    public void ChannelYijieLocal_CallbacksParseTheSdkAnswers()
+    {
+        ChannelYijieLocal channel = __Create<ChannelYijieLocal>("ChannelYijieLocalTest");
+        Assert.Throws<DllNotFoundException>(() => channel.Login(u => { }));
+        Assert.Throws<DllNotFoundException>(() => channel.Pay(0, ok => { }));
+
+        ChannelUser? user = null;
+        bool? paid = null;
+        __Listen(channel, "__onLoginComplete", (Action<ChannelUser>)(u => user = u));
+        __Listen(channel, "__onPayComplete", (Action<bool>)(ok => paid = ok));
+        channel.SendMessage("__OnLogin", "{\"result\":\"0\"}");
+        Assert.Equal(SystemInfo.deviceUniqueIdentifier, user.Value.id);
+        channel.SendMessage("__OnPay", "{\"result\":\"2\"}");
+        Assert.Null(paid);
+        channel.SendMessage("__OnPay", "{\"result\":\"1\"}");
+        Assert.False(paid);
+        channel.SendMessage("__OnPay", "{\"result\":\"0\"}");
+        Assert.True(paid);
+    }
+
+    [Fact]
+    public void ChannelYijieNetwork_CallbacksParseTheSdkAnswers()
+    {
+        ChannelYijieNetwork channel = __Create<ChannelYijieNetwork>("ChannelYijieNetworkTest");
+        channel.goods = new[] { new ChannelYijieNetwork.Good { unitPrice = 600, unitName = "gold", info = "x" } };
+        Assert.Throws<DllNotFoundException>(() => channel.Login(u => { }));
+        Assert.Throws<DllNotFoundException>(() => channel.Pay(0, ok => { }));
+
+        bool loggedOut = false;
+        bool? paid = null;
+        __Listen(channel, "__onLogoutComplete", (Action)(() => loggedOut = true));
+        __Listen(channel, "__onPayComplete", (Action<bool>)(ok => paid = ok));
+        channel.SendMessage("__OnLogComplete", "{\"result\":\"0\"}");
+        Assert.True(loggedOut);
+        channel.SendMessage("__OnPayComplete", "{\"result\":\"2\"}");
+        Assert.Null(paid);
+        channel.SendMessage("__OnPayComplete", "{\"result\":\"1\"}");
+        Assert.False(paid);
+        channel.SendMessage("__OnPayComplete", "{\"result\":\"0\"}");
+        Assert.True(paid);
+    }
+
+    [Fact]
+    public void TalkingData_AccountIsTheSignedInUser()
+    {
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        HttpListener backEnd = new HttpListener();
+        backEnd.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        backEnd.Start();
+        Task.Run(() =>
+        {
+            // The user record GameUserData.LoadUserData reads: name, twelve numbers, no parts.
+            HttpListenerContext context = backEnd.GetContext();
+            BinaryWriter writer = new BinaryWriter(context.Response.OutputStream);
+            writer.Write("Tester");
+            for (int i = 0; i < 13; i++)
+            {
+                writer.Write(i < 12 ? 1 : 0);
+            }
+            writer.Flush();
+            context.Response.Close();
+        });
+        GameObject boot = new GameObject("TalkingDataBoot");
+        boot.SetActive(false);
+        __objects.Add(boot);
+        GameClientMain main = boot.AddComponent<GameClientMain>();
+        GameClientMain.instance = main;
+        try
+        {
+            __Create<TalkingData>("TalkingDataTest");
+            GameUserData userData = __Create<GameUserData>("TalkingDataUser");
+            userData.url = "http://127.0.0.1:" + port + "/";
+            ChannelMi channel = __Create<ChannelMi>("TalkingDataChannel");
+            EngineLoop.Step();
+
+            // What GameClientMain does with the channel's user: load the record, then raise onLogin.
+            ChannelUser user = __Login(channel);
+            userData.StartCoroutine(userData.LoadUserData(user.id));
+            Assert.True(EngineLoop.StepUntil(() =>
+            {
+                Thread.Sleep(5);
+                return userData.id == user.id;
+            }, 1000));
+            main.onLogin();
+
+            Assert.Equal(user.id, TalkingDataGA.account.accountId);
+        }
+        finally
+        {
+            GameClientMain.instance = null;
+            backEnd.Close();
+        }
+    }
+}
