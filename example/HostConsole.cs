@@ -249,6 +249,12 @@ namespace Example
                     case Button button:
                         sb.Append(button.interactable ? " [button]" : " [button, disabled]");
                         break;
+                    case Progressbar bar:
+                        sb.Append(" [progress ").Append(Mathf.RoundToInt(bar.value * 100)).Append("%]");
+                        break;
+                    case AudioSource audio when audio.isPlaying:
+                        sb.Append(" [playing ").Append(audio.clip.name).Append(']');
+                        break;
                 }
             }
             sb.AppendLine();

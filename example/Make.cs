@@ -1,5 +1,7 @@
 // The host's building blocks for scenes and prefabs, as a designer lays them out in Unity's editor: objects
 // are built under an inactive root, given their fields, then the root is activated so Awake sees them whole.
+using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -53,6 +55,37 @@ namespace Example
                 button.onClick.AddPersistentListener(target, method, argument);
             }
             return button;
+        }
+
+        static readonly Dictionary<string, AssetBundle> __assets = new Dictionary<string, AssetBundle>();
+
+        /// <summary>
+        /// An asset the player is built with, as a scene references it: a bundle file (the stand-in's format)
+        /// in the example's Assets folder.
+        /// </summary>
+        public static T Asset<T>(string bundle, string name) where T : Object
+        {
+            if (!__assets.TryGetValue(bundle, out AssetBundle b) || b == null)
+            {
+                b = AssetBundle.LoadFromFile(Path.Combine(System.AppContext.BaseDirectory, "Assets", bundle));
+                __assets[bundle] = b;
+            }
+            return b == null ? null : b.LoadAsset<T>(name);
+        }
+
+        /// <summary>Sets a serialized field, private ones too, as the editor's inspector does.</summary>
+        public static void Set(object target, string field, object value)
+        {
+            System.Reflection.FieldInfo f = null;
+            for (System.Type t = target.GetType(); f == null && t != null; t = t.BaseType)
+            {
+                f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            }
+            if (f == null)
+            {
+                throw new System.ArgumentException("no field " + field + " in " + target.GetType().Name);
+            }
+            f.SetValue(target, value);
         }
 
         /// <summary>A blank placeholder for art.</summary>

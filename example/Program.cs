@@ -1,7 +1,9 @@
 // The host's part: starts the game's client, match server or network debug panel the way Unity would, then
 // runs frames and the console (see HostConsole).
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography;
 using UnityEngine;
 
 namespace Example
@@ -11,6 +13,11 @@ namespace Example
         public static int Main(string[] args)
         {
             string mode = args.Length > 0 ? args[0] : "client";
+            if (mode == "pack" && args.Length == 2)
+            {
+                Pack(args[1]);
+                return 0;
+            }
             Settings.Parse(args);
             Settings.Apply();
             switch (mode)
@@ -25,11 +32,40 @@ namespace Example
                     DebugBoot.Build();
                     break;
                 default:
-                    System.Console.Error.WriteLine("usage: example client|server|debug [--backend URL] [--address HOST] [--port N] [--data DIR] [--device ID] [--channel NAME]");
+                    System.Console.Error.WriteLine("usage: example client|server|debug [--backend URL] [--address HOST] [--port N] [--data DIR] [--device ID] [--channel NAME] [--console on]");
+                    System.Console.Error.WriteLine("       example pack FOLDER   (writes the content folder's asset and scene lists)");
                     return 2;
             }
             new HostConsole(System.Console.In, System.Console.Out).Run();
+            // As the player does when it quits: every object is destroyed (OnDisable, OnDestroy).
+            EngineLoop.Reset();
             return 0;
+        }
+
+        /// <summary>
+        /// Writes a content folder's two asset lists in AssetManager's own format, with the game's
+        /// AssetManager.Create: the asset list names the files beside it, the scene list the files in its folder,
+        /// each with the MD5 of its content as its hash.
+        /// </summary>
+        public static void Pack(string folder)
+        {
+            foreach (string name in new[] { ClientBoot.AssetList, ClientBoot.SceneList })
+            {
+                string list = Path.GetFullPath(Path.Combine(folder, name));
+                List<KeyValuePair<string, AssetManager.Asset>> assets = new List<KeyValuePair<string, AssetManager.Asset>>();
+                string[] files = Directory.GetFiles(Path.GetDirectoryName(list));
+                Array.Sort(files, StringComparer.Ordinal);
+                foreach (string file in files)
+                {
+                    if (file != list && !Path.GetFileName(file).StartsWith("."))
+                    {
+                        string hash = Convert.ToHexString(MD5.HashData(File.ReadAllBytes(file))).ToLowerInvariant();
+                        assets.Add(new KeyValuePair<string, AssetManager.Asset>(Path.GetFileName(file), new AssetManager.Asset(hash)));
+                        System.Console.WriteLine(hash + "  " + Path.GetRelativePath(folder, file));
+                    }
+                }
+                AssetManager.Create(list, assets);
+            }
         }
     }
 
@@ -42,6 +78,8 @@ namespace Example
         public static string data = Path.Combine(Path.GetTempPath(), "basketball-client");
         public static string device;
         public static string channel = "Channel";
+        /// <summary>Shows the game's debug Console (the log as GUI labels).</summary>
+        public static bool console;
 
         public static void Parse(string[] args)
         {
@@ -67,6 +105,9 @@ namespace Example
                         break;
                     case "--channel":
                         channel = value;
+                        break;
+                    case "--console":
+                        console = value == "on";
                         break;
                     default:
                         throw new ArgumentException("unknown setting " + args[i]);

@@ -91,6 +91,7 @@ namespace Backend
                     var path = __File(request.Url.AbsolutePath);
                     body = path == null ? null : File.ReadAllBytes(path);
                     response.StatusCode = body == null ? 404 : 200;
+                    Console.WriteLine("GET " + request.Url.AbsolutePath + " " + response.StatusCode);
                 }
                 else
                 {

@@ -113,6 +113,36 @@ namespace UnityEngine
             return type.IsValueType ? !type.IsGenericType : type.IsSerializable;
         }
 
+        static object New(Type t)
+        {
+            return t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+        }
+
+        /// <summary>As Unity's serializer does for a new component or asset: no serialized string, array,
+        /// list or serializable class is left null.</summary>
+        internal static void FillDefaults(object target, int depth)
+        {
+            foreach (FieldInfo f in SerializedFields(target.GetType()))
+            {
+                Type t = f.FieldType;
+                object value = f.GetValue(target);
+                if (value == null && !typeof(Object).IsAssignableFrom(t))
+                {
+                    value = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : depth < 7 ? New(t) : null;
+                    f.SetValue(target, value);
+                    if (value != null && !t.IsArray && !(value is IList) && !(value is string))
+                    {
+                        FillDefaults(value, depth + 1);
+                    }
+                }
+                else if (value != null && t.IsValueType && !t.IsPrimitive && !t.IsEnum && depth < 7)
+                {
+                    FillDefaults(value, depth + 1);
+                    f.SetValue(target, value);
+                }
+            }
+        }
+
         static void CopyFields(object source, object target, Dictionary<object, object> map, int depth)
         {
             foreach (FieldInfo f in SerializedFields(source.GetType()))
@@ -154,7 +184,7 @@ namespace UnityEngine
                 }
                 return copy;
             }
-            object result = t.IsValueType ? value : Activator.CreateInstance(t, true);
+            object result = t.IsValueType ? value : New(t);
             CopyFields(value, result, map, depth + 1);
             return result;
         }

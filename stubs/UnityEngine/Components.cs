@@ -15,6 +15,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Cloner.FillDefaults(so, 0);
             Messages.Send(so, "Awake", null);
             Messages.Send(so, "OnEnable", null);
             return so;

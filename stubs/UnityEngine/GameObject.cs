@@ -150,6 +150,7 @@ namespace UnityEngine
             }
             Component c = (Component)Activator.CreateInstance(type, true);
             c.__gameObject = this;
+            Cloner.FillDefaults(c, 0);
             __components.Add(c);
             if (activeInHierarchy)
             {
