@@ -2,6 +2,8 @@
 // wait S, click PATH, tap PATH X Y, drag PATH DX DY, type PATH TEXT, key KEYCODE, mouse, gui LABEL,
 // show [PATH], quit. Paths are object names joined by '/'.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
@@ -135,15 +137,35 @@ namespace Example
             }
         }
 
-        /// <summary>The active object at a path of names joined by '/'.</summary>
+        /// <summary>The active object at a path of names joined by '/'; "Name[2]" picks the third active one of that name.</summary>
         public static GameObject Find(string path)
         {
-            GameObject go = GameObject.Find(path);
-            if (go == null)
+            Transform found = null;
+            foreach (string step in path.Split('/'))
             {
-                throw new ArgumentException("no active object " + path);
+                string name = step;
+                int index = 0;
+                int open = step.IndexOf('[');
+                if (open > 0 && step.EndsWith("]"))
+                {
+                    name = step.Substring(0, open);
+                    index = int.Parse(step.Substring(open + 1, step.Length - open - 2), CultureInfo.InvariantCulture);
+                }
+                List<Transform> candidates = new List<Transform>();
+                foreach (Transform t in found == null ? (IEnumerable)UnityEngine.Object.FindObjectsOfType<Transform>() : found)
+                {
+                    if (t.name == name && t.gameObject.activeInHierarchy)
+                    {
+                        candidates.Add(t);
+                    }
+                }
+                if (index >= candidates.Count)
+                {
+                    throw new ArgumentException("no active object " + path);
+                }
+                found = candidates[index];
             }
-            return go;
+            return found.gameObject;
         }
 
         static PointerEventData Pointer(GameObject go, Vector2 position)

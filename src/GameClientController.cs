@@ -153,7 +153,7 @@ public class GameClientController : MasterLobbyBehaviour
             __offset = Vector2.zero;
             return;
         }
-        __actionStatus &= ~ActionStatus.Push;
+        __actionStatus &= ~ActionStatus.Hold;
 
         var gameLevel = GameLevel.instance;
         var obj = gameLevel == null ? null : gameLevel.controller.root;

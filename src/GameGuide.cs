@@ -141,6 +141,8 @@ public class GameGuide : MonoBehaviour
                 switch (__step)
                 {
                     case 0:
+                        // Started by GuideTournament, the challenge's step 0 (input, ball events, hold) has not run.
+                        if (__local != null && !__local.isPlayer) __Init();
                         var level = GameLevel.instance;
 
                         var handler = level == null || level.controller.rectTransformDragHandler == null ? null : level.controller.rectTransformDragHandler.gameObject;

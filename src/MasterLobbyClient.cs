@@ -23,6 +23,18 @@ public class MasterLobbyClient : MasterClient
     /// </summary>
     public event Action onLoad;
 
+    /// <summary>
+    /// Set from the server's start or end of the match until the behaviours are swapped: the old ones
+    /// are gone on the server, so what they send is dropped.
+    /// </summary>
+    bool __isSwapping;
+
+    public override void Create()
+    {
+        __isSwapping = false;
+        base.Create();
+    }
+
     protected virtual IEnumerator _LoadOnlineScene()
     {
         if (!string.IsNullOrEmpty(onlineSceneName))
@@ -35,6 +47,7 @@ public class MasterLobbyClient : MasterClient
 
     protected void _OnOnlineSceneLoadedComplete()
     {
+        __isSwapping = false;
         _Swap(gamePrefab, true);
 
         if (onLoad != null)
@@ -55,6 +68,7 @@ public class MasterLobbyClient : MasterClient
 
     protected void _OnOfflineSceneLoadedComplete()
     {
+        __isSwapping = false;
         _Swap(clientPrefab, false);
     }
 
@@ -66,13 +80,23 @@ public class MasterLobbyClient : MasterClient
         RegisterHandler(MasterMessage.Unload, __OnUnload);
     }
 
+    internal override void _Rpc(MasterBehaviour behaviour, short msgType, byte[] data, int count)
+    {
+        if (!__isSwapping)
+        {
+            base._Rpc(behaviour, msgType, data, count);
+        }
+    }
+
     void __OnLoad(NetworkMessage message)
     {
+        __isSwapping = true;
         StartCoroutine(_LoadOnlineScene());
     }
 
     void __OnUnload(NetworkMessage message)
     {
+        __isSwapping = true;
         StartCoroutine(_LoadOfflineScene());
     }
 }

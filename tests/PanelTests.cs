@@ -69,7 +69,12 @@ public class PanelTests : GameTest
     /// <summary>The active children of a list.</summary>
     private static Transform[] __Items(string path)
     {
-        return HostConsole.Find(path).transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToArray();
+        return __Items(HostConsole.Find(path).transform);
+    }
+
+    private static Transform[] __Items(Transform list)
+    {
+        return list.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToArray();
     }
 
     private Backend.User __Backend(string uid)
@@ -97,16 +102,14 @@ public class PanelTests : GameTest
         Assert.Equal(new[] { "clothes", "hair", "shirt", "pants", "shoes", "band" }, groups.Select(g => g.Find("Icon").GetComponent<Image>().sprite.name));
         __Click(groups[2]);
 
-        // The owned shirts, highest stat total first; the worn one is on.
+        // The owned shirts, highest stat total first (red: energy 3, catch 2; blue: energy 1); the worn one is on.
         Transform[] rows = __Items("Canvas/AvatarPanel/Parts");
-        GameDatabase stats = GameServerData.instance.database;
-        Func<string, int> total = n => { stats.parts.TryGetValue(n, out GameDatabase.Part p); return p.accuracy + p.speed + p.luck + p.energy + p.shootTime + p.jumpTime + p.catchRate + p.holdRate; };
-        string[] names = rows.Select(r => r.Find("Icon").GetComponent<Image>().sprite.name).ToArray();
-        Assert.Equal(new[] { "shirt_blue", "shirt_red" }, names.OrderBy(n => n));
-        Assert.Equal(names.OrderByDescending(total), names);
-        Assert.True(rows[Array.IndexOf(names, "shirt_blue")].GetComponent<Toggle>().isOn);
+        Assert.Equal(new[] { "shirt_red", "shirt_blue" }, rows.Select(r => r.Find("Icon").GetComponent<Image>().sprite.name));
+        Assert.Equal(new[] { "3", "2" }, __Items(rows[0].Find("Stats")).Select(t => t.GetComponent<Text>().text));
+        Assert.False(rows[0].GetComponent<Toggle>().isOn);
+        Assert.True(rows[1].GetComponent<Toggle>().isOn);
 
-        __Click(rows[Array.IndexOf(names, "shirt_red")]);
+        __Click(rows[0]);
         Assert.NotNull(instance.Find("shirt_red"));
         Assert.Null(instance.Find("shirt_blue"));
         Assert.Contains("shirt_red", user.usedPartNames);
@@ -159,7 +162,6 @@ public class PanelTests : GameTest
 
         // My balls: the one in use, then the others with a use button.
         __Click("Canvas/ShopPanel/Tabs/Mine");
-        EngineLoop.Step();
         Transform[] mine = __Items("Canvas/ShopPanel/List/Items");
         Assert.Equal(new[] { "Classic Ball", "Fire Ball", "Ice Ball" }, mine.Select(t => t.Find("Icon/Name").GetComponent<Text>().text));
         Assert.True(mine[0].Find("InUse").gameObject.activeSelf);
@@ -230,6 +232,7 @@ public class PanelTests : GameTest
         Until(() => __Shown("Canvas/Turntable/Tips"));
         Assert.StartsWith("恭喜：获得了", __Text("Canvas/Turntable/Tips/Text"));
         Assert.True(__Backend("ace").spun);
+        Assert.Contains(__Backend("ace").gold - 60, new[] { 0, 10 });
         __SameMoney(user, "ace");
 
         __Click("Canvas/Turntable/Tips/Obtain");

@@ -1,7 +1,8 @@
 // The host's part: the client's first scene, as Unity would load it. Its kept boot object holds GameClientMain
 // (the back end's url, the asset and scene lists, the scene names, the loading screen), the practice Master,
 // GameClient (the match server's address), GameUserData and GameServerData (the back end; the part database),
-// the channel, TalkingData and the debug Console; the scenes the code loads by name are registered here.
+// TalkingData and the debug Console (the channel has a kept object of its own); the scenes the code loads by
+// name are registered here.
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -30,7 +31,15 @@ namespace Example
             {
                 throw new ArgumentException("no channel " + Settings.channel);
             }
-            root.AddComponent(channel);
+            // The channel keeps its own object: its SDK answers it by name, with method names that
+            // GameClientMain and GameUserData use too.
+            GameObject channelObject = Make.Root("Channel", false);
+            if (channelObject.AddComponent(channel) is ChannelGameComb comb)
+            {
+                comb.goods = GameCombGoods();
+            }
+            channelObject.SetActive(true);
+            root.AddComponent<DontDestroyOnLoadBehaviour>();
 
             GameClientMain main = root.AddComponent<GameClientMain>();
             main.url = Settings.backend;
@@ -51,6 +60,7 @@ namespace Example
             client.local.transform = Make.Node("Local", root.transform, false).transform;
             client.opponent.transform = Make.Node("Opponent", root.transform, false).transform;
             LobbyScene.Register(client);
+            PracticePrefabs.Build(root.GetComponent<Master>());
 
             string[] starter = { "ball_classic", "hair_short", "shirt_blue", "pants_black", "shoes_white" };
             GameUserData user = root.AddComponent<GameUserData>();
@@ -71,6 +81,21 @@ namespace Example
 
             root.SetActive(true);
             return root;
+        }
+
+        /// <summary>
+        /// GameComb's products, one per billing index of the back end's paid goods (GameUserData.Good.index):
+        /// 0-5 money, 6-9 gold, 10-14 gift packs, 15-23 level packs; prices in fen.
+        /// </summary>
+        static ChannelGameComb.Good[] GameCombGoods()
+        {
+            int[] fen = { 100, 600, 1200, 3000, 6800, 12800, 600, 1800, 3000, 6800, 600, 1200, 1800, 3000, 600, 100, 200, 600, 600, 1200, 1800, 3000, 6800, 100 };
+            ChannelGameComb.Good[] goods = new ChannelGameComb.Good[fen.Length];
+            for (int i = 0; i < fen.Length; i++)
+            {
+                goods[i] = new ChannelGameComb.Good { payMoney = fen[i], productName = "good " + i, orderId = "G" + i.ToString("D3"), extraData = i.ToString() };
+            }
+            return goods;
         }
 
         /// <summary>The loading screen over every scene: what start-up does, the bar and its percentage, a tip, a spinner.</summary>

@@ -46,6 +46,7 @@ namespace Example
             Court(court.transform, venue);
             GameObject level = Make.Root("Level");
             GameLevel hud = Hud(level.transform);
+            GuideObjects.Build(hud, court.GetComponent<GameScene>());
             court.SetActive(true);
             level.SetActive(true);
             return hud;

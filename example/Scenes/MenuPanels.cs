@@ -63,10 +63,10 @@ namespace Example
         }
 
         /// <summary>An inactive panel with a blank background.</summary>
-        public static GameObject Panel(string name, Transform parent, bool active = false)
+        public static GameObject Panel(string name, Transform parent)
         {
             GameObject go = Make.Image(name, parent).gameObject;
-            go.SetActive(active);
+            go.SetActive(false);
             return go;
         }
 
@@ -174,10 +174,13 @@ namespace Example
             drag.onEnd = new RectTransformDragHandler.OffsetEvent();
             drag.onEnd.AddPersistentListener(rotator, "Reset");
 
+            SoundsManager sounds = canvas.root.GetComponentInChildren<SoundsManager>(true);
             Button open = Make.Button("Dress", canvas.Find("MenuButtons"), panel, "SetActive", "true");
             open.onClick.AddPersistentListener(ui, "Camera_Backage");
+            open.onClick.AddPersistentListener(sounds, "Avtar_OpenAvta");
             Button close = Make.Button("Close", panel.transform, panel, "SetActive", "false");
             close.onClick.AddPersistentListener(ui, "Camera_People");
+            close.onClick.AddPersistentListener(sounds, "Avtar_ExitAvta");
             return avatar;
         }
 
@@ -274,8 +277,10 @@ namespace Example
             GameObject reward = Panel("Reward", open.transform);
             Make.Text("Text", reward.transform, "获得奖励");
             Make.Button("Exit", open.transform, control, "OnClick_Exit");
-            Make.Set(control, "testImage", Make.Image("Card", open.transform, "card"));
-            control.transform.Find("Card").gameObject.SetActive(false);
+            // The card's back, put on the cards before each opening.
+            Image back = Make.Image("Card", open.transform, "card");
+            back.gameObject.SetActive(false);
+            Make.Set(control, "testImage", back);
             Make.Set(control, "PackagePos", position);
             Make.Set(control, "zeroPos", models);
             Make.Set(control, "cardPanl", cards);
