@@ -285,11 +285,18 @@ public class MasterClient : Master
 
     void __OnRpc(NetworkMessage message)
     {
-        var masterMessage = message.ReadMessage<MasterMessage>();
-        var behaviour = __GetPlayer(masterMessage.index);
+        _OnRpc(message.ReadMessage<MasterMessage>());
+    }
+
+    /// <summary>
+    /// Hands a player's message to its behaviour.
+    /// </summary>
+    internal virtual void _OnRpc(MasterMessage message)
+    {
+        var behaviour = __GetPlayer(message.index);
         if (behaviour != null)
         {
-            behaviour._Invoke(masterMessage.value, new NetworkReader(masterMessage.data));
+            behaviour._Invoke(message.value, new NetworkReader(message.data));
         }
     }
 

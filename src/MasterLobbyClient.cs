@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 
@@ -25,13 +26,17 @@ public class MasterLobbyClient : MasterClient
 
     /// <summary>
     /// Set from the server's start or end of the match until the behaviours are swapped: the old ones
-    /// are gone on the server, so what they send is dropped.
+    /// are gone on the server, so what they send is dropped, and what the server sends the players
+    /// waits for the new ones.
     /// </summary>
     bool __isSwapping;
+
+    List<MasterMessage> __held = new List<MasterMessage>();
 
     public override void Create()
     {
         __isSwapping = false;
+        __held.Clear();
         base.Create();
     }
 
@@ -47,8 +52,8 @@ public class MasterLobbyClient : MasterClient
 
     protected void _OnOnlineSceneLoadedComplete()
     {
-        __isSwapping = false;
         _Swap(gamePrefab, true);
+        __Release();
 
         if (onLoad != null)
         {
@@ -68,8 +73,8 @@ public class MasterLobbyClient : MasterClient
 
     protected void _OnOfflineSceneLoadedComplete()
     {
-        __isSwapping = false;
         _Swap(clientPrefab, false);
+        __Release();
     }
 
     protected override void Awake()
@@ -85,6 +90,29 @@ public class MasterLobbyClient : MasterClient
         if (!__isSwapping)
         {
             base._Rpc(behaviour, msgType, data, count);
+        }
+    }
+
+    internal override void _OnRpc(MasterMessage message)
+    {
+        if (__isSwapping)
+        {
+            __held.Add(message);
+        }
+        else
+        {
+            base._OnRpc(message);
+        }
+    }
+
+    void __Release()
+    {
+        __isSwapping = false;
+        var held = __held.ToArray();
+        __held.Clear();
+        foreach (var message in held)
+        {
+            base._OnRpc(message);
         }
     }
 

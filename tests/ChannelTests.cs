@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using cn.cmgame.billing.api;
+using Example;
 using UnityEngine;
 using Xunit;
 
@@ -196,6 +197,53 @@ public class ChannelTests : IDisposable
         {
             GameClientMain.instance = null;
             backEnd.Close();
+        }
+    }
+}
+
+// The example started with a Java-bridge channel (issue 7's "done when"): the SDK answers the channel's own
+// object, a top-up from the pay panel comes back unpaid and changes nothing, and Escape exits through the SDK.
+public class ChannelExampleTests : GameTest
+{
+    [Fact]
+    public void ChannelCm_SignsInRefusesATopUpAndExitsThroughTheSdk()
+    {
+        List<string> errors = new List<string>();
+        Application.LogCallback onLog = (condition, stackTrace, type) =>
+        {
+            if (type == LogType.Error || type == LogType.Exception)
+            {
+                errors.Add(condition);
+            }
+        };
+        Application.logMessageReceived += onLog;
+        try
+        {
+            Settings.channel = "ChannelCm";
+            StartBackend();
+            StartClient("ace");
+            Until(() => GameClientMain.instance.isLogin && GameObject.Find("Main/Canvas/MenuButtons/Pay") != null);
+
+            HostConsole.Click(HostConsole.Find("Main/Canvas/MenuButtons/Pay"), Vector2.zero);
+            Until(() => GameObject.Find("Main/Canvas/PayPanel/Items/PayItem(Clone)") != null);
+            // What the first top-up item's button starts (Pay.Pay_btn), with its answer kept.
+            Pay item = HostConsole.Find("Main/Canvas/PayPanel/Items/PayItem(Clone)").GetComponent<Pay>();
+            bool? paid = null;
+            GameUserData.instance.StartCoroutine(GameUserData.instance.PayGood(item.payID, ok => paid = ok));
+            Until(() => paid.HasValue);
+
+            Assert.False(paid.Value);
+            Assert.Equal(150000, GameUserData.instance.money);
+            Assert.Equal(150000, backend.game.Get("ace").money);
+            Assert.Empty(backend.game.Get("ace").goods);
+            // The billing answer reached the channel alone (GameUserData has a method of the same name).
+            Assert.Empty(errors);
+            Input.__PressKey(KeyCode.Escape);
+            Until(() => EngineLoop.quitRequested);
+        }
+        finally
+        {
+            Application.logMessageReceived -= onLog;
         }
     }
 }

@@ -107,6 +107,7 @@ public class GuideTests : GameTest
     public void PracticeShootsFromTheServerDataPositionsAndScoresWithoutTimer()
     {
         __SignIn("ace", "Practice", "Level/HUD/Controller/Drag");
+        Assert.Equal("Play", SceneManager.activeSceneName);
         GameClientController player = GameObject.Find("Court/Positions").GetComponentInChildren<GameClientController>();
         int index = System.Array.FindIndex(GameScene.instance.positions, p => p.transform == player.transform.parent);
         Assert.Equal(0, GameServerData.instance.positions[index].depth);

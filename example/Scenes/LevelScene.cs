@@ -127,7 +127,8 @@ namespace Example
 
             level.local = Side("Local", t);
             level.opponent = Side("Opponent", t);
-            level.money = Make.Text("Prize", t, "Prize: ");
+            // GameLevel appends the venue's admission.
+            level.money = Make.Text("Fee", t, "Fee: ");
             level.timer = Make.Text("Timer", t);
             level.timer.gameObject.SetActive(false);
             Make.Button("Quit", t, level, "Quit");

@@ -23,12 +23,12 @@ namespace Example
             // money (fee), experience, time (s), score to pass; players per room
             server.challengeInfos = new[]
             {
-                Stage(500, 50, 60, 10),
+                Stage(100, 50, 60, 10),
                 Stage(5000, 200, 90, 30),
             };
             server.tournamentInfos = new[]
             {
-                Stage(1000, 80, 90, 10),
+                Stage(100, 80, 90, 10),
                 Stage(10000, 300, 120, 30),
             };
             root.AddComponent<GameServerMain>();

@@ -424,6 +424,11 @@ namespace UnityEngine
                 Debug.LogException(e.InnerException);
                 return null;
             }
+            catch (ArgumentException)
+            {
+                Debug.LogError(target.GetType().Name + "." + m.Name + " has different parameters than the message sent");
+                return null;
+            }
         }
     }
 }
