@@ -268,6 +268,10 @@ namespace Example
                     case InputField field:
                         sb.Append(" [input \"").Append(field.text).Append("\"]");
                         break;
+                    case Animator animator when animator.states.Length > 0:
+                        AnimatorStateInfo state = animator.GetCurrentAnimatorStateInfo(0);
+                        sb.Append(" [animator ").Append(Array.Find(animator.states, x => state.IsName(x.name)).name).Append(']');
+                        break;
                     case Button button:
                         sb.Append(button.interactable ? " [button]" : " [button, disabled]");
                         break;

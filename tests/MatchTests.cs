@@ -33,6 +33,8 @@ public class MatchTests : GameTest
         {
             typeof(GameAvatarSystem).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
+        // A new start of the player: the gift offer's rotation starts again.
+        SceneGiftsNUM.Gifts_NUM = 0;
         Probe.heard.Clear();
         StartBackend();
         Settings.port = FreePort();
@@ -532,6 +534,9 @@ public class MatchTests : GameTest
         Assert.Equal(__server.challengeInfos[1].data.money.ToString(), __Text(cards[1], "Admission/Value"));
         Assert.True(cards[1].Find("Download").gameObject.activeSelf);
         Assert.False(cards[1].Find("Challenge").gameObject.activeSelf);
+        // The carousel settles past the venues the user's money pays (here both: on the second).
+        ScrollRect carousel = HostConsole.Find("Main/Canvas/Venues").GetComponent<ScrollRect>();
+        Until(() => carousel.horizontalNormalizedPosition > 0.9f);
 
         HostConsole.Click(HostConsole.Find("Main/Canvas/Venues/Back"), Vector2.zero);
         HostConsole.Frames(2);
@@ -646,6 +651,8 @@ public class MatchTests : GameTest
         string fee = __server.challengeInfos[0].data.money.ToString();
         string pot = (__server.challengeInfos[0].data.money * 2).ToString();
         MasterLobbyClient b = __Match("ace", GameType.Challenge);
+        int money = GameUserData.instance.money + __server.challengeInfos[0].data.money;
+        int experience = GameUserData.instance.experience;
         // No goal in time: a draw.
         Until(() => __Shown("Level/Lose"), 20f);
         HostConsole.Click(HostConsole.Find("Level/Gifts/Close"), Vector2.zero);
@@ -670,6 +677,9 @@ public class MatchTests : GameTest
         Assert.Equal("0", __Text("Lobby/Pot"));
         Assert.True(__Shown("Lobby/Local/Winner"));
         Assert.Equal("3", __Text("Lobby/Local/Score"));
+        // The user's money and experience: the fee back on the draw, twice the fee on the win.
+        Assert.Equal(money + __server.challengeInfos[0].data.money, GameUserData.instance.money);
+        Assert.Equal(experience + 2 * __server.challengeInfos[0].data.experience, GameUserData.instance.experience);
     }
 
     [Fact]

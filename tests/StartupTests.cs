@@ -222,6 +222,16 @@ public class StartupTests : GameTest
         Debug.Log("marker");
         EngineLoop.Step();
         Assert.Contains(GUI.labels, label => label.Contains("[LOG]marker"));
+
+        Slider slider = HostConsole.Find("Canvas/SliderControl/Slider").GetComponent<Slider>();
+        Scrollbar scrollbar = HostConsole.Find("Canvas/SliderControl/Scrollbar").GetComponent<Scrollbar>();
+        scrollbar.value = 0.3f;
+        EngineLoop.Step();
+        Assert.Equal(0.3f, slider.value, 3);
+        HostConsole.Click(slider.gameObject, Vector2.zero);
+        slider.value = 0.7f;
+        EngineLoop.Step();
+        Assert.Equal(0.7f, scrollbar.value, 3);
     }
 
     [Fact]

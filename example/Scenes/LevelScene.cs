@@ -143,9 +143,7 @@ namespace Example
             level.info.power.progressbar = Make.Node<Progressbar>("Bar", power.transform);
             GameObject fire = Make.Text("Fire", power.transform, "POWER!").gameObject;
             fire.SetActive(false);
-            level.info.power.onEnable = new UnityEngine.Events.UnityEvent();
             level.info.power.onEnable.AddPersistentListener(fire, "SetActive", "true");
-            level.info.power.onDisable = new UnityEngine.Events.UnityEvent();
             level.info.power.onDisable.AddPersistentListener(fire, "SetActive", "false");
 
             level.controller.root = Make.Node("Controller", t);
@@ -180,10 +178,8 @@ namespace Example
             GameObject win = Panel("Win", root, "You win!");
             GameObject lose = Panel("Lose", root, "You lose");
             GameObject gifts = Gifts(root);
-            level.win = new UnityEngine.Events.UnityEvent();
             level.win.AddPersistentListener(win, "SetActive", "true");
             level.win.AddPersistentListener(gifts, "SetActive", "true");
-            level.lose = new UnityEngine.Events.UnityEvent();
             level.lose.AddPersistentListener(lose, "SetActive", "true");
             level.lose.AddPersistentListener(gifts, "SetActive", "true");
             return level;

@@ -4,7 +4,6 @@
 // (LobbyTop, the sale: LobbyTopPanel). Also the client's player behaviours: GameClientPlayer in the lobby and
 // GameClientController (with its drag tuning) in the level.
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 
 namespace Example
@@ -71,11 +70,8 @@ namespace Example
 
             GameObject fail = Panel("NotEnoughMoney", t, "Not enough money to play again");
             GameObject upgrade = Panel("LevelUp", t, "Level up!");
-            lobby.onFail = new UnityEvent();
             lobby.onFail.AddPersistentListener(fail, "SetActive", "true");
-            lobby.onUpgrade = new UnityEvent();
             lobby.onUpgrade.AddPersistentListener(upgrade, "SetActive", "true");
-            lobby.onFinish = new UnityEvent();
 
             LobbyTopPanel.Build(t);
             root.SetActive(true);

@@ -1,7 +1,7 @@
 // The host's part: the main scene, built when the code loads it by name. A camera, and on the canvas: the menu
 // (GameClientMenu, its sign-in listeners and the Challenge, Tournament, Practice and Guide buttons), the venue
 // list (VenueList), the player panel (PlayerRank, GameResources), the menu's panels (MenuPanels, with UIManager),
-// the sounds (SoundsManager, RandomSounds) and the exit button.
+// the sounds (SoundsManager, RandomSounds), a slider and scrollbar kept together (SliderControl) and the exit button.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -88,6 +88,13 @@ namespace Example
             RandomSounds random = crowd.AddComponent<RandomSounds>();
             random.max = 10;
             random.min = 2;
+
+            GameObject pair = Make.Node("SliderControl", canvas);
+            SliderControl control = pair.AddComponent<SliderControl>();
+            Slider slider = Make.Button("Slider", pair.transform, control, "OnClick_Slider").gameObject.AddComponent<Slider>();
+            Scrollbar scrollbar = Make.Button("Scrollbar", pair.transform, control, "OnClick_ScrollBar").gameObject.AddComponent<Scrollbar>();
+            Make.Set(control, "slider", slider);
+            Make.Set(control, "scrollbar", scrollbar);
             return sounds;
         }
 

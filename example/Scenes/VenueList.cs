@@ -55,7 +55,6 @@ namespace Example
             if (menu != null)
             {
                 menu.sceneStyle = style;
-                menu.onFail = menu.onFail ?? new UnityEngine.Events.UnityEvent();
                 menu.onFail.AddPersistentListener(fail, "SetActive", "true");
             }
         }
