@@ -753,6 +753,8 @@ public class GameServerController : MasterLobbyBehaviour
 
 				if (scene.time > 0)
 					Invoke("__Timeout", server.startTime + scene.time);
+				if (scene.time > 0 && nextProxy != null)
+					nextProxy.Invoke("__Timeout", server.startTime + scene.time);
 			}
 		}
 	}

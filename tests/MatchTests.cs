@@ -415,6 +415,33 @@ public class MatchTests : GameTest
     }
 
     [Fact]
+    public void ATournamentEndsOnTimeAlsoWhenTheStarterTrails()
+    {
+        __server.tournamentInfos[0].data.time = 8;
+        MasterLobbyClient a = __Join("ace", GameType.Tournament, 0);
+        MasterLobbyClient b = __Join("rookie", GameType.Tournament, 0);
+        int mark = 0;
+        __Start(a, b);
+        Heard hold = __Next(ref mark, a, EventCode.Hold);
+        MasterLobbyClient starter = hold.index == a.localPlayer.index ? a : b;
+        MasterLobbyClient other = starter == a ? b : a;
+        __Seconds(ServerBoot.StartTime);
+        // The starter is blocked, the ball goes over and the other scores.
+        __Local(starter).Send(EventCode.Shoot, w => w.Write(new Vector2(0f, 1f)));
+        __Next(ref mark, a, EventCode.Shoot, starter);
+        __Local(other).Send(EventCode.Jump);
+        __Next(ref mark, a, EventCode.Break, starter);
+        __Seconds(1.5f);
+        __Local(starter).Send(EventCode.Reset);
+        __Next(ref mark, a, EventCode.Hold, other);
+        __Goal(other, false, false, out bool isPower);
+
+        Heard finish = __Next(ref mark, a, EventCode.Finish);
+        Assert.Equal(other.localPlayer.index, finish.index);
+        Assert.True(finish.reader.ReadBoolean());
+    }
+
+    [Fact]
     public void TournamentStealNeedsFacingLanesAndTurnsAnswerTheThrowersFakes()
     {
         __tuning.catchRate = 1f;
