@@ -1,18 +1,14 @@
-// Stands in for TalkingData's game-analytics plug-in (TalkingDataGA, TDGAAccount): keeps the session that
-// OnStart opens and OnEnd closes, and the account signed in to it, instead of reporting them to the service.
+// Stands in for TalkingData's game-analytics plug-in (TalkingDataGA, TDGAAccount): logs the session that
+// OnStart opens and OnEnd closes, and keeps the account signed in to it, instead of reporting them to the service.
 using System;
 using UnityEngine;
 
 public static class TalkingDataGA
 {
-    public static string appId { get; private set; }
-    public static string channelId { get; private set; }
     public static TDGAAccount account { get; internal set; }
 
     public static void OnStart(string appId, string channelId)
     {
-        TalkingDataGA.appId = appId;
-        TalkingDataGA.channelId = channelId;
         account = null;
         Debug.Log("TalkingData: session started, app " + appId + ", channel " + channelId);
     }
@@ -20,8 +16,6 @@ public static class TalkingDataGA
     public static void OnEnd()
     {
         Debug.Log("TalkingData: session ended" + (account == null ? string.Empty : ", account " + account.accountId));
-        appId = null;
-        channelId = null;
         account = null;
     }
 }

@@ -31,11 +31,6 @@ namespace UnityEngine
             set { __gameObject.tag = value; }
         }
 
-        public bool CompareTag(string tag)
-        {
-            return __gameObject.tag == tag;
-        }
-
         public T GetComponent<T>()
         {
             return __gameObject.GetComponent<T>();
@@ -76,19 +71,9 @@ namespace UnityEngine
             return __gameObject.GetComponentInParent<T>();
         }
 
-        public void SendMessage(string methodName)
-        {
-            __gameObject.SendMessage(methodName);
-        }
-
         public void SendMessage(string methodName, object value)
         {
             __gameObject.SendMessage(methodName, value);
-        }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            __gameObject.SendMessage(methodName, value, options);
         }
 
         internal virtual void __OnActivate()
@@ -163,8 +148,6 @@ namespace UnityEngine
         internal bool __started;
         internal bool __onEnabled;
 
-        public bool useGUILayout = true;
-
         internal void __Message(string method)
         {
             System.Reflection.MethodInfo m = Messages.Find(GetType(), method);
@@ -172,11 +155,6 @@ namespace UnityEngine
             {
                 Messages.Call(this, m, null);
             }
-        }
-
-        internal bool __Has(string method)
-        {
-            return Messages.Find(GetType(), method) != null;
         }
 
         internal override void __OnActivate()
@@ -221,11 +199,6 @@ namespace UnityEngine
             }
             __live.Remove(this);
             __destroyed = true;
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 }

@@ -1,35 +1,13 @@
 // Stand-in for Unity's built-in components that the scripts hold as data: audio, particles, renderers,
 // materials, textures, sprites, the line renderer, cameras, physics bodies and colliders.
-using System;
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject
-        {
-            return (T)CreateInstance(typeof(T));
-        }
-
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
-            Cloner.FillDefaults(so, 0);
-            Messages.Send(so, "Awake", null);
-            Messages.Send(so, "OnEnable", null);
-            return so;
-        }
     }
 
     /// <summary>A blank placeholder for art: only its name.</summary>
     public class Texture : Object
-    {
-        public int width;
-        public int height;
-    }
-
-    public class Texture2D : Texture
     {
     }
 
@@ -57,7 +35,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         public Material material = new Material();
         public int sortingOrder;
     }
@@ -69,28 +46,14 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        public int positionCount;
         public bool useWorldSpace = true;
 
         public void SetVertexCount(int count)
         {
-            positionCount = count;
         }
-
-        readonly List<Vector3> __positions = new List<Vector3>();
 
         public void SetPosition(int index, Vector3 position)
         {
-            while (__positions.Count <= index)
-            {
-                __positions.Add(Vector3.zero);
-            }
-            __positions[index] = position;
-        }
-
-        public Vector3 GetPosition(int index)
-        {
-            return index < __positions.Count ? __positions[index] : Vector3.zero;
         }
     }
 
@@ -107,7 +70,6 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public bool loop;
         public float volume = 1f;
 
         public bool isPlaying { get; private set; }
@@ -115,15 +77,6 @@ namespace UnityEngine
         public void Play()
         {
             isPlaying = clip != null;
-        }
-
-        public void Stop()
-        {
-            isPlaying = false;
-        }
-
-        public void PlayOneShot(AudioClip clip)
-        {
         }
     }
 
@@ -149,7 +102,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         public float fieldOfView = 60f;
 
         public static Camera main

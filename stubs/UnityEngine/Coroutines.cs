@@ -19,14 +19,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -48,9 +40,6 @@ namespace UnityEngine
 
     public partial class AsyncOperation : YieldInstruction
     {
-        public bool allowSceneActivation = true;
-        public int priority;
-
         public virtual bool isDone { get; internal set; }
 
         public virtual float progress { get; internal set; }
@@ -69,7 +58,6 @@ namespace UnityEngine
     {
         internal static readonly List<Coroutine> __running = new List<Coroutine>();
         internal readonly MonoBehaviour __owner;
-        internal readonly IEnumerator __routine;
         readonly Stack<IEnumerator> __stack = new Stack<IEnumerator>();
         object __wait;
         float __until;
@@ -79,7 +67,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             __owner = owner;
-            __routine = routine;
             __stack.Push(routine);
         }
 
@@ -160,7 +147,6 @@ namespace UnityEngine
             internal MonoBehaviour owner;
             internal string method;
             internal float at;
-            internal float repeat;
         }
 
         internal static readonly List<Timer> __timers = new List<Timer>();
@@ -171,30 +157,6 @@ namespace UnityEngine
             Coroutine.__running.Add(c);
             c.__Run();
             return c;
-        }
-
-        public Coroutine StartCoroutine(string methodName)
-        {
-            return StartCoroutine((IEnumerator)GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).Invoke(this, null));
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null)
-            {
-                routine.__done = true;
-            }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in Coroutine.__running)
-            {
-                if (c.__owner == this && c.__routine == routine)
-                {
-                    c.__done = true;
-                }
-            }
         }
 
         public void StopAllCoroutines()
@@ -210,12 +172,7 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time)
         {
-            __timers.Add(new Timer { owner = this, method = methodName, at = Time.time + time, repeat = -1f });
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            __timers.Add(new Timer { owner = this, method = methodName, at = Time.time + time, repeat = repeatRate });
+            __timers.Add(new Timer { owner = this, method = methodName, at = Time.time + time });
         }
 
         public void CancelInvoke()
@@ -226,11 +183,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName)
         {
             __timers.RemoveAll(t => t.owner == (object)this && t.method == methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return __timers.Exists(t => t.owner == (object)this && t.method == methodName);
         }
     }
 }

@@ -58,14 +58,7 @@ namespace UnityEngine
             {
                 if (t.at <= Time.time && MonoBehaviour.__timers.Contains(t))
                 {
-                    if (t.repeat < 0f)
-                    {
-                        MonoBehaviour.__timers.Remove(t);
-                    }
-                    else
-                    {
-                        t.at += Mathf.Max(t.repeat, 0.0001f);
-                    }
+                    MonoBehaviour.__timers.Remove(t);
                     if (t.owner != null && t.owner.gameObject.activeInHierarchy)
                     {
                         t.owner.__Message(t.method);

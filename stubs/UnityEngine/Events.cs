@@ -32,11 +32,6 @@ namespace UnityEngine.Events
             m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument });
         }
 
-        public int GetPersistentEventCount()
-        {
-            return m_PersistentCalls.Count;
-        }
-
         protected void __InvokePersistent(object[] args)
         {
             foreach (PersistentCall call in m_PersistentCalls.ToArray())
@@ -87,16 +82,6 @@ namespace UnityEngine.Events
             __calls.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            __calls.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            __calls.Clear();
-        }
-
         public void Invoke()
         {
             __InvokePersistent(new object[0]);
@@ -118,16 +103,6 @@ namespace UnityEngine.Events
             __calls.Add(call);
         }
 
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            __calls.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            __calls.Clear();
-        }
-
         public void Invoke(T0 arg0)
         {
             __InvokePersistent(new object[] { arg0 });
@@ -147,16 +122,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0, T1> call)
         {
             __calls.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0, T1> call)
-        {
-            __calls.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            __calls.Clear();
         }
 
         public void Invoke(T0 arg0, T1 arg1)

@@ -48,11 +48,6 @@ namespace UnityEngine
             get { return (Transform)__components[0]; }
         }
 
-        public GameObject gameObject
-        {
-            get { return this; }
-        }
-
         public bool activeSelf
         {
             get { return __activeSelf; }
@@ -122,11 +117,6 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string tag)
-        {
-            return this.tag == tag;
-        }
-
         public T AddComponent<T>() where T : Component
         {
             return (T)AddComponent(typeof(T));
@@ -136,12 +126,9 @@ namespace UnityEngine
         {
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type need in new[] { r.m_Type0, r.m_Type1 })
+                if (r.m_Type0 != null && GetComponent(r.m_Type0) == null)
                 {
-                    if (need != null && GetComponent(need) == null)
-                    {
-                        AddComponent(need);
-                    }
+                    AddComponent(r.m_Type0);
                 }
             }
             if (type == typeof(RectTransform))
@@ -188,18 +175,6 @@ namespace UnityEngine
             foreach (Component c in __components)
             {
                 if (type.IsInstanceOfType(c))
-                {
-                    return c;
-                }
-            }
-            return null;
-        }
-
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in __components)
-            {
-                if (c.GetType().Name == type)
                 {
                     return c;
                 }
@@ -316,17 +291,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            GameObject[] all = FindGameObjectsWithTag(tag);
-            return all.Length > 0 ? all[0] : null;
         }
 
         public static GameObject[] FindGameObjectsWithTag(string tag)

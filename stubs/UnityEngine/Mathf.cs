@@ -6,8 +6,6 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
-        public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
         public static readonly float Epsilon = float.Epsilon;
@@ -20,8 +18,6 @@ namespace UnityEngine
 
         public static float Asin(float f) => (float)Math.Asin(f);
 
-        public static float Acos(float f) => (float)Math.Acos(f);
-
         public static float Atan(float f) => (float)Math.Atan(f);
 
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
@@ -29,8 +25,6 @@ namespace UnityEngine
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
 
         public static float Abs(float f) => Math.Abs(f);
-
-        public static int Abs(int value) => Math.Abs(value);
 
         public static float Min(float a, float b) => a < b ? a : b;
 
@@ -42,19 +36,11 @@ namespace UnityEngine
 
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
 
-        public static float Exp(float power) => (float)Math.Exp(power);
-
-        public static float Log(float f) => (float)Math.Log(f);
-
-        public static float Ceil(float f) => (float)Math.Ceiling(f);
-
         public static float Floor(float f) => (float)Math.Floor(f);
 
         public static float Round(float f) => (float)Math.Round(f);
 
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
-
-        public static int FloorToInt(float f) => (int)Math.Floor(f);
 
         public static int RoundToInt(float f) => (int)Math.Round(f);
 
@@ -66,31 +52,11 @@ namespace UnityEngine
 
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
 
-        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-
-        public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
-
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
-
-        public static float PingPong(float t, float length)
-        {
-            t = Repeat(t, length * 2f);
-            return length - Abs(t - length);
-        }
-
-        public static float MoveTowards(float current, float target, float maxDelta)
-        {
-            return Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
-        }
 
         public static bool Approximately(float a, float b)
         {
             return Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
-        }
-
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
         }
 
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
@@ -129,11 +95,6 @@ namespace UnityEngine
         }
 
         static System.Random __random = new System.Random();
-
-        public static void InitState(int seed)
-        {
-            __random = new System.Random(seed);
-        }
 
         /// <summary>A float in [0, 1].</summary>
         public static float value
@@ -174,19 +135,9 @@ namespace UnityEngine
         {
         }
 
-        public Vector2 position
-        {
-            get { return new Vector2(x, y); }
-        }
-
         public Vector2 size
         {
             get { return new Vector2(width, height); }
-        }
-
-        public Vector2 center
-        {
-            get { return new Vector2(x + width / 2f, y + height / 2f); }
         }
 
         public float xMin
@@ -208,21 +159,6 @@ namespace UnityEngine
         {
             get { return y + height; }
         }
-
-        public Vector2 min
-        {
-            get { return new Vector2(x, y); }
-        }
-
-        public Vector2 max
-        {
-            get { return new Vector2(x + width, y + height); }
-        }
-
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
     }
 
     [Serializable]
@@ -241,29 +177,9 @@ namespace UnityEngine
             this.a = a;
         }
 
-        public Color(float r, float g, float b) : this(r, g, b, 1f)
-        {
-        }
-
         public static Color white
         {
             get { return new Color(1f, 1f, 1f, 1f); }
-        }
-
-        public static Color black
-        {
-            get { return new Color(0f, 0f, 0f, 1f); }
-        }
-
-        public static Color clear
-        {
-            get { return new Color(0f, 0f, 0f, 0f); }
-        }
-
-        public static Color Lerp(Color a, Color b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
     }
 }

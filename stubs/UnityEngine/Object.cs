@@ -18,11 +18,6 @@ namespace UnityEngine
             set { __name = value ?? ""; }
         }
 
-        public int GetInstanceID()
-        {
-            return __id;
-        }
-
         public override string ToString()
         {
             return name + " (" + GetType().Name + ")";
@@ -63,31 +58,6 @@ namespace UnityEngine
             return !IsNull(o);
         }
 
-        public static Object Instantiate(Object original)
-        {
-            return Cloner.Clone(original, null, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Cloner.Clone(original, parent, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return Cloner.Clone(original, parent, instantiateInWorldSpace, null, null);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Cloner.Clone(original, null, true, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return Cloner.Clone(original, parent, true, position, rotation);
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)Cloner.Clone(original, null, false, null, null);
@@ -96,21 +66,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             return (T)Cloner.Clone(original, parent, false, null, null);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, worldPositionStays, null, null);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)Cloner.Clone(original, null, true, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, true, position, rotation);
         }
 
         public static void Destroy(Object obj)
@@ -154,15 +109,6 @@ namespace UnityEngine
             {
                 go.transform.root.gameObject.__dontDestroyOnLoad = true;
             }
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (T t in FindObjectsOfType<T>())
-            {
-                return t;
-            }
-            return null;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object

@@ -6,10 +6,7 @@ namespace UnityEngine
 {
     public enum ForceMode
     {
-        Force,
-        Impulse,
-        VelocityChange,
-        Acceleration
+        Force
     }
 
     public static partial class Physics
@@ -20,8 +17,6 @@ namespace UnityEngine
     public class PhysicMaterial : Object
     {
         public float bounciness;
-        public float dynamicFriction = 0.6f;
-        public float staticFriction = 0.6f;
     }
 
     public partial class Rigidbody : Component
@@ -36,11 +31,6 @@ namespace UnityEngine
         {
             get { return transform.position; }
             set { transform.position = value; }
-        }
-
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            velocity += mode == ForceMode.Impulse ? force / mass : mode == ForceMode.VelocityChange ? force : force / mass * Time.fixedDeltaTime;
         }
 
         public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
@@ -73,20 +63,9 @@ namespace UnityEngine
         public float radius = 0.5f;
     }
 
-    public class CapsuleCollider : Collider
-    {
-    }
-
     public struct ClothSphereColliderPair
     {
         public SphereCollider first;
-        public SphereCollider second;
-
-        public ClothSphereColliderPair(SphereCollider a)
-        {
-            first = a;
-            second = null;
-        }
     }
 
     public class Cloth : Component
@@ -94,31 +73,8 @@ namespace UnityEngine
         public ClothSphereColliderPair[] sphereColliders = new ClothSphereColliderPair[0];
     }
 
-    public struct ContactPoint
-    {
-        public Vector3 point;
-        public Vector3 normal;
-    }
-
     public class Collision
     {
         public Collider collider;
-        public Vector3 relativeVelocity;
-        public ContactPoint[] contacts = new ContactPoint[0];
-
-        public GameObject gameObject
-        {
-            get { return collider == null ? null : collider.gameObject; }
-        }
-
-        public Transform transform
-        {
-            get { return collider == null ? null : collider.transform; }
-        }
-
-        public Rigidbody rigidbody
-        {
-            get { return collider == null ? null : collider.attachedRigidbody; }
-        }
     }
 }

@@ -113,7 +113,6 @@ namespace UnityEngine
             }
             body.transform.position += normal * depth;
             float along = Vector3.Dot(body.velocity, normal);
-            Vector3 relative = body.velocity;
             if (along < 0f)
             {
                 float bounce = Mathf.Max(__Bounciness(sphere), __Bounciness(other));
@@ -121,11 +120,10 @@ namespace UnityEngine
             }
             if (isNew)
             {
-                ContactPoint[] contacts = { new ContactPoint { point = center - normal * radius, normal = normal } };
-                sphere.gameObject.SendMessage("OnCollisionEnter", new Collision { collider = other, relativeVelocity = relative, contacts = contacts }, SendMessageOptions.DontRequireReceiver);
+                sphere.gameObject.SendMessage("OnCollisionEnter", new Collision { collider = other }, SendMessageOptions.DontRequireReceiver);
                 if (other != null)
                 {
-                    other.gameObject.SendMessage("OnCollisionEnter", new Collision { collider = sphere, relativeVelocity = -relative, contacts = contacts }, SendMessageOptions.DontRequireReceiver);
+                    other.gameObject.SendMessage("OnCollisionEnter", new Collision { collider = sphere }, SendMessageOptions.DontRequireReceiver);
                 }
             }
         }

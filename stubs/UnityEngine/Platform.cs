@@ -10,7 +10,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error,
-        Assert,
         Warning,
         Log,
         Exception
@@ -30,27 +29,12 @@ namespace UnityEngine
             __Write(LogType.Log, message);
         }
 
-        public static void Log(object message, Object context)
-        {
-            __Write(LogType.Log, message);
-        }
-
         public static void LogWarning(object message)
         {
             __Write(LogType.Warning, message);
         }
 
-        public static void LogWarning(object message, Object context)
-        {
-            __Write(LogType.Warning, message);
-        }
-
         public static void LogError(object message)
-        {
-            __Write(LogType.Error, message);
-        }
-
-        public static void LogError(object message, Object context)
         {
             __Write(LogType.Error, message);
         }
@@ -72,11 +56,6 @@ namespace UnityEngine
 
         /// <summary>Set by the host: the folder of the content shipped with the player.</summary>
         public static string streamingAssetsPath = "StreamingAssets";
-
-        public static bool isPlaying
-        {
-            get { return true; }
-        }
 
         internal static void __Log(string condition, string stackTrace, LogType type)
         {
@@ -146,16 +125,6 @@ namespace UnityEngine
             return __Values().TryGetValue(key, out string s) && int.TryParse(s, out int v) ? v : defaultValue;
         }
 
-        public static void SetFloat(string key, float value)
-        {
-            __Set(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        }
-
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            return __Values().TryGetValue(key, out string s) && float.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v) ? v : defaultValue;
-        }
-
         public static void SetString(string key, string value)
         {
             __Set(key, value);
@@ -169,12 +138,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
-        Return = 13,
-        Escape = 27,
-        Space = 32
+        Escape = 27
     }
 
     /// <summary>Input for one frame, set by the host before EngineLoop.Step and cleared after it.</summary>
@@ -182,8 +146,6 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> __keysDown = new HashSet<KeyCode>();
         static readonly HashSet<int> __buttonsDown = new HashSet<int>();
-
-        public static Vector3 mousePosition;
 
         public static void __PressKey(KeyCode key)
         {
@@ -253,18 +215,12 @@ namespace UnityEngine
 
     public enum FullScreenMovieControlMode
     {
-        Full,
-        Minimal,
-        CancelOnInput,
-        Hidden
+        CancelOnInput
     }
 
     public enum FullScreenMovieScalingMode
     {
-        None,
-        AspectFit,
-        AspectFill,
-        Fill
+        None
     }
 
     public static class Handheld

@@ -12,15 +12,11 @@ namespace UnityEngine
 
         public static float deltaTime { get; internal set; }
 
-        public static float unscaledDeltaTime { get; private set; }
-
         public static float fixedTime { get; internal set; }
 
         public static float fixedDeltaTime = 0.02f;
 
         public static float maximumDeltaTime = 0.3333333f;
-
-        public static float timeScale = 1f;
 
         public static float captureDeltaTime = 0f;
 
@@ -31,19 +27,13 @@ namespace UnityEngine
             get { return (float)__clock.Elapsed.TotalSeconds; }
         }
 
-        public static float unscaledTime
-        {
-            get { return (float)__last; }
-        }
-
         internal static void __Advance()
         {
             double now = __clock.Elapsed.TotalSeconds;
             float dt = captureDeltaTime > 0f ? captureDeltaTime : Mathf.Min((float)(now - __last), maximumDeltaTime);
             __last = now;
             frameCount++;
-            unscaledDeltaTime = dt;
-            deltaTime = dt * timeScale;
+            deltaTime = dt;
             time += deltaTime;
         }
     }

@@ -85,11 +85,6 @@ namespace UnityEngine
             }
         }
 
-        public int GetSiblingIndex()
-        {
-            return __parent == null ? 0 : __parent.__children.IndexOf(this);
-        }
-
         public void SetSiblingIndex(int index)
         {
             if (__parent != null)
@@ -97,11 +92,6 @@ namespace UnityEngine
                 __parent.__children.Remove(this);
                 __parent.__children.Insert(Mathf.Clamp(index, 0, __parent.__children.Count), this);
             }
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
         }
 
         public void SetAsLastSibling()
@@ -137,18 +127,6 @@ namespace UnityEngine
             return Find(name);
         }
 
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; t != null; t = t.__parent)
-            {
-                if (t == parent)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         public Vector3 lossyScale
         {
             get
@@ -179,23 +157,12 @@ namespace UnityEngine
         public Vector3 localEulerAngles
         {
             get { return localRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
         }
 
         public Vector3 forward
         {
             get { return rotation * Vector3.forward; }
             set { rotation = Quaternion.LookRotation(value); }
-        }
-
-        public Vector3 right
-        {
-            get { return rotation * Vector3.right; }
-        }
-
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
         }
 
         public Vector3 TransformPoint(Vector3 position)
@@ -211,39 +178,10 @@ namespace UnityEngine
             return new Vector3(localScale.x == 0f ? 0f : p.x / localScale.x, localScale.y == 0f ? 0f : p.y / localScale.y, localScale.z == 0f ? 0f : p.z / localScale.z);
         }
 
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
-        }
-
-        public void Rotate(Vector3 eulers)
-        {
-            localRotation = localRotation * Quaternion.Euler(eulers);
-        }
-
         public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self)
         {
             Quaternion q = Quaternion.Euler(xAngle, yAngle, zAngle);
             rotation = relativeTo == Space.Self ? rotation * q : q * rotation;
-        }
-
-        public void Translate(Vector3 translation)
-        {
-            position += rotation * translation;
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            Vector3 d = worldPosition - position;
-            if (d != Vector3.zero)
-            {
-                rotation = Quaternion.LookRotation(d);
-            }
         }
 
         internal RectTransform __ToRectTransform()
@@ -274,7 +212,6 @@ namespace UnityEngine
 
     public enum Space
     {
-        World,
         Self
     }
 
@@ -331,30 +268,11 @@ namespace UnityEngine
         public Vector2 offsetMin
         {
             get { return anchoredPosition - Vector2.Scale(sizeDelta, pivot); }
-            set
-            {
-                Vector2 offset = value - offsetMin;
-                sizeDelta -= offset;
-                anchoredPosition += Vector2.Scale(offset, Vector2.one - pivot);
-            }
         }
 
         public Vector2 offsetMax
         {
             get { return anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); }
-            set
-            {
-                Vector2 offset = value - offsetMax;
-                sizeDelta += offset;
-                anchoredPosition += Vector2.Scale(offset, pivot);
-            }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Vector2 s = sizeDelta;
-            s[(int)axis] = size - __ParentSize()[(int)axis] * (anchorMax[(int)axis] - anchorMin[(int)axis]);
-            sizeDelta = s;
         }
     }
 }

@@ -16,10 +16,8 @@ namespace UnityEngine.EventSystems
         public Vector2 position;
         public Vector2 delta;
         public Vector2 pressPosition;
-        public int clickCount = 1;
         public float clickTime;
         public GameObject pointerPress;
-        public Camera pressEventCamera;
         public Camera enterEventCamera;
     }
 
@@ -56,12 +54,6 @@ namespace UnityEngine.UI
 {
     public class Graphic : UIBehaviour
     {
-        public Color color = Color.white;
-
-        public RectTransform rectTransform
-        {
-            get { return transform as RectTransform; }
-        }
     }
 
     public class MaskableGraphic : Graphic
@@ -71,28 +63,16 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public string text = "";
-        public int fontSize = 14;
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type
-        {
-            Simple,
-            Sliced,
-            Tiled,
-            Filled
-        }
-
         public Sprite sprite;
-        public Type type;
-        public float fillAmount = 1f;
     }
 
     public class Selectable : UIBehaviour
     {
         public bool interactable = true;
-        public Graphic targetGraphic;
     }
 
     public class Button : Selectable, IPointerClickHandler
@@ -124,7 +104,6 @@ namespace UnityEngine.UI
         bool m_IsOn;
 
         public ToggleGroup group;
-        public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
         /// <summary>Setting it fires onValueChanged on a change; in a group, turning one on turns the others off.</summary>
@@ -200,9 +179,6 @@ namespace UnityEngine.UI
 
         public float minValue;
         public float maxValue = 1f;
-        public bool wholeNumbers;
-        public RectTransform fillRect;
-        public RectTransform handleRect;
         public SliderEvent onValueChanged = new SliderEvent();
 
         public float value
@@ -210,19 +186,13 @@ namespace UnityEngine.UI
             get { return m_Value; }
             set
             {
-                float v = Mathf.Clamp(wholeNumbers ? Mathf.Round(value) : value, minValue, maxValue);
+                float v = Mathf.Clamp(value, minValue, maxValue);
                 if (v != m_Value)
                 {
                     m_Value = v;
                     onValueChanged.Invoke(v);
                 }
             }
-        }
-
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, value); }
-            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
         }
     }
 
@@ -236,8 +206,6 @@ namespace UnityEngine.UI
         [SerializeField]
         float m_Value;
 
-        public float size = 0.2f;
-        public int numberOfSteps;
         public ScrollEvent onValueChanged = new ScrollEvent();
 
         public float value
@@ -270,7 +238,6 @@ namespace UnityEngine.UI
         [SerializeField]
         string m_Text = "";
 
-        public int characterLimit;
         public Text textComponent;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
@@ -281,10 +248,6 @@ namespace UnityEngine.UI
             set
             {
                 string v = value ?? "";
-                if (characterLimit > 0 && v.Length > characterLimit)
-                {
-                    v = v.Substring(0, characterLimit);
-                }
                 if (v != m_Text)
                 {
                     m_Text = v;
@@ -312,8 +275,6 @@ namespace UnityEngine.UI
         public bool vertical = true;
         public bool inertia = true;
         public float decelerationRate = 0.135f;
-        public Scrollbar horizontalScrollbar;
-        public Scrollbar verticalScrollbar;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 
         [NonSerialized]
@@ -340,13 +301,11 @@ namespace UnityEngine.UI
         public float horizontalNormalizedPosition
         {
             get { return m_NormalizedPosition.x; }
-            set { normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
         }
 
         public float verticalNormalizedPosition
         {
             get { return m_NormalizedPosition.y; }
-            set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
         }
 
         Vector2 __ScrollSize()
@@ -392,11 +351,6 @@ namespace UnityEngine.UI
         {
             __dragging = false;
         }
-
-        public void StopMovement()
-        {
-            velocity = Vector2.zero;
-        }
     }
 
     public abstract class LayoutGroup : UIBehaviour
@@ -424,10 +378,6 @@ namespace UnityEngine.UI
     public static class LayoutRebuilder
     {
         public static void MarkLayoutForRebuild(RectTransform rect)
-        {
-        }
-
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
         }
     }

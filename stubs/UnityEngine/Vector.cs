@@ -18,21 +18,6 @@ namespace UnityEngine
         public float this[int index]
         {
             get { return index == 0 ? x : index == 1 ? y : throw new IndexOutOfRangeException(); }
-            set
-            {
-                if (index == 0)
-                {
-                    x = value;
-                }
-                else if (index == 1)
-                {
-                    y = value;
-                }
-                else
-                {
-                    throw new IndexOutOfRangeException();
-                }
-            }
         }
 
         public static Vector2 zero
@@ -45,65 +30,9 @@ namespace UnityEngine
             get { return new Vector2(1f, 1f); }
         }
 
-        public static Vector2 up
-        {
-            get { return new Vector2(0f, 1f); }
-        }
-
-        public static Vector2 down
-        {
-            get { return new Vector2(0f, -1f); }
-        }
-
-        public static Vector2 left
-        {
-            get { return new Vector2(-1f, 0f); }
-        }
-
-        public static Vector2 right
-        {
-            get { return new Vector2(1f, 0f); }
-        }
-
-        public float magnitude
-        {
-            get { return Mathf.Sqrt(x * x + y * y); }
-        }
-
         public float sqrMagnitude
         {
             get { return x * x + y * y; }
-        }
-
-        public Vector2 normalized
-        {
-            get
-            {
-                float m = magnitude;
-                return m > 1e-5f ? this / m : zero;
-            }
-        }
-
-        public void Set(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-        }
-
-        public static float Distance(Vector2 a, Vector2 b)
-        {
-            return (a - b).magnitude;
-        }
-
-        public static float Dot(Vector2 a, Vector2 b)
-        {
-            return a.x * b.x + a.y * b.y;
-        }
-
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return a + (b - a) * t;
         }
 
         public static Vector2 Scale(Vector2 a, Vector2 b)
@@ -121,17 +50,7 @@ namespace UnityEngine
             return new Vector2(a.x - b.x, a.y - b.y);
         }
 
-        public static Vector2 operator -(Vector2 a)
-        {
-            return new Vector2(-a.x, -a.y);
-        }
-
         public static Vector2 operator *(Vector2 a, float d)
-        {
-            return new Vector2(a.x * d, a.y * d);
-        }
-
-        public static Vector2 operator *(float d, Vector2 a)
         {
             return new Vector2(a.x * d, a.y * d);
         }
@@ -196,13 +115,6 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public Vector3(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-            z = 0f;
-        }
-
         public float this[int index]
         {
             get { return index == 0 ? x : index == 1 ? y : index == 2 ? z : throw new IndexOutOfRangeException(); }
@@ -245,11 +157,6 @@ namespace UnityEngine
             get { return new Vector3(0f, -1f, 0f); }
         }
 
-        public static Vector3 left
-        {
-            get { return new Vector3(-1f, 0f, 0f); }
-        }
-
         public static Vector3 right
         {
             get { return new Vector3(1f, 0f, 0f); }
@@ -258,11 +165,6 @@ namespace UnityEngine
         public static Vector3 forward
         {
             get { return new Vector3(0f, 0f, 1f); }
-        }
-
-        public static Vector3 back
-        {
-            get { return new Vector3(0f, 0f, -1f); }
         }
 
         public float magnitude
@@ -284,18 +186,6 @@ namespace UnityEngine
             }
         }
 
-        public void Set(float x, float y, float z)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-        }
-
-        public static float Distance(Vector3 a, Vector3 b)
-        {
-            return (a - b).magnitude;
-        }
-
         public static float Dot(Vector3 a, Vector3 b)
         {
             return a.x * b.x + a.y * b.y + a.z * b.z;
@@ -309,24 +199,6 @@ namespace UnityEngine
         public static Vector3 Scale(Vector3 a, Vector3 b)
         {
             return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        }
-
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return a + (b - a) * t;
-        }
-
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-        {
-            Vector3 d = target - current;
-            float m = d.magnitude;
-            return m <= maxDistanceDelta || m == 0f ? target : current + d / m * maxDistanceDelta;
-        }
-
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
         }
 
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)

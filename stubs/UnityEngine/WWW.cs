@@ -133,11 +133,6 @@ namespace UnityEngine
             get { return isDone && __task.IsCompletedSuccessfully ? __task.Result : new byte[0]; }
         }
 
-        public string text
-        {
-            get { return Encoding.UTF8.GetString(bytes); }
-        }
-
         public AssetBundle assetBundle
         {
             get

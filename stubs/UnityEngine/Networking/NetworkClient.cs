@@ -9,11 +9,6 @@ namespace UnityEngine.Networking
         readonly Dictionary<short, NetworkMessageDelegate> __handlers = new Dictionary<short, NetworkMessageDelegate>();
         NetworkConnection __connection;
 
-        public NetworkConnection connection
-        {
-            get { return __connection; }
-        }
-
         public bool isConnected
         {
             get { return __connection != null && __connection.isConnected; }

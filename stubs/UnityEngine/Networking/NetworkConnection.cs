@@ -176,7 +176,7 @@ namespace UnityEngine.Networking
             NetworkMessageDelegate handler;
             if (__handlers != null && __handlers.TryGetValue(msgType, out handler))
             {
-                handler(new NetworkMessage { msgType = msgType, conn = this, reader = reader });
+                handler(new NetworkMessage { conn = this, reader = reader });
             }
             else if (msgType != MsgType.Connect && msgType != MsgType.Disconnect && msgType != MsgType.Error)
             {

@@ -19,12 +19,10 @@ namespace UnityEngine.Networking
         public const short Connect = 32;
         public const short Disconnect = 33;
         public const short Error = 34;
-        public const short Highest = 47;
     }
 
     public class NetworkMessage
     {
-        public short msgType;
         public NetworkConnection conn;
         public NetworkReader reader;
 

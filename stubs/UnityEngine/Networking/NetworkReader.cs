@@ -19,10 +19,6 @@ namespace UnityEngine.Networking
             __buffer = buffer ?? new byte[0];
         }
 
-        public NetworkReader(NetworkWriter writer) : this(writer.ToArray())
-        {
-        }
-
         public uint Position
         {
             get { return (uint)__position; }

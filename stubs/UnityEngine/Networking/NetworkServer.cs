@@ -18,11 +18,6 @@ namespace UnityEngine.Networking
         {
         }
 
-        public static bool active
-        {
-            get { return __listener != null; }
-        }
-
         public static bool Listen(int port)
         {
             if (__listener != null)
@@ -48,11 +43,6 @@ namespace UnityEngine.Networking
         public static void RegisterHandler(short msgType, NetworkMessageDelegate handler)
         {
             __handlers[msgType] = handler;
-        }
-
-        public static void UnregisterHandler(short msgType)
-        {
-            __handlers.Remove(msgType);
         }
 
         public static bool SendToClient(int connectionId, short msgType, MessageBase msg)
