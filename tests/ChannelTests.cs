@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
-using System.Threading.Tasks;
 using cn.cmgame.billing.api;
 using Example;
 using UnityEngine;
@@ -144,67 +140,25 @@ public class ChannelTests : IDisposable
         channel.SendMessage("__OnPayComplete", "{\"result\":\"0\"}");
         Assert.True(paid);
     }
+}
 
+// The example started with a Java-bridge channel: the SDK's user becomes the analytics account; the SDK answers
+// the channel's own object, a top-up from the pay panel comes back unpaid and changes nothing, and Escape exits
+// through the SDK (issue 7's "done when").
+public class ChannelExampleTests : GameTest
+{
     [Fact]
     public void TalkingData_AccountIsTheSignedInUser()
     {
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        HttpListener backEnd = new HttpListener();
-        backEnd.Prefixes.Add("http://127.0.0.1:" + port + "/");
-        backEnd.Start();
-        Task.Run(() =>
-        {
-            // The user record GameUserData.LoadUserData reads: name, twelve numbers, no parts.
-            HttpListenerContext context = backEnd.GetContext();
-            BinaryWriter writer = new BinaryWriter(context.Response.OutputStream);
-            writer.Write("Tester");
-            for (int i = 0; i < 13; i++)
-            {
-                writer.Write(i < 12 ? 1 : 0);
-            }
-            writer.Flush();
-            context.Response.Close();
-        });
-        GameObject boot = new GameObject("TalkingDataBoot");
-        boot.SetActive(false);
-        __objects.Add(boot);
-        GameClientMain main = boot.AddComponent<GameClientMain>();
-        GameClientMain.instance = main;
-        try
-        {
-            __Create<TalkingData>("TalkingDataTest");
-            GameUserData userData = __Create<GameUserData>("TalkingDataUser");
-            userData.url = "http://127.0.0.1:" + port + "/";
-            ChannelMi channel = __Create<ChannelMi>("TalkingDataChannel");
-            EngineLoop.Step();
+        Settings.channel = "ChannelMi";
+        StartBackend();
+        StartClient("ace");
+        Until(() => GameClientMain.instance.isLogin);
 
-            // What GameClientMain does with the channel's user: load the record, then raise onLogin.
-            ChannelUser user = __Login(channel);
-            userData.StartCoroutine(userData.LoadUserData(user.id));
-            Assert.True(EngineLoop.StepUntil(() =>
-            {
-                Thread.Sleep(5);
-                return userData.id == user.id;
-            }, 1000));
-            main.onLogin();
-
-            Assert.Equal(user.id, TalkingDataGA.account.accountId);
-        }
-        finally
-        {
-            GameClientMain.instance = null;
-            backEnd.Close();
-        }
+        Assert.Equal("mi-ace", GameUserData.instance.id);
+        Assert.Equal("mi-ace", TalkingDataGA.account.accountId);
     }
-}
 
-// The example started with a Java-bridge channel (issue 7's "done when"): the SDK answers the channel's own
-// object, a top-up from the pay panel comes back unpaid and changes nothing, and Escape exits through the SDK.
-public class ChannelExampleTests : GameTest
-{
     [Fact]
     public void ChannelCm_SignsInRefusesATopUpAndExitsThroughTheSdk()
     {
