@@ -230,9 +230,9 @@ namespace Example
             GameObject pack = Make.Image("Pack", panel.transform).gameObject;
             pack.AddComponent<TypeID>();
             SceneGiftsPay pay = pack.AddComponent<SceneGiftsPay>();
-            MenuPanels.Set(pay, "sceneGifts", gifs);
-            MenuPanels.Set(gifs, "GiftsPanel", panel);
-            MenuPanels.Set(gifs, "GiftsGroup", pack.transform);
+            Make.Set(pay, "sceneGifts", gifs);
+            Make.Set(gifs, "GiftsPanel", panel);
+            Make.Set(gifs, "GiftsGroup", pack.transform);
             Make.Button("Buy", panel.transform, pay, "Pay_btn");
             Make.Button("Close", panel.transform, gifs, "OnClick_CloseGiftsPanel");
             return panel;

@@ -56,12 +56,6 @@ namespace Example
             loading.transform.SetAsLastSibling();
         }
 
-        /// <summary>Make.Set under its first name (other scenes call it).</summary>
-        public static void Set(object target, string field, object value)
-        {
-            Make.Set(target, field, value);
-        }
-
         /// <summary>An inactive panel with a blank background.</summary>
         public static GameObject Panel(string name, Transform parent)
         {
