@@ -441,6 +441,7 @@ public class GameAvatarSystem : MonoBehaviour {
         if (parent != null) {
             foreach(Transform transform in parent) {
                 if (transform != null && transform != childTransform) {
+                    transform.gameObject.SetActive(false);
                     Object.Destroy(transform.gameObject);
                 }
             }

@@ -85,7 +85,7 @@ public class LobbyTop : MonoBehaviour
 	/// </summary>
 	public void OnClick_TestXIAOMI()
 	{
-		
+		OnClick_Pay();
 	}
     /// <summary>
     /// 监听充值按钮

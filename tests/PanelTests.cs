@@ -114,11 +114,19 @@ public class PanelTests : GameTest
         Assert.Null(instance.Find("shirt_blue"));
         Assert.Contains("shirt_red", user.usedPartNames);
         Assert.DoesNotContain("shirt_blue", user.usedPartNames);
+        // Opening another group, whose worn row is marked on, keeps the shirt worn.
+        __Click(groups[1]);
+        __Click(groups[2]);
+        Assert.NotNull(instance.Find("shirt_red"));
+        Assert.Contains("shirt_red", user.usedPartNames);
 
+        // A drag turns the avatar; resetTime (4 s) later it turns back.
         float yaw = avatar.eulerAngles.y;
         HostConsole.Drag(HostConsole.Find("Canvas/AvatarPanel/DragArea"), new Vector2(120f, 0f));
         HostConsole.Frames(30);
         Assert.NotEqual(yaw, avatar.eulerAngles.y);
+        HostConsole.Frames(400);
+        Assert.InRange((avatar.eulerAngles.y - yaw + 361f) % 360f, 0f, 2f);
     }
 
     [Fact]
@@ -430,5 +438,19 @@ public class PanelTests : GameTest
         Assert.Equal(150000 - 9600, user.money);
         __SameMoney(user, "ace");
         Assert.Contains("ball_ice", __Backend("ace").parts);
+    }
+
+    [Fact]
+    public void Sale_TooLittleMoneyOpensTheLobbysPayPanel()
+    {
+        GameUserData user = __Start("rookie");
+        LobbyScene.Build();
+        EngineLoop.Step();
+        Until(() => HostConsole.Find("Lobby/Sale").GetComponentInChildren<PartID>(true).Value > 0);
+        __Click("Lobby/Sale/SaleTip");
+        __Click("Lobby/Sale/SalePanel/Offer/Buy");
+        Until(() => __Items("Lobby/LobbyTop/PayPanel/Items").Length == 6);
+        Assert.Equal(300, user.money);
+        __SameMoney(user, "rookie");
     }
 }

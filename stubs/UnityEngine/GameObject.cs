@@ -335,35 +335,41 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, MethodInfo> __cache = new Dictionary<string, MethodInfo>();
 
-        internal static MethodInfo Find(Type type, string name)
+        /// <summary>The method of that name taking `parameters` arguments (0 or 1), else the other one, as Unity picks an overload.</summary>
+        internal static MethodInfo Find(Type type, string name, int parameters = 0)
         {
-            string key = type.FullName + ":" + name;
+            string key = type.FullName + ":" + name + ":" + parameters;
             lock (__cache)
             {
                 if (__cache.TryGetValue(key, out MethodInfo cached))
                 {
                     return cached;
                 }
-                MethodInfo found = null;
+                MethodInfo found = null, other = null;
                 for (Type t = type; t != null && found == null; t = t.BaseType)
                 {
                     foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (m.Name == name && m.GetParameters().Length <= 1)
+                        int count = m.GetParameters().Length;
+                        if (m.Name == name && count == parameters)
                         {
                             found = m;
                             break;
                         }
+                        if (m.Name == name && count <= 1 && other == null)
+                        {
+                            other = m;
+                        }
                     }
                 }
-                __cache[key] = found;
-                return found;
+                __cache[key] = found ?? other;
+                return found ?? other;
             }
         }
 
         internal static bool Send(object target, string name, object value)
         {
-            MethodInfo m = Find(target.GetType(), name);
+            MethodInfo m = Find(target.GetType(), name, value == null ? 0 : 1);
             if (m == null)
             {
                 return false;
