@@ -295,12 +295,6 @@ public class GameServerController : MasterLobbyBehaviour
 
 				if (enumerator != null)
 				{
-					var writer = new NetworkWriter();
-
-					writer.Write(true);
-
-					var data = writer.ToArray();
-					int count;
 					GameServerController player;
 
 					foreach (var pair in enumerator)
@@ -311,8 +305,7 @@ public class GameServerController : MasterLobbyBehaviour
 						{
 							player.CancelInvoke("__Timeout");
 							player.__status = Status.Finish;
-							count = data == null ? 0 : data.Length;
-							server.Rpc(pair.Key, player.index, (short)EventCode.Finish, data, count);
+							player.__Finish(true);
 						}
 					}
 				}

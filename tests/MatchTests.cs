@@ -489,6 +489,7 @@ public class MatchTests : GameTest
     [Fact]
     public void APlayerLeavingMidMatchMakesTheOtherWin()
     {
+        int money = backend.game.Get("ace").money;
         MasterLobbyClient a = __Join("ace", GameType.Challenge, 0);
         MasterLobbyClient b = __Join("rookie", GameType.Challenge, 0);
         __Start(a, b);
@@ -497,6 +498,8 @@ public class MatchTests : GameTest
         b.Shutdown();
         Assert.True(__Next(ref mark, a, EventCode.Finish, a).reader.ReadBoolean());
         Assert.Equal(1, __server.GetPlayerCount(__Node(__server, a).roomIndex));
+        // The win by forfeit is reported: the admission taken, twice it paid back.
+        Assert.Equal(money + __server.challengeInfos[0].data.money, backend.game.Get("ace").money);
     }
 
     // ---- The client with its scenes (in process) against a probe.
