@@ -76,8 +76,8 @@ public class SceneGifs : MonoBehaviour
         GiftsGroup.GetComponent<SceneGiftsPay>().payID = Num;
         // 购买数量，礼包个数 
 
-        typeID.count = goods[Num - 3].count;
-        typeID.capacity = goods[Num - 3].capacity;
+        typeID.count = goods[Num].count;
+        typeID.capacity = goods[Num].capacity;
         // Advances the shared index so the next scene shows the next bundle.
         SceneGiftsNUM.Gifts_NUM++;
         this.Num = SceneGiftsNUM.Gifts_NUM;

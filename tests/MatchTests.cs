@@ -750,7 +750,10 @@ public class MatchTests : GameTest
         Until(() => __Shown("Level/Gifts"), 20f);
         Until(() => HostConsole.Find("Level/Gifts/Pack").GetComponent<Image>().sprite != null);
         SceneGiftsPay pay = HostConsole.Find("Level/Gifts/Pack").GetComponent<SceneGiftsPay>();
-        Assert.InRange(pay.payID, 33, 38);
+        // The first match offers pack 33 with its own stock (the back end holds one, none taken).
+        Assert.Equal(33, pay.payID);
+        TypeID stock = HostConsole.Find("Level/Gifts/Pack").GetComponent<TypeID>();
+        Assert.Equal((0, 1), (stock.count, stock.capacity));
         int money = GameUserData.instance.money;
         HostConsole.Click(HostConsole.Find("Level/Gifts/Buy"), Vector2.zero);
         // The base channel's billing answers unpaid: nothing is bought and the offer stays.

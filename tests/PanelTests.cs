@@ -38,7 +38,9 @@ public class PanelTests : GameTest
         Settings.channel = channel;
         StartClient(uid);
         Until(() => GameClientMain.instance.isLogin && GameObject.Find("Canvas/UIManager") != null);
-        // UILoad's check: the day's free spin opens the turntable by itself.
+        // UILoad's check has answered (the day's free spin opens the turntable by itself, else the wheel is not
+        // free today); the tasks share the loading overlay and may hide it first.
+        Until(() => TurintableControl.isFirst || !Turntable.isDay);
         Until(() => GameObject.Find("Canvas/Loading") == null);
         HostConsole.Frames(2);
         return GameUserData.instance;

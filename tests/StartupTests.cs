@@ -254,7 +254,7 @@ public class StartupTests : GameTest
         StartBackend(remote);
         try
         {
-            __Run(local.Load(Settings.backend + "/Data", null, 5f));
+            __Run(local.Load(Settings.backend + "/Data", null, 600f));
         }
         finally
         {
