@@ -39,8 +39,8 @@ public class PanelTests : GameTest
         StartClient(uid);
         Until(() => GameClientMain.instance.isLogin && GameObject.Find("Canvas/UIManager") != null);
         // UILoad's check has answered (the day's free spin opens the turntable by itself, else the wheel is not
-        // free today); the tasks share the loading overlay and may hide it first.
-        Until(() => TurintableControl.isFirst || !Turntable.isDay);
+        // free today); the tasks share the loading overlay and may hide it first. A new user leaves for the tutorial.
+        Until(() => TurintableControl.isFirst || !Turntable.isDay || GameUserData.instance.flag == 0);
         Until(() => GameObject.Find("Canvas/Loading") == null);
         HostConsole.Frames(2);
         return GameUserData.instance;
