@@ -752,7 +752,7 @@ public class MatchTests : GameTest
         SceneGiftsPay pay = HostConsole.Find("Level/Gifts/Pack").GetComponent<SceneGiftsPay>();
         // The first match offers pack 33 with its own stock (the back end holds one, none taken).
         Assert.Equal(33, pay.payID);
-        TypeID stock = HostConsole.Find("Level/Gifts/Pack").GetComponent<TypeID>();
+        TypeID stock = pay.GetComponent<TypeID>();
         Assert.Equal((0, 1), (stock.count, stock.capacity));
         int money = GameUserData.instance.money;
         HostConsole.Click(HostConsole.Find("Level/Gifts/Buy"), Vector2.zero);
