@@ -60,8 +60,8 @@ public class ActivityControl : MonoBehaviour {
             }
             FirstPanel.SetActive(true);
             OtherPanel.SetActive(false);
-            // Every Info child is already hidden above, so on the home page no info text is shown.
-            Info.GetChild(0).gameObject.SetActive(false);
+            // Every Info child is hidden above; the home page shows its own, the first.
+            Info.GetChild(0).gameObject.SetActive(true);
             isFirst = true;
             isAudio = true;
         }

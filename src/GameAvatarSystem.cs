@@ -187,6 +187,9 @@ public class GameAvatarSystem : MonoBehaviour {
         }
         var oldName = p.name;
         p.name = partName;
+        // Part is a struct, so the map still holds the replaced part: take it out, so it no longer
+        // counts as worn in the checks below.
+        partMap.Remove(part.group);
 
         int i, n;
         bool b;
@@ -215,8 +218,8 @@ public class GameAvatarSystem : MonoBehaviour {
                     if (info.conditions != null && info.conditions.Length > 0) {
                         b = info.isNegative;
                         foreach(var condition in info.conditions) {
-                            // partMap does not yet hold the new part here. The check sees only
-                            // what was worn before this call.
+                            // partMap holds neither the new part nor the one it replaces here.
+                            // The check sees only the other parts worn before this call.
                             if (__Check(partMap.Values, condition.label)) {
                                 if (!condition.isNegative) {
                                     b = !info.isNegative;
@@ -238,10 +241,12 @@ public class GameAvatarSystem : MonoBehaviour {
 
         var group = part.group;
         var label = part.label;
+        GameAvatarDatabase.Part oldPart;
+        var oldLabel = __database.parts.TryGetValue(oldName, out oldPart) ? oldPart.label : null;
 
-        // A part with a label can change whether other worn parts show, so every conditional
-        // object of every worn part is checked again.
-        if (!string.IsNullOrEmpty(label)) {
+        // A part with a label, or replacing one with a label, can change whether other worn parts
+        // show, so every conditional object of every worn part is checked again.
+        if (!string.IsNullOrEmpty(label) || !string.IsNullOrEmpty(oldLabel)) {
             Part p_;
             GameAvatarDatabase.Info info_;
             GameObject gameObject;

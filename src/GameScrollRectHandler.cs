@@ -68,11 +68,12 @@ public class GameScrollRectHandler : ScrollRectHandler
 
                 if (data != null)
                 {
-                    int value = 0;
+                    int value = 1;
                     int money = data.money;
 
                     // Counts leading arenas the user can afford, stopping at the first too costly;
-                    // assumes ascending price.
+                    // assumes ascending price. The count starts at 1, so value is the child index
+                    // (past the list's template) of the first arena the money can't cover.
                     foreach (GameSceneInfo sceneInfo in sceneInfos)
                     {
                         if (money < sceneInfo.data.money)

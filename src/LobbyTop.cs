@@ -134,11 +134,11 @@ public class LobbyTop : MonoBehaviour
         isOpen = true;
         int num = 0;
         //获取其他预设
-        for (int i = 0;i < goods.Length ;i++)
+        for (int i = 0;database != null && i < goods.Length ;i++)
         {
             // Only plain goods with no time limit are shown. The first six become money items (num
             // 0 to 5), the next four become gold items (num 6 to 9), and anything after that is
-            // left out.
+            // left out. Without the mall data no item is built, and the panel still opens.
             if (goods[i].type == GameUserData.GoodType.Normal && database.goods[i].time == string.Empty && num <= 5)
             {
                 Sprite sp = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);

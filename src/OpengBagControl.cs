@@ -76,9 +76,6 @@ public class OpengBagControl : MonoBehaviour
 
         if (Input.GetMouseButtonDown(0))
         {
-            // Shown on every tap, even when bagNumber is zero and no request is sent.
-            UIManager.instance.OpenLoading();
-           
             if (OpenBag.Type == OpenBag.bagType.green)
             {
                 package_type = GameUserData.PackageType.Low;
@@ -94,6 +91,8 @@ public class OpengBagControl : MonoBehaviour
 
             if (bagNumber > 0)
             {
+                // Shown only when a request is sent; _onComplete closes it.
+                UIManager.instance.OpenLoading();
                 Panel_time = 0;
                 // Resets the three reveal images to the placeholder and hides them before the new
                 // result arrives.

@@ -94,19 +94,25 @@ public class SceneGifs : MonoBehaviour
             {
                 SceneGiftsNUM.Gifts_NUM = 0;
                 this.Num = SceneGiftsNUM.Gifts_NUM;
-                // After wrapping, Num has already moved past 38.
-                Gifts_NUM(Num, goods);
+                // After wrapping, the rotation goes on at the first good ID.
+                Gifts_NUM(33, goods);
             }
         }
         else
         {
-            SceneGiftsNUM.isOver = true;
+            // Not over when the count limit stopped the search on a sold-out bundle.
+            SceneGiftsNUM.isOver = typeID.capacity > 0;
+            // After the last bundle the next scene starts again at the first.
+            if (SceneGiftsNUM.Gifts_NUM > 5)
+            {
+                SceneGiftsNUM.Gifts_NUM = 0;
+            }
         }
     }
 
     public void OnClick_OpenGiftsPanel()
     {
-        OnClick_CloseGiftsPanel();
+        GiftsPanel.SetActive(true);
     }
     public void OnClick_CloseGiftsPanel()
     {

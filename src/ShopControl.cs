@@ -23,8 +23,7 @@ public class ShopControl : MonoBehaviour
     [SerializeField] private GameObject List;
     public static ShopControl instance;
     /// <summary>
-    /// Stat text in RefreshGrid is looked up through this array by slot index, not through the list
-    /// passed in, so it must line up with that list item for item.
+    /// Not read by RefreshGrid, which takes each slot's stat text from the list passed in.
     /// </summary>
     public static GameUserData.Part[] name;
 
@@ -144,9 +143,9 @@ public class ShopControl : MonoBehaviour
             Grid[i].GetChild(0).GetComponent<UnityEngine.UI.Image>().sprite = file.sprite;
             Grid[i].GetChild(0).GetChild(0).GetComponent<UnityEngine.UI.Text>().text = file.name;
             Grid[i].GetChild(2).gameObject.SetActive(true);
-            if (database1.parts.TryGetValue(name[i].name, out GameDatabase.Part items1))
+            if (database1.parts.TryGetValue(part[i].name, out GameDatabase.Part items1))
             {
-                var accuracy = (GameServerData.instance.database.parts[name[i].name].accuracy) > 0? ("精准度: +" + items1.accuracy+ "  ") : null;
+                var accuracy = (GameServerData.instance.database.parts[part[i].name].accuracy) > 0? ("精准度: +" + items1.accuracy+ "  ") : null;
                 var catchRate = (items1.catchRate) > 0 ? ("抢断: +" + items1.catchRate+ "  ") : null;
                 var energy = (items1.energy) > 0? ("能量值: +" + items1.energy+ "  ") : null;
                 var holdRate = (items1.holdRate) > 0? ("护球: +" + items1.holdRate+ "  ") : null;

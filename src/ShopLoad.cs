@@ -56,7 +56,11 @@ public class ShopLoad : MonoBehaviour
         for (int i = 0; i < part.Length; i++)
         {
             GameAvatarDatabase.Part items;
-            items = gameAvatarDatabase.parts[part[i].name];
+            // A part missing from the local avatar database is left out of the list.
+            if (!gameAvatarDatabase.parts.TryGetValue(part[i].name, out items))
+            {
+                continue;
+            }
 
             // Tab membership is fixed here: any part with a positive money price goes under Ball,
             // all others under highBall with the gold price.
@@ -121,6 +125,7 @@ public class ShopLoad : MonoBehaviour
     //点击黄金按钮
     public void OnClick_HighBall()
     {
+        slider.gameObject.SetActive(true);
         List.SetActive(true);
         RefreshBtn(1);
         RefreshPanel(PartID.ShopType.highBall);

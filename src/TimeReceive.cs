@@ -27,17 +27,23 @@ public class TimeReceive : MonoBehaviour {
 	
 	
 	/// <summary>
-	/// Takes off one second each time a full second has built up. Stops once ts_time reaches 0.
+	/// Takes off one second each time a full second has built up. Stops once ts_time reaches 0,
+	/// and then shows the claim button.
 	/// </summary>
 	void Update () {
         time += Time.deltaTime;
-        if (ts_time != 0 && time >= 1)
+        if (ts_time > 0 && time >= 1)
         {
             ts_time --;
             ts = new TimeSpan(0, 0, ts_time);
             // No zero padding: 3725 seconds shows as "1:2:5". Hours leaves out whole days.
             Receive_time.text = ts.Hours + ":" + ts.Minutes + ":" + ts.Seconds;
             time = 0;
+            if (ts_time == 0)
+            {
+                ok_Receiv.SetActive(true);
+                no_Receiv.SetActive(false);
+            }
         }
     }
 
@@ -80,6 +86,11 @@ public class TimeReceive : MonoBehaviour {
         UIManager.instance.ClosLoading();
         ok_Receiv.SetActive(false);
         no_Receiv.SetActive(true);
+        // A refused claim gives nothing: no reward, no effect, and the panel stays.
+        if (!receive)
+        {
+            return;
+        }
         UIManager.instance.Resources.Collect();
         StartCoroutine(wait(0.8f));
     }

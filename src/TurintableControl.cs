@@ -165,21 +165,21 @@ public class TurintableControl : MonoBehaviour {
             star = 1;
         for (int i = star; i < rewordList.Count; i++)
         {
-            int iteml=UnityEngine.Random.Range(0, rewordSprite.Count-1);
+            int iteml=UnityEngine.Random.Range(0, rewordSprite.Count);
             spr = rewordSprite[iteml];
             if (spr == gold)
             {
-                int yun = UnityEngine.Random.Range(0, goldValue.Count - 1);
+                int yun = UnityEngine.Random.Range(0, goldValue.Count);
                 val = goldValue[yun];
             }
             else if (spr == monery)
             {
-                int yun2 = UnityEngine.Random.Range(0, moneryValue.Count - 1);
+                int yun2 = UnityEngine.Random.Range(0, moneryValue.Count);
                 val = moneryValue[yun2];
             }
             else
             {
-                int yun3 = UnityEngine.Random.Range(0, bagValue.Count - 1);
+                int yun3 = UnityEngine.Random.Range(0, bagValue.Count);
                 val = bagValue[yun3];
             }
             rewordList[i].transform.GetChild(0).GetComponent<Image>().sprite = spr.sprite;

@@ -554,6 +554,7 @@ public class MatchTests : GameTest
     [Fact]
     public void VenueListShowsTheServersStagesForTheModeAndWhatIsInstalled()
     {
+        __server.challengeInfos[1].data.money = 1000000;
         __Menu("ace");
         Transform[] cards = __Cards();
         GameSceneData stage = __server.challengeInfos[0].data;
@@ -564,7 +565,7 @@ public class MatchTests : GameTest
         Assert.Equal(__server.challengeInfos[1].data.money.ToString(), __Text(cards[1], "Admission/Value"));
         Assert.True(cards[1].Find("Download").gameObject.activeSelf);
         Assert.False(cards[1].Find("Challenge").gameObject.activeSelf);
-        // The carousel settles past the venues the user's money pays (here both: on the second).
+        // The carousel settles on the first venue the user's money can't pay (here the second).
         ScrollRect carousel = HostConsole.Find("Main/Canvas/Venues").GetComponent<ScrollRect>();
         Until(() => carousel.horizontalNormalizedPosition > 0.9f);
 

@@ -181,6 +181,18 @@ public class PanelTests : GameTest
     }
 
     [Fact]
+    public void Shop_APartTheAvatarDatabaseLacksIsLeftOutOfTheList()
+    {
+        // The back end sells a ball newer than the client's content.
+        Backend.Seed seed = (Backend.Seed)typeof(Backend.Game).GetField("__seed", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(backend.game);
+        seed.items = new[] { new Backend.Item { name = "ball_new", id = 7, money = 100 } }.Concat(seed.items).ToArray();
+        __Start("ace");
+        __Click("Canvas/MenuButtons/Shop");
+        Until(() => !__Shown("Canvas/Loading"));
+        Assert.Equal(new[] { "Fire Ball", "Ice Ball", "Thunder Ball" }, __Items("Canvas/ShopPanel/List/Items").Select(t => t.Find("Icon/Name").GetComponent<Text>().text));
+    }
+
+    [Fact]
     public void Shop_BuyingWithTooLittleMoneyOpensThePayPanel()
     {
         GameUserData user = __Start("rookie");
@@ -229,6 +241,19 @@ public class PanelTests : GameTest
         Assert.True(style.Find("New").gameObject.activeSelf);
         HostConsole.Find("Canvas/Avatar").GetComponent<GameAvatarSystem>().AddPart(part);
         Assert.False(style.Find("New").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void Bags_ATapOnABagWithNoneLeftSendsNothingAndLeavesNoLoading()
+    {
+        __Start("ace");
+        __Click("Canvas/MenuButtons/Bag");
+        // The high bag, of which ace has none, shown by its own handler.
+        HostConsole.Find("Canvas/BagPanel").GetComponent<OpenBag>().OnClick_GoldBag();
+        Input.__PressMouseButton(0);
+        EngineLoop.Step();
+        Assert.True(__Shown("Canvas/BagPanel/Open"));
+        Assert.False(__Shown("Canvas/Loading"));
     }
 
     [Fact]
@@ -378,6 +403,33 @@ public class PanelTests : GameTest
         Assert.Equal("1:2:5", __Text("Canvas/FreeResources/Receive/Time"));
         HostConsole.Frames(51);
         Assert.Equal("1:2:4", __Text("Canvas/FreeResources/Receive/Time"));
+
+        // Two seconds before the next claim: the countdown ends on the claim button.
+        now = now.AddSeconds(3723);
+        __Click("Canvas/MenuButtons/Free");
+        Until(() => !__Shown("Canvas/Loading"));
+        Until(() => __Shown("Canvas/FreeResources/Receive/Claim"));
+        Assert.False(__Shown("Canvas/FreeResources/Receive/Wait"));
+    }
+
+    [Fact]
+    public void FreeResources_AClaimTheBackEndRefusesGivesNothingAndShowsTheWait()
+    {
+        GameUserData user = __Start("ace");
+        __Click("Canvas/MenuButtons/Free");
+        Until(() => !__Shown("Canvas/Loading"));
+        Assert.True(__Shown("Canvas/FreeResources/Receive/Claim"));
+        // Claimed meanwhile (as from another device): the back end refuses the panel's claim.
+        bool claimed = false;
+        user.StartCoroutine(user.GetResources(ok => claimed = ok));
+        Until(() => claimed);
+
+        __Click("Canvas/FreeResources/Receive/Claim");
+        Until(() => !__Shown("Canvas/Loading"));
+        Assert.False(__Shown("Canvas/FreeResources/Receive/Effect"));
+        Assert.True(__Shown("Canvas/FreeResources/Receive/Wait"));
+        Assert.Equal(152000, user.money);
+        __SameMoney(user, "ace");
     }
 
     [Fact]
