@@ -747,11 +747,15 @@ public class MatchTests : GameTest
     public void AGiftPackIsOfferedAfterTheMatchAndBuyingItAsksTheChannel()
     {
         __server.challengeInfos[0].data.time = 3;
+        // The rotation is at its last pack (38), which has no stock left: the offer wraps to the first.
+        SceneGiftsNUM.Gifts_NUM = 5;
+        Backend.Seed seed = (Backend.Seed)typeof(Backend.Game).GetField("__seed", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(backend.game);
+        seed.goods.Single(g => g.id == 38).capacity = 0;
         __Match("ace", GameType.Challenge);
         Until(() => __Shown("Level/Gifts"), 20f);
         Until(() => HostConsole.Find("Level/Gifts/Pack").GetComponent<Image>().sprite != null);
         SceneGiftsPay pay = HostConsole.Find("Level/Gifts/Pack").GetComponent<SceneGiftsPay>();
-        // The first match offers pack 33 with its own stock (the back end holds one, none taken).
+        // Pack 33 with its own stock (the back end holds one, none taken).
         Assert.Equal(33, pay.payID);
         TypeID stock = pay.GetComponent<TypeID>();
         Assert.Equal((0, 1), (stock.count, stock.capacity));
