@@ -146,7 +146,7 @@ public class AssetManager {
 			Debug.LogError("Invalid asset name: " + name);
 			return;
 		}
-		CreateDirectory(dir);
+		CreateDirectory(Path.GetDirectoryName(path));
 		using (FileStream stream = File.Open(path, FileMode.Create)) {
 			if (stream == null)
 				return;
@@ -219,15 +219,21 @@ public class AssetManager {
 				}
 			};
 			byte[] bytes = null;
+			Exception error = null;
 			client.DownloadDataCompleted += (object sender, DownloadDataCompletedEventArgs e) => {
-				bytes = e == null ? new byte[0] : e.Result;
+				error = e == null ? null : e.Error;
+				bytes = e == null || error != null ? new byte[0] : e.Result;
 			};
 			client.DownloadDataAsync(new Uri(url + name));
-			// Polls once per frame until the completed event sets bytes; handler must not be null
-			// here.
+			// Polls once per frame until the completed event sets bytes, also when the download
+			// failed; handler must not be null here.
 			while (bytes == null) {
 				handler(name, progress, bytesToReceive, 0, 1);
 				yield return null;
+			}
+			if (error != null) {
+				Debug.LogError(error.Message);
+				yield break;
 			}
 			bytesToReceive = bytes.Length;
 			handler(name, 1f, bytesToReceive, 0, 1);
@@ -284,9 +290,11 @@ public class AssetManager {
 			string error = www.error;
 			if (!string.IsNullOrEmpty(error)) {
 				Debug.LogError(error);
+				www.Dispose();
 				yield break;
 			}
 			Create(assetName, temp.Value, www.bytes, 0, www.size);
+			www.Dispose();
 		}
 	}
 	/// <summary>
