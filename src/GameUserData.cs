@@ -599,7 +599,10 @@ public class GameUserData : MonoBehaviour
             {
                 yield return null;
                 if (Time.time - time > timeout)
+                {
+                    www.Dispose();
                     yield break;
+                }
             }
         }
         yield return www;
@@ -668,7 +671,7 @@ public class GameUserData : MonoBehaviour
         var result = false;
         using (var ms = new MemoryStream(www.bytes))
         {
-            if (ms.ReadByte() != 0)
+            if (ms.ReadByte() > 0)
             {
                 flag++;
                 result = true;
@@ -702,7 +705,7 @@ public class GameUserData : MonoBehaviour
         var result = false;
         using (var ms = new MemoryStream(www.bytes))
         {
-            if (ms.ReadByte() != 0)
+            if (ms.ReadByte() > 0)
             {
                 username = name;
                 result = true;
@@ -730,6 +733,8 @@ public class GameUserData : MonoBehaviour
         if (!string.IsNullOrEmpty(error))
         {
             Debug.LogError(error);
+            onComplete(false);
+            yield break;
         }
 
         var result = false;
@@ -800,6 +805,8 @@ public class GameUserData : MonoBehaviour
         if (!string.IsNullOrEmpty(error))
         {
             Debug.LogError(error);
+            onComplete(false);
+            yield break;
         }
 
         bool result = false;
@@ -838,6 +845,8 @@ public class GameUserData : MonoBehaviour
         if (!string.IsNullOrEmpty(error))
         {
             Debug.LogError(error);
+            onComplete(false);
+            yield break;
         }
 
         var result = false;
@@ -962,6 +971,8 @@ public class GameUserData : MonoBehaviour
         if (!string.IsNullOrEmpty(error))
         {
             Debug.LogError(error);
+            gold += __turntableGold;
+            yield break;
         }
 
         using (var ms = new MemoryStream(www.bytes))
@@ -1051,7 +1062,7 @@ public class GameUserData : MonoBehaviour
         var result = false;
         using (var ms = new MemoryStream(www.bytes))
         {
-            if (ms.ReadByte() != 0)
+            if (ms.ReadByte() > 0)
             {
                 money -= part.money;
                 gold -= part.gold;
@@ -1139,7 +1150,7 @@ public class GameUserData : MonoBehaviour
 
         using (var ms = new MemoryStream(www.bytes))
         {
-            if (ms.ReadByte() != 0)
+            if (ms.ReadByte() > 0)
             {
                 money += task.money;
                 gold += task.gold;
@@ -1339,7 +1350,7 @@ public class GameUserData : MonoBehaviour
         var result = false;
         using (var ms = new MemoryStream(www.bytes))
         {
-            if (ms.ReadByte() != 0)
+            if (ms.ReadByte() > 0)
             {
                 money -= Mathf.RoundToInt(__part.money * __discount);
                 gold -= Mathf.RoundToInt(__part.gold * __discount);
@@ -1409,7 +1420,7 @@ public class GameUserData : MonoBehaviour
     /**------------------------------------
      * 退出
      */
-    private void OnDiable()
+    private void OnDisable()
     {
         if (__instance == this)
         {
