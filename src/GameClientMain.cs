@@ -151,7 +151,8 @@ public class GameClientMain : MonoBehaviour
     /// <summary>
     /// Keeps at most one scene bundle loaded. A bundle whose name matches the file name without
     /// extension is reused and onComplete runs at once; any other is unloaded together with its
-    /// loaded objects before the new one is loaded.
+    /// loaded objects before the new one is loaded, or, when this load was queued behind another,
+    /// once the new one has loaded.
     /// </summary>
     public void LoadSceneAsset(string name, Action onComplete)
     {
@@ -258,6 +259,10 @@ public class GameClientMain : MonoBehaviour
     private IEnumerator __LoadSceneAsset(string name, Action onComplete)
     {
         yield return AssetManager.Load(Path.Combine(Path.GetDirectoryName(scenePath), name), (assetBundle) => {
+            if (__sceneAssetBundle != null && __sceneAssetBundle != assetBundle)
+            {
+                __sceneAssetBundle.Unload(true);
+            }
             __sceneAssetBundle = assetBundle;
         });
 

@@ -183,7 +183,7 @@ public class GameClientMenu : MonoBehaviour
     /// <summary>
     /// One entry per venue, capped at the smaller of the database scene count and the client's
     /// scene info count, so both arrays are indexed in step. A scene missing from assetManager gets
-    /// no entry, though the copied template stays unparented and keeps the template's active state.
+    /// no entry, and its copy of the template is destroyed.
     /// </summary>
     private void __LoadScenes(AssetManager assetManager)
     {
@@ -242,6 +242,7 @@ public class GameClientMenu : MonoBehaviour
 
             if (!assetManager.Get(scene.sceneName, out asset))
             {
+                Destroy(instance.gameObject);
                 continue;
             }
          
