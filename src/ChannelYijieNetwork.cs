@@ -156,7 +156,7 @@ public class ChannelYijieNetwork : Channel
             JSONObject userinfo = (JSONObject)json.get("userinfo");
             if (userinfo != null)
             {
-                base.StartCoroutine(__SendLoginInfo((string)json.get("customParams"), (string)userinfo.get("username"), (string)userinfo.get("productcode"), (string)userinfo.get("channelid"), ToUrlEncode((string)userinfo.get("channeluserid")), ToUrlEncode((string)userinfo.get("token"))));
+                base.StartCoroutine(__SendLoginInfo((string)json.get("customParams"), (string)userinfo.get("username"), (string)userinfo.get("productcode"), (string)userinfo.get("channelid"), (string)userinfo.get("channeluserid"), (string)userinfo.get("token")));
             }
         }
         else if (LOGIN_FAILED == result)
@@ -236,7 +236,10 @@ public class ChannelYijieNetwork : Channel
         string error = www.error;
         if (!string.IsNullOrEmpty(error))
         {
+            // 验证失败 重新调起登录操作
             Debug.LogError(error);
+            Login(this.__onLoginComplete);
+            yield break;
         }
 
         if (this.__onLoginComplete != null)
