@@ -16,6 +16,10 @@ public class Console : MonoBehaviour {
 	    Application.logMessageReceived += __OnLog;
 	}
 
+    void OnDestroy() {
+        Application.logMessageReceived -= __OnLog;
+    }
+
     void OnGUI() {
         GUI.color = color;
         GUI.Label(new Rect(Vector2.zero, new Vector2(Screen.width, Screen.height)), __text);
