@@ -199,4 +199,18 @@ public class GuideTests : GameTest
             refusing.Stop();
         }
     }
+
+    [Fact]
+    public void NextThatCannotReachTheBackEndKeepsTheFlag()
+    {
+        __SignIn("newcomer", null, "Level/Guide/ChallengeHint");
+        GameUserData user = GameUserData.instance;
+        user.url = "http://127.0.0.1:" + FreePort() + "/user";
+        bool? taken = null;
+        user.StartCoroutine(user.Next(ok => taken = ok));
+        Until(() => taken.HasValue);
+
+        Assert.False(taken.Value);
+        Assert.Equal(0, user.flag);
+    }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -284,6 +285,29 @@ public class PanelTests : GameTest
     }
 
     [Fact]
+    public void Tasks_AClaimTheBackEndNeverGetsPaysNothing()
+    {
+        GameUserData user = __Start("ace");
+        Until(() => user.tasks != null);
+        for (int i = 0; i < 5; i++)
+        {
+            user.AddTaskCount(GameUserData.TaskType.Rebound);
+        }
+        user.url = "http://127.0.0.1:" + FreePort() + "/user";
+        bool paid = false, done = false;
+        IEnumerator Submit()
+        {
+            yield return user.SubmitTask(1, () => paid = true);
+            done = true;
+        }
+        user.StartCoroutine(Submit());
+        Until(() => done);
+
+        Assert.False(paid);
+        Assert.Equal(60, user.gold);
+    }
+
+    [Fact]
     public void Activity_ButtonsShowClaimableReachedAndNotReached()
     {
         GameUserData user = __Start("ace");
@@ -394,6 +418,15 @@ public class PanelTests : GameTest
 
         __Click("Canvas/NewName/NewNamePanel/Confirm");
         Until(() => __Shown("Canvas/NewName/NewNamePanel/Tip"));
+        // A rename the back end never gets keeps the name unset.
+        string url = user.url;
+        user.url = "http://127.0.0.1:" + FreePort() + "/user";
+        bool? renamed = null;
+        user.StartCoroutine(user.Rename("Bob", ok => renamed = ok));
+        Until(() => renamed.HasValue);
+        Assert.False(renamed.Value);
+        Assert.Equal("", user.username);
+        user.url = url;
         HostConsole.Find("Canvas/NewName/NewNamePanel/Name").GetComponent<InputField>().text = "Bob";
         __Click("Canvas/NewName/NewNamePanel/Confirm");
         Until(() => !__Shown("Canvas/NewName/NewNamePanel"));

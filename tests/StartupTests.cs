@@ -249,7 +249,8 @@ public class StartupTests : GameTest
     public void UpdateDeletesEntriesGoneFromTheListAndFetchesOnlyChangedHashes()
     {
         string remote = data + "-remote";
-        __List(remote, ("same", "h1", "remote"), ("changed", "h2b", "new"), ("added", "h3", "added"));
+        Directory.CreateDirectory(Path.Combine(remote, "sub"));
+        __List(remote, ("same", "h1", "remote"), ("changed", "h2b", "new"), ("added", "h3", "added"), ("sub/nested", "h5", "nested"));
         AssetManager local = __List(data, ("same", "h1", "local"), ("changed", "h2", "old"), ("gone", "h4", "gone"));
         StartBackend(remote);
         try
@@ -265,10 +266,32 @@ public class StartupTests : GameTest
         Assert.Equal("local", File.ReadAllText(Path.Combine(data, "same")));
         Assert.Equal("new", File.ReadAllText(Path.Combine(data, "changed")));
         Assert.Equal("added", File.ReadAllText(Path.Combine(data, "added")));
+        Assert.Equal("nested", File.ReadAllText(Path.Combine(data, "sub", "nested")));
         Assert.True(reread.Check("changed", "h2b"));
         Assert.False(File.Exists(Path.Combine(data, "gone")));
         Assert.False(reread.Get("gone", out _));
-        Assert.Equal(3, reread.assetCount);
+        Assert.Equal(4, reread.assetCount);
+    }
+
+    [Fact]
+    public void ADownloadThatFailsEndsWithoutRecordingTheAsset()
+    {
+        string remote = data + "-remote";
+        __List(remote, ("venue", "h1", "venue"));
+        File.Delete(Path.Combine(remote, "venue"));
+        AssetManager local = __List(data);
+        StartBackend(remote);
+        try
+        {
+            __Run(local.Load(Settings.backend + "/Data", "venue", (name, progress, bytes, index, count) => { }, 600f));
+        }
+        finally
+        {
+            Directory.Delete(remote, true);
+        }
+
+        Assert.False(local.Get("venue", out _));
+        Assert.False(File.Exists(Path.Combine(data, "venue")));
     }
 
     [Fact]
