@@ -120,6 +120,26 @@ public class GuideTests : GameTest
     }
 
     [Fact]
+    public void AVenueBundleLoadQueuedBehindPracticesUnloadsPracticesBundle()
+    {
+        StartBackend();
+        GameClientMain main = StartClient("ace");
+        Until(() => main.isLogin);
+        bool downloaded = false;
+        main.DownloadScene("Street.unity", (name, progress, bytes, index, count) => { }, () => downloaded = true);
+        Until(() => downloaded);
+
+        AssetBundle practice = null;
+        bool venue = false;
+        main.LoadSceneAsset(ClientBoot.FirstScene, () => practice = AssetManager.Load("Scenes/" + ClientBoot.FirstScene));
+        main.LoadSceneAsset("Street.unity", () => venue = true);
+        Until(() => venue);
+
+        Assert.False(ReferenceEquals(practice, null));
+        Assert.True(practice == null);
+    }
+
+    [Fact]
     public void AMissReplaysTheFailHintAndKeepsTheStepUntilTheLastGoalHidesTheDragArea()
     {
         __SignIn("learner", null, "Level/Guide/ChallengeHint");
