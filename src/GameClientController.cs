@@ -361,7 +361,7 @@ public class GameClientController : MasterLobbyBehaviour
         }
 
         var gameUserData = GameUserData.instance;
-        if (gameUserData != null) gameUserData.AddTaskCount(__isCollision ? (__isRebound ? GameUserData.TaskType.Rebound : GameUserData.TaskType.Normal) : GameUserData.TaskType.Net);
+        if (gameUserData != null && isLocalPlayer) gameUserData.AddTaskCount(__isCollision ? (__isRebound ? GameUserData.TaskType.Rebound : GameUserData.TaskType.Normal) : GameUserData.TaskType.Net);
 
         var gameLevel = GameLevel.instance;
         if (gameLevel != null)

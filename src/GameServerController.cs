@@ -208,7 +208,7 @@ public class GameServerController : MasterLobbyBehaviour
 				shootStartTime -= shootTime;
 				shootEndTime += shootTime;
 
-				jumpTime *= has.jumpTime * 0.01f;
+				jumpTime *= 1 - has.jumpTime * 0.01f;
 				catchRate += has.catchRate * 0.01f;
 				holdRate += has.holdRate * 0.01f;
 			}
@@ -775,7 +775,7 @@ public class GameServerController : MasterLobbyBehaviour
 		var a = position.range.yMin;
 		var b = position.range.yMax;
 		var c = 1 - a;
-		var d = 1 - b;
+		var d = b - 1;
 		var h = position.range.height;
 		var e = offset.y * h;
 		var f = c - accuracy;

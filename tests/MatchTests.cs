@@ -95,8 +95,8 @@ public class MatchTests : GameTest
         }
     }
 
-    /// <summary>A client without scenes for the user: reports its mode, joins the stage's room and sends its id (no parts).</summary>
-    MasterLobbyClient __Join(string uid, GameType type, int stage)
+    /// <summary>A client without scenes for the user: reports its mode, joins the stage's room and sends its id and parts.</summary>
+    MasterLobbyClient __Join(string uid, GameType type, int stage, params string[] parts)
     {
         GameObject go = new GameObject(uid);
         go.SetActive(false);
@@ -119,7 +119,11 @@ public class MatchTests : GameTest
         __Local(client).Send(EventCode.Init, w =>
         {
             w.Write(uid);
-            w.Write(0);
+            w.Write(parts.Length);
+            foreach (string part in parts)
+            {
+                w.Write(part);
+            }
         });
         Until(() => Probe.heard.Any(h => h.who == uid && h.code == EventCode.Init && h.index == client.localPlayer.index));
         return client;
@@ -309,6 +313,20 @@ public class MatchTests : GameTest
     }
 
     [Fact]
+    public void AFullSwipeThrowsToTheTopOfThePositionsRange()
+    {
+        MasterLobbyClient a = __Join("ace", GameType.Challenge, 0);
+        MasterLobbyClient b = __Join("rookie", GameType.Challenge, 0);
+        __Start(a, b);
+        __Seconds(ServerBoot.StartTime);
+        int mark = Probe.heard.Count;
+        __Local(a).Send(EventCode.Shoot, w => w.Write(new Vector2(0f, 1f)));
+        NetworkReader reader = __Next(ref mark, a, EventCode.Shoot, a).reader;
+        reader.ReadSingle();
+        Assert.Equal(GameServerData.instance.positions[0].range.yMax, reader.ReadVector2().y, 4);
+    }
+
+    [Fact]
     public void AMatchFinishesOnTheScoreAndTheWinnerIsPaidTheDoubleFee()
     {
         int fee = __server.challengeInfos[0].data.money;
@@ -412,6 +430,28 @@ public class MatchTests : GameTest
         __Seconds(1.5f);
         __Local(thrower).Send(EventCode.Reset);
         __Next(ref mark, a, EventCode.Hold, thrower);
+    }
+
+    [Fact]
+    public void PartsWithoutAJumpBonusKeepTheJumpersTime()
+    {
+        // The block window is the shot's (1..1.5 s) less the jumper's 1 s: a jump 0.2 s after the shot blocks.
+        __tuning.shootStartTime = 1f;
+        __tuning.shootEndTime = 1.5f;
+        __tuning.jumpTime = 1f;
+        MasterLobbyClient a = __Join("ace", GameType.Tournament, 0, "pants_black");
+        MasterLobbyClient b = __Join("rookie", GameType.Tournament, 0, "pants_black");
+        int mark = 0;
+        __Start(a, b);
+        Heard hold = __Next(ref mark, a, EventCode.Hold);
+        MasterLobbyClient thrower = hold.index == a.localPlayer.index ? a : b;
+        MasterLobbyClient catcher = thrower == a ? b : a;
+        __Seconds(ServerBoot.StartTime);
+        __Local(thrower).Send(EventCode.Shoot, w => w.Write(new Vector2(0f, 1f)));
+        __Next(ref mark, a, EventCode.Shoot, thrower);
+        __Seconds(0.2f);
+        __Local(catcher).Send(EventCode.Jump);
+        Assert.True(__Next(ref mark, a, EventCode.Break, thrower).reader.ReadBoolean());
     }
 
     [Fact]
@@ -645,6 +685,23 @@ public class MatchTests : GameTest
         __Shot(LevelScene.SliderHeight * 0.6f);
         Until(() => __Shown("Level/Win"));
         Assert.True(__Shown("Level/Gifts"));
+    }
+
+    [Fact]
+    public void OnlyTheUsersOwnGoalsCountForHisTasks()
+    {
+        MasterLobbyClient b = __Match("ace", GameType.Challenge);
+        GameUserData user = GameUserData.instance;
+        Until(() => user.tasks != null);
+        __Seconds(ServerBoot.StartTime);
+        __Goal(b, true, false, out bool isPower);
+        Until(() => __Text("Level/HUD/Opponent/Score") == "2");
+        Assert.Equal(new[] { 0, 0, 0, 0 }, user.tasks.Select(t => user.GetTaskCount(t.id)));
+
+        // The user's clean shot counts as a goal and a swish.
+        __Shot(LevelScene.SliderHeight * 0.6f);
+        Until(() => __Text("Level/HUD/Local/Score") == "3");
+        Assert.Equal(new[] { 1, 0, 1, 1 }, user.tasks.Select(t => user.GetTaskCount(t.id)));
     }
 
     [Fact]
