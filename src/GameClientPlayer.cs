@@ -14,6 +14,7 @@ public class GameClientPlayer : MasterLobbyBehaviour
 
     private GameActor __actor;
     private bool __isStart;
+    private Coroutine __wait;
 
     public GameActor actor
     {
@@ -102,7 +103,8 @@ public class GameClientPlayer : MasterLobbyBehaviour
 
     private void __Init()
     {
-        // Subscribed on every init, so a second init call adds a second handler.
+        // Subscribed once, so an Init after CopyFrom's init adds no second handler.
+        onReady -= __Ready;
         onReady += __Ready;
 
         var isPlayer = isLocalPlayer;
@@ -126,7 +128,9 @@ public class GameClientPlayer : MasterLobbyBehaviour
                 }
             }
 
-            StartCoroutine(__WaitToSceneLoadedComplete());
+            // One wait a player, so a second init sends no second ready.
+            if (__wait == null)
+                __wait = StartCoroutine(__WaitToSceneLoadedComplete());
         }
         else
         {

@@ -186,7 +186,7 @@ public class GameServerData :
       {
          using (MemoryStream memoryStream = new MemoryStream(www.bytes))
          {
-            if (memoryStream.ReadByte() != 0)
+            if (memoryStream.ReadByte() > 0)
             {
                result = true;
             }
