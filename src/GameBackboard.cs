@@ -3,7 +3,7 @@ using UnityEngine;
 public class GameBackboard : MonoBehaviour {
 	public Texture defaultTexture;
 	public Texture[] textures;
-	int __index;
+	int __index = -1;
 
 	/// <summary>
 	/// Returns true when the requested texture is shown; an out-of-range index restores the default
@@ -16,7 +16,7 @@ public class GameBackboard : MonoBehaviour {
 			return false;
 		}
 		if (textures != null && index >= 0 && index < textures.Length) {
-			// Avoids reassigning when unchanged; -1 from Awake means no indexed texture is set.
+			// Avoids reassigning when unchanged; -1 means no indexed texture is set.
 			if (index == __index) {
 				return true;
 			}

@@ -295,9 +295,9 @@ public class GameClientBall : MonoBehaviour
         var transform = collider.transform;
         ParticleSystem particleSystem = null;
 
-        // Crit and power effects stack: each playing effect adds its own burst on top of the
+        // Crit and power effects stack: each effect that is on adds its own burst on top of the
         // rebound, normal or net burst.
-        if (critEffect != null && critEffect.isPlaying)
+        if (isCrit)
         {
             particleSystem = critGoal == null ? null : Instantiate(critGoal) as ParticleSystem;
         }
@@ -309,7 +309,7 @@ public class GameClientBall : MonoBehaviour
 
         particleSystem = null;
 
-        if (powerEffect != null && powerEffect.isPlaying)
+        if (isPower)
         {
             particleSystem = powerGoal == null ? null : Instantiate(powerGoal) as ParticleSystem;
         }

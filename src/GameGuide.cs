@@ -338,14 +338,14 @@ public class GameGuide : MonoBehaviour
                     }
                     else
                     {
-                        var rest = 1f - max;
+                        var rest = max - 1f;
 
                         threshold = distance + accuracy;
 
                         if (direction > threshold)
                         {
-                            // Above the band the value rises past 1 toward 1 + rest, where rest is
-                            // 1 - range.yMax; a yMax below 1 - accuracy is needed for a positive
+                            // Above the band the value rises past 1 up to 1 + rest, where rest is
+                            // range.yMax - 1; a yMax above 1 + accuracy is needed for a positive
                             // divisor.
                             __offset.y = 1f + ((direction - threshold) * rest) / (rest - accuracy);
                         }
@@ -355,6 +355,8 @@ public class GameGuide : MonoBehaviour
                         }
                     }
 
+                    // A new shot has no goal yet, also after a first tournament shot that scored.
+                    __isGoal = false;
                     __local.Shoot(positionIndex, moveTime, __offset);
                     __offset = Vector3.zero;
 

@@ -110,7 +110,7 @@ public class LineDrawer : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
 
         if (onEnd != null)
         {
-            Vector2 screenPoint = __position;
+            Vector2 screenPoint = eventData.position;
             Vector2 screenPoint2 = eventData.pressPosition;
             RectTransform rectTransform = transform as RectTransform;
             if (rectTransform != null)

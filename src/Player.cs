@@ -15,7 +15,7 @@ public class Player : MonoBehaviour
         if (gravity == 0f)
         {
             angle = Mathf.Atan(height / distance);
-            return height / Mathf.Sin(angle) / velocity;
+            return Mathf.Sqrt(distance * distance + height * height) / velocity;
         }
 
         angle = 0f;
