@@ -690,6 +690,8 @@ public class MatchTests : GameTest
     [Fact]
     public void OnlyTheUsersOwnGoalsCountForHisTasks()
     {
+        // A new start of the player: the menu loads the tasks again.
+        typeof(TargetPanelControl).GetField("isStart", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
         MasterLobbyClient b = __Match("ace", GameType.Challenge);
         GameUserData user = GameUserData.instance;
         Until(() => user.tasks != null);
