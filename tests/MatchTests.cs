@@ -435,9 +435,9 @@ public class MatchTests : GameTest
     [Fact]
     public void PartsWithoutAJumpBonusKeepTheJumpersTime()
     {
-        // The block window is the shot's (1..1.5 s) less the jumper's 1 s: a jump 0.2 s after the shot blocks.
+        // The block window is the shot's (1..4 s) less the jumper's 1 s: a jump 0.2 s after the shot blocks.
         __tuning.shootStartTime = 1f;
-        __tuning.shootEndTime = 1.5f;
+        __tuning.shootEndTime = 4f;
         __tuning.jumpTime = 1f;
         MasterLobbyClient a = __Join("ace", GameType.Tournament, 0, "pants_black");
         MasterLobbyClient b = __Join("rookie", GameType.Tournament, 0, "pants_black");
