@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Example;
 using UnityEngine;
@@ -57,6 +58,9 @@ public abstract class GameTest : IDisposable
         Settings.backend = "http://127.0.0.1:" + backend.port;
         return backend;
     }
+
+    /// <summary>The running back end's seed (its catalogue and goods), for a test to change.</summary>
+    protected Backend.Seed Seed => (Backend.Seed)typeof(Backend.Game).GetField("__seed", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(backend.game);
 
     /// <summary>
     /// Builds the client's first scene for a device id, as the example's client mode does. Game time runs ahead

@@ -808,7 +808,7 @@ public class MatchTests : GameTest
         __server.challengeInfos[0].data.time = 3;
         // The rotation is at its last pack (38), which has no stock left: the offer wraps to the first.
         SceneGiftsNUM.Gifts_NUM = 5;
-        Backend.Seed seed = (Backend.Seed)typeof(Backend.Game).GetField("__seed", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(backend.game);
+        Backend.Seed seed = Seed;
         seed.goods.Single(g => g.id == 38).capacity = 0;
         __Match("ace", GameType.Challenge);
         Until(() => __Shown("Level/Gifts"), 20f);

@@ -185,7 +185,7 @@ public class PanelTests : GameTest
     public void Shop_APartTheAvatarDatabaseLacksIsLeftOutOfTheList()
     {
         // The back end sells a ball newer than the client's content.
-        Backend.Seed seed = (Backend.Seed)typeof(Backend.Game).GetField("__seed", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(backend.game);
+        Backend.Seed seed = Seed;
         seed.items = new[] { new Backend.Item { name = "ball_new", id = 7, money = 100 } }.Concat(seed.items).ToArray();
         __Start("ace");
         __Click("Canvas/MenuButtons/Shop");
