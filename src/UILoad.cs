@@ -21,15 +21,15 @@ public class UILoad : MonoBehaviour
     private void Awake()
     {
         Loading.SetActive(true);
-        StartCoroutine(GameUserData.instance.CheckTurntable((isFree) =>
+        StartCoroutine(GameUserData.instance.CheckTurntable((cost) =>
         {
             // A value of zero or less means the wheel is free today. The value is passed on as the
             // gold cost and the wheel opens on its own.
-            if (isFree <= 0)
+            if (cost <= 0)
             {
                 Turntable.isDay = true;
                 TurintableControl.isFirst = true;
-                TurintableControl.cost_gold = isFree;
+                TurintableControl.cost_gold = cost;
                 UIManager.instance.OnClick_TrunTable();
             }
             else
