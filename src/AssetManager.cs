@@ -208,14 +208,14 @@ public class AssetManager {
 		url = url.Remove(url.LastIndexOf(Path.GetFileName(url)));
 		using (var client = new WebClient()) {
 			float progress = 0f;
-			int bytesToReceive = 0;
+			int bytesReceived = 0;
 			client.Credentials = CredentialCache.DefaultCredentials;
 			// Progress events arrive on another thread; the coroutine only reads the latest values
 			// each frame.
 			client.DownloadProgressChanged += (object sender, DownloadProgressChangedEventArgs e) => {
 				if (e != null) {
-					bytesToReceive = (int)e.BytesReceived;
-					progress = bytesToReceive * 1f / e.TotalBytesToReceive;
+					bytesReceived = (int)e.BytesReceived;
+					progress = bytesReceived * 1f / e.TotalBytesToReceive;
 				}
 			};
 			byte[] bytes = null;
@@ -228,16 +228,16 @@ public class AssetManager {
 			// Polls once per frame until the completed event sets bytes, also when the download
 			// failed; handler must not be null here.
 			while (bytes == null) {
-				handler(name, progress, bytesToReceive, 0, 1);
+				handler(name, progress, bytesReceived, 0, 1);
 				yield return null;
 			}
 			if (error != null) {
 				Debug.LogError(error.Message);
 				yield break;
 			}
-			bytesToReceive = bytes.Length;
-			handler(name, 1f, bytesToReceive, 0, 1);
-			Create(name, new Asset(hash), bytes, 0, bytesToReceive);
+			bytesReceived = bytes.Length;
+			handler(name, 1f, bytesReceived, 0, 1);
+			Create(name, new Asset(hash), bytes, 0, bytesReceived);
 		}
 	}
 	/// <summary>
@@ -276,8 +276,8 @@ public class AssetManager {
 			yield break;
 		url = url.Remove(url.LastIndexOf(Path.GetFileName(url)));
 		for (int i = 0; i < numAssets; i++) {
-			var temp = assets[i];
-			assetName = temp.Key;
+			var entry = assets[i];
+			assetName = entry.Key;
 			var www = new WWW(url + assetName);
 			if (handler == null) {
 				yield return www;
@@ -293,7 +293,7 @@ public class AssetManager {
 				www.Dispose();
 				yield break;
 			}
-			Create(assetName, temp.Value, www.bytes, 0, www.size);
+			Create(assetName, entry.Value, www.bytes, 0, www.size);
 			www.Dispose();
 		}
 	}
