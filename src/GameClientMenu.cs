@@ -225,7 +225,7 @@ public class GameClientMenu : MonoBehaviour
 
         GameObject view;
 
-        Transform transform;
+        Transform instanceTransform;
         Transform sceneStyleParent = sceneStyle.transform;
         sceneStyleParent = sceneStyleParent != null ? sceneStyleParent.parent : null;
 
@@ -287,14 +287,14 @@ public class GameClientMenu : MonoBehaviour
                     instance.download.button.onClick = onClickEvent;
                 }
 
-                GameObject instanceTemp = null;
+                GameObject typePanel = null;
                 switch (client.type)
                 {
                     case GameType.Challenge:
-                        instanceTemp = instance.challenge;
+                        typePanel = instance.challenge;
                         break;
                     case GameType.Tournament:
-                        instanceTemp = instance.tournament;
+                        typePanel = instance.tournament;
                         break;
                 }
 
@@ -304,10 +304,10 @@ public class GameClientMenu : MonoBehaviour
                 string name = scene.sceneName;
                 onClickEvent.AddListener(() =>
                 {
-                    GameObject obj = download.button != null ? download.button.gameObject : null;
-                    if (obj != null)
+                    GameObject buttonObject = download.button != null ? download.button.gameObject : null;
+                    if (buttonObject != null)
                     {
-                        obj.SetActive(false);
+                        buttonObject.SetActive(false);
                     }
 
                     if (download.progressbarRoot != null)
@@ -332,9 +332,9 @@ public class GameClientMenu : MonoBehaviour
                                 download.root.SetActive(false);
                             }
 
-                            if (instanceTemp != null)
+                            if (typePanel != null)
                             {
-                                instanceTemp.SetActive(true);
+                                typePanel.SetActive(true);
                             }
                         });
                     }
@@ -406,12 +406,12 @@ public class GameClientMenu : MonoBehaviour
                 instance.score.text = sceneInfo.data.score.ToString();
             }
             
-            transform = instance.transform;
-            if (transform != null)
+            instanceTransform = instance.transform;
+            if (instanceTransform != null)
             {
                 // Parented beside the template with worldPositionStays false, so the copy takes
                 // the layout of that parent.
-                transform.SetParent(sceneStyleParent, false);
+                instanceTransform.SetParent(sceneStyleParent, false);
             }
 
             view = instance.gameObject;
@@ -437,8 +437,8 @@ public class GameClientMenu : MonoBehaviour
 
         GameSceneDatabase database = null;
 
-        yield return AssetManager.Load<GameSceneDatabase>(databaseAssetBundleName, databaseAssetName, (assetBundle, temp) => {
-            database = temp;
+        yield return AssetManager.Load<GameSceneDatabase>(databaseAssetBundleName, databaseAssetName, (assetBundle, sceneDatabase) => {
+            database = sceneDatabase;
         });
 
         __LoadScenes(assetManager);
