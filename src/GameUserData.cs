@@ -158,8 +158,8 @@ public class GameUserData : MonoBehaviour
     private const string __KEY_NAME = "name";
     private const string __KEY_FLAG = "flag";
     private const string __KEY_LEVEL = "level";
-    private const string __KEY_EXPERICENCE = "experience";
-    private const string __KEY_MAX_EXPERICENCE = "maxExperience";
+    private const string __KEY_EXPERIENCE = "experience";
+    private const string __KEY_MAX_EXPERIENCE = "maxExperience";
     private const string __KEY_MONEY = "money";
     private const string __KEY_GOLD = "gold";
     private const string __KEY_LOW_PACKAGE = "lowPackage";
@@ -288,16 +288,16 @@ public class GameUserData : MonoBehaviour
      */
     public int experience
     {
-        get { return PlayerPrefs.GetInt(__KEY_EXPERICENCE); }
-        private set { PlayerPrefs.SetInt(__KEY_EXPERICENCE, value); }
+        get { return PlayerPrefs.GetInt(__KEY_EXPERIENCE); }
+        private set { PlayerPrefs.SetInt(__KEY_EXPERIENCE, value); }
     }
     /**------------------------------------
      * 最大经验
      */
     public int maxExperience
     {
-        get { return PlayerPrefs.GetInt(__KEY_MAX_EXPERICENCE); }
-        private set { PlayerPrefs.SetInt(__KEY_MAX_EXPERICENCE, value); }
+        get { return PlayerPrefs.GetInt(__KEY_MAX_EXPERIENCE); }
+        private set { PlayerPrefs.SetInt(__KEY_MAX_EXPERIENCE, value); }
     }
     /**------------------------------------
      * 金币
@@ -1023,11 +1023,11 @@ public class GameUserData : MonoBehaviour
                     parts = new Part[count];
                     for (int i = 0; i < count; ++i)
                     {
-                        var n = reader.ReadString();
+                        var partName = reader.ReadString();
                         var id = reader.ReadInt32();
                         var m = reader.ReadInt32();
                         var g = reader.ReadInt32();
-                        parts[i] = new Part(n, id, m, g);
+                        parts[i] = new Part(partName, id, m, g);
                     }
                 }
                 __parts = parts;
@@ -1194,16 +1194,16 @@ public class GameUserData : MonoBehaviour
                     {
                         var id = reader.ReadInt32();
                         var t = reader.ReadInt32();
-                        var n = reader.ReadInt32();
+                        var index = reader.ReadInt32();
                         var cost = reader.ReadInt32();
                         var capacity = reader.ReadInt32();
-                        var x = reader.ReadInt32();
+                        var goodCount = reader.ReadInt32();
                         goods.Add(new Good(id,
                                           (GoodType)t,
-                                          n,
+                                          index,
                                           cost,
                                           capacity,
-                                          x));
+                                          goodCount));
                     }
                     __goods = goods.ToArray();
                     onComplete(__goods);
