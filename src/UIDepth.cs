@@ -9,13 +9,13 @@ public class UIDepth : MonoBehaviour
     {
         if (isUI)
         {
-            var canvase = GetComponent<Canvas>();
-            if (canvase == null)
-                canvase = gameObject.AddComponent<Canvas>();
+            var canvas = GetComponent<Canvas>();
+            if (canvas == null)
+                canvas = gameObject.AddComponent<Canvas>();
             // Without overrideSorting the canvas takes its parent's order and sortingOrder has no
             // effect.
-            canvase.overrideSorting = true;
-            canvase.sortingOrder = order;
+            canvas.overrideSorting = true;
+            canvas.sortingOrder = order;
         }
         else
         {
