@@ -46,8 +46,7 @@ public class LoadingTips : MonoBehaviour {
     {
         // The upper bound of the int overload is exclusive, so this gives 0 to 9, one value for
         // each case below.
-        int num = Random.Range(0, 10);
-        switch (num)
+        switch (Random.Range(0, 10))
         {
             case 0:
                 tips = "一个好的篮球可以帮助你更容易的获得胜利";
