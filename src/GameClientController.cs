@@ -612,12 +612,12 @@ public class GameClientController : MasterLobbyBehaviour
         networkWriter.Write(isCollision);
         networkWriter.Write(isRebound);
         var bytes = networkWriter.ToArray();
-        Rpc(6, bytes, bytes == null ? 0 : bytes.Length);
+        Rpc((short)EventCode.Goal, bytes, bytes == null ? 0 : bytes.Length);
     }
 
     void CmdReset()
     {
-        Rpc(8, new EmptyMessage());
+        Rpc((short)EventCode.Reset, new EmptyMessage());
     }
 
     void CmdShoot(Vector2 offset)
@@ -625,55 +625,55 @@ public class GameClientController : MasterLobbyBehaviour
         var networkWriter = new NetworkWriter();
         networkWriter.Write(offset);
         var bytes = networkWriter.ToArray();
-        Rpc(10, bytes, bytes == null ? 0 : bytes.Length);
+        Rpc((short)EventCode.Shoot, bytes, bytes == null ? 0 : bytes.Length);
     }
 
     void CmdJump()
     {
-        Rpc(11, new EmptyMessage());
+        Rpc((short)EventCode.Jump, new EmptyMessage());
     }
 
     void CmdSquat()
     {
-        Rpc(12, new EmptyMessage());
+        Rpc((short)EventCode.Squat, new EmptyMessage());
     }
 
     void CmdMoveLeft()
     {
-        Rpc(13, new EmptyMessage());
+        Rpc((short)EventCode.MoveLeft, new EmptyMessage());
     }
 
     void CmdMoveRight()
     {
-        Rpc(14, new EmptyMessage());
+        Rpc((short)EventCode.MoveRight, new EmptyMessage());
     }
 
     void CmdTurnLeft()
     {
-        Rpc(15, new EmptyMessage());
+        Rpc((short)EventCode.TurnLeft, new EmptyMessage());
     }
 
     void CmdTurnRight()
     {
-        Rpc(16, new EmptyMessage());
+        Rpc((short)EventCode.TurnRight, new EmptyMessage());
     }
     #endregion
     #region Unity
     void Awake()
     {
-        RegisterHandler(5, __Start);
-        RegisterHandler(6, __Goal);
-        RegisterHandler(7, __Break);
-        RegisterHandler(8, __Reset);
-        RegisterHandler(9, __Hold);
-        RegisterHandler(10, __Shoot);
-        RegisterHandler(11, __Jump);
-        RegisterHandler(12, __Squat);
-        RegisterHandler(13, __MoveLeft);
-        RegisterHandler(14, __MoveRight);
-        RegisterHandler(15, __TurnLeft);
-        RegisterHandler(16, __TurnRight);
-        RegisterHandler(17, __Finish);
+        RegisterHandler((short)EventCode.Start, __Start);
+        RegisterHandler((short)EventCode.Goal, __Goal);
+        RegisterHandler((short)EventCode.Break, __Break);
+        RegisterHandler((short)EventCode.Reset, __Reset);
+        RegisterHandler((short)EventCode.Hold, __Hold);
+        RegisterHandler((short)EventCode.Shoot, __Shoot);
+        RegisterHandler((short)EventCode.Jump, __Jump);
+        RegisterHandler((short)EventCode.Squat, __Squat);
+        RegisterHandler((short)EventCode.MoveLeft, __MoveLeft);
+        RegisterHandler((short)EventCode.MoveRight, __MoveRight);
+        RegisterHandler((short)EventCode.TurnLeft, __TurnLeft);
+        RegisterHandler((short)EventCode.TurnRight, __TurnRight);
+        RegisterHandler((short)EventCode.Finish, __Finish);
 
         onCreate += __Create;
         onNotReady += __Destroy;
