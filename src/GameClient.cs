@@ -177,7 +177,7 @@ public class GameClient : MasterLobbyClient
 
         // Message id 155 is both sent with the game type and handled as the scene list reply; it
         // is registered only on connect, so it is dropped here to match.
-        UnregisterHandler(155);
+        UnregisterHandler((short)GameLobby.Message.Info);
 
         onError -= __OnError;
         onConnect -= __OnConnect;
@@ -441,8 +441,8 @@ public class GameClient : MasterLobbyClient
     {
         // The reply handler is registered before the request is sent so the scene list reply
         // cannot arrive unhandled.
-        RegisterHandler(155, __OnPostScene);
-        Send(155, new GameTypeMessage(__type));
+        RegisterHandler((short)GameLobby.Message.Info, __OnPostScene);
+        Send((short)GameLobby.Message.Info, new GameTypeMessage(__type));
     }
 
     void __OnDisconnect(NetworkMessage message)
