@@ -624,7 +624,7 @@ public class GameGuide : MonoBehaviour
     /// Only records the goal; the step moves on in __OnReset when the ball ends, so a goal and a
     /// reset stay paired.
     /// </summary>
-    private void __OnGoal(bool isCollistion, bool isRebound)
+    private void __OnGoal(bool isCollision, bool isRebound)
     {
         __isGoal = true;
 

@@ -451,7 +451,7 @@ public class GameServerController : MasterLobbyBehaviour
 				StartCoroutine(data.Init(id, scene.money, partNames, __Init));
 		}
 	}
-	private void CmdGoal(bool isCollistion, bool isRebound)
+	private void CmdGoal(bool isCollision, bool isRebound)
 	{
 		if (__status != Status.Shoot || __positionIndex < 0)
 			return;
@@ -468,7 +468,7 @@ public class GameServerController : MasterLobbyBehaviour
 
 		__status = Status.Goal;
 		var position = data.positions[__positionIndex];
-		var score = __score + position.score + (!isCollistion ? 1 : 0);
+		var score = __score + position.score + (!isCollision ? 1 : 0);
 		var roomIndex = -1;
 		var server = master as GameServer;
 		MasterServer.Node node;
@@ -541,7 +541,7 @@ public class GameServerController : MasterLobbyBehaviour
 
 			if (power < interval)
 			{
-				__powerValue = isCollistion ? powerNormalGrowth : powerNetGrowth;
+				__powerValue = isCollision ? powerNormalGrowth : powerNetGrowth;
 				__isPower = false;
 			}
 			else
@@ -550,7 +550,7 @@ public class GameServerController : MasterLobbyBehaviour
 		else
 		{
 			__powerValue = Mathf.Max(__powerValue - powerNormalLoss * interval, 0);
-			__powerValue += isCollistion ? powerNormalGrowth : powerNetGrowth;
+			__powerValue += isCollision ? powerNormalGrowth : powerNetGrowth;
 		}
 
 		__powerTime += interval;
