@@ -299,7 +299,7 @@ public class GameClientBall : MonoBehaviour
         // rebound, normal or net burst.
         if (isCrit)
         {
-            particleSystem = critGoal == null ? null : Instantiate(critGoal) as ParticleSystem;
+            particleSystem = critGoal == null ? null : Instantiate(critGoal);
         }
 
         if (particleSystem != null)
@@ -311,7 +311,7 @@ public class GameClientBall : MonoBehaviour
 
         if (isPower)
         {
-            particleSystem = powerGoal == null ? null : Instantiate(powerGoal) as ParticleSystem;
+            particleSystem = powerGoal == null ? null : Instantiate(powerGoal);
         }
 
         if (particleSystem != null)
@@ -323,7 +323,7 @@ public class GameClientBall : MonoBehaviour
 
         if (__backboard != null)
         {
-            particleSystem = reboundGoal == null ? null : Instantiate(reboundGoal) as ParticleSystem;
+            particleSystem = reboundGoal == null ? null : Instantiate(reboundGoal);
         }
         else
         {
@@ -331,11 +331,11 @@ public class GameClientBall : MonoBehaviour
             // shot straight into the net plays the net burst.
             if (__isCollision)
             {
-                particleSystem = normalGoal == null ? null : Instantiate(normalGoal) as ParticleSystem;
+                particleSystem = normalGoal == null ? null : Instantiate(normalGoal);
             }
             else
             {
-                particleSystem = netGoal == null ? null : Instantiate(netGoal) as ParticleSystem;
+                particleSystem = netGoal == null ? null : Instantiate(netGoal);
             }
         }
 
