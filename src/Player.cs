@@ -19,24 +19,24 @@ public class Player : MonoBehaviour
         }
 
         angle = 0f;
-        float temp = velocity * velocity;
-        float temp2 = gravity * distance;
-        float temp3 = temp * temp - gravity * (temp2 * distance - 2f * height * temp);
-        if (temp3 < 0f)
+        float velocitySquared = velocity * velocity;
+        float gravityDistance = gravity * distance;
+        float discriminant = velocitySquared * velocitySquared - gravity * (gravityDistance * distance - 2f * height * velocitySquared);
+        if (discriminant < 0f)
         {
             return 0f;
         }
 
-        float temp4 = Mathf.Sqrt(temp3);
-        angle = Mathf.Max(Mathf.Atan((-temp + temp4) / temp2), Mathf.Atan((-temp - temp4) / temp2));
+        float root = Mathf.Sqrt(discriminant);
+        angle = Mathf.Max(Mathf.Atan((-velocitySquared + root) / gravityDistance), Mathf.Atan((-velocitySquared - root) / gravityDistance));
         return distance / (velocity * Mathf.Cos(angle));
     }
 
     public static float GetParabolaVelocity(float distance, float height, float gravity, float angle)
     {
         float cos = Mathf.Cos(angle);
-        float temp = gravity * distance * distance * 0.5f / (height * cos * cos - distance * Mathf.Sin(angle) * cos);
-        return temp > 0f ? Mathf.Sqrt(temp) : 0f;
+        float velocitySquared = gravity * distance * distance * 0.5f / (height * cos * cos - distance * Mathf.Sin(angle) * cos);
+        return velocitySquared > 0f ? Mathf.Sqrt(velocitySquared) : 0f;
     }
 
     public Rigidbody Throw(Vector2 offset)
@@ -64,43 +64,43 @@ public class Player : MonoBehaviour
             ballTransform.SetParent(null, true);
         }
 
-        Rigidbody temp = Instantiate(ball);
+        Rigidbody thrown = Instantiate(ball);
 
         if (oldParent != null)
         {
             ballTransform.SetParent(oldParent, true);
         }
 
-        if (temp == null)
+        if (thrown == null)
         {
             return null;
         }
 
-        temp.isKinematic = false;
+        thrown.isKinematic = false;
 
-        Collider tempCollider = temp.GetComponent<Collider>();
-        if (tempCollider != null)
+        Collider collider = thrown.GetComponent<Collider>();
+        if (collider != null)
         {
-            tempCollider.enabled = true;
+            collider.enabled = true;
         }
 
-        GameObject tempGameObject = temp.gameObject;
-        if (tempGameObject != null)
+        GameObject thrownObject = thrown.gameObject;
+        if (thrownObject != null)
         {
-            tempGameObject.SetActive(true);
+            thrownObject.SetActive(true);
         }
 
         Vector3 currentPos = transform.TransformPoint(this.offset);
-        temp.position = currentPos;
+        thrown.position = currentPos;
         Vector3 targetOffset = target.position - currentPos;
         Vector3 velocity = new Vector3(targetOffset.x / moveTime, targetOffset.y / moveTime + Physics.gravity.magnitude * moveTime * 0.5f, targetOffset.z / moveTime);
         velocity *= offset.y;
         velocity += Vector3.Cross(targetOffset, Vector3.down).normalized * offset.x;
-        temp.velocity = velocity;
-        temp.AddRelativeTorque(new Vector3(Random.Range(minTorque.x, maxTorque.x), Random.Range(minTorque.y, maxTorque.y), Random.Range(minTorque.z, maxTorque.z)));
+        thrown.velocity = velocity;
+        thrown.AddRelativeTorque(new Vector3(Random.Range(minTorque.x, maxTorque.x), Random.Range(minTorque.y, maxTorque.y), Random.Range(minTorque.z, maxTorque.z)));
 
-        Destroy(tempGameObject, liveTime);
+        Destroy(thrownObject, liveTime);
 
-        return temp;
+        return thrown;
     }
 }
