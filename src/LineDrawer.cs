@@ -90,14 +90,14 @@ public class LineDrawer : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
         if (onMove != null)
         {
             Vector2 screenPoint = __position;
-            Vector2 screenPoint2 = eventData.pressPosition;
+            Vector2 pressPoint = eventData.pressPosition;
             RectTransform rectTransform = transform as RectTransform;
             if (rectTransform != null)
             {
                 RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, screenPoint, null, out screenPoint);
-                RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, screenPoint2, null, out screenPoint2);
+                RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, pressPoint, null, out pressPoint);
             }
-            onMove.Invoke(screenPoint - screenPoint2);
+            onMove.Invoke(screenPoint - pressPoint);
         }
     }
 
@@ -111,14 +111,14 @@ public class LineDrawer : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
         if (onEnd != null)
         {
             Vector2 screenPoint = eventData.position;
-            Vector2 screenPoint2 = eventData.pressPosition;
+            Vector2 pressPoint = eventData.pressPosition;
             RectTransform rectTransform = transform as RectTransform;
             if (rectTransform != null)
             {
                 RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, screenPoint, null, out screenPoint);
-                RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, screenPoint2, null, out screenPoint2);
+                RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, pressPoint, null, out pressPoint);
             }
-            onEnd.Invoke(screenPoint - screenPoint2);
+            onEnd.Invoke(screenPoint - pressPoint);
         }
     }
 }
