@@ -840,11 +840,11 @@ public class GameGuide : MonoBehaviour
 
     private void __Load()
     {
-        var scene = GameClientMain.instance;
+        var main = GameClientMain.instance;
 
-        if (scene != null)
+        if (main != null)
         {
-            scene.ShowProgressbar();
+            main.ShowProgressbar();
         }
 
         __Next();
@@ -864,21 +864,21 @@ public class GameGuide : MonoBehaviour
 
     private void __OnPostScene()
     {
-        var scene = GameClientMain.instance;
-        if (scene == null) return;
+        var main = GameClientMain.instance;
+        if (main == null) return;
 
-        scene.LoadLobbyScene(0, null);
+        main.LoadLobbyScene(0, null);
     }
 
     private void __OnNextComplete(bool result)
     {
         if (result)
         {
-            var scene = GameClientMain.instance;
+            var main = GameClientMain.instance;
 
-            if (scene != null)
+            if (main != null)
             {
-                scene.LoadMainScene(null);
+                main.LoadMainScene(null);
             }
 
             return;

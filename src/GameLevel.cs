@@ -88,19 +88,19 @@ public class GameLevel : MonoBehaviour
     /// </summary>
     public void Quit()
     {
-        var mainScene = GameClientMain.instance;
+        var main = GameClientMain.instance;
 
-        if (mainScene == null) return;
+        if (main == null) return;
 
         if (isFinish)
         {
-            var client = mainScene.client;
+            var client = main.client;
 
             if (client != null) client.isFinish = true;
         }
         else
         {
-            mainScene.LoadMainScene(null);
+            main.LoadMainScene(null);
         }
     }
 
@@ -108,9 +108,9 @@ public class GameLevel : MonoBehaviour
     {
         if(money != null)
         {
-            var scene = GameClientMain.instance;
+            var main = GameClientMain.instance;
 
-            var client = scene == null ? null : scene.client;
+            var client = main == null ? null : main.client;
 
             var infos = client == null ? null : client.sceneInfos;
 
