@@ -74,8 +74,8 @@ public class GameClientController : MasterLobbyBehaviour
                 {
                     if (gameLevel != null)
                     {
-                        var obj = gameLevel != null && gameLevel.controller.rectTransformDragHandler != null && gameLevel.controller.rectTransformDragHandler.target != null ? gameLevel.controller.rectTransformDragHandler.target.gameObject : null;
-                        if (obj != null) obj.SetActive(false);
+                        var target = gameLevel != null && gameLevel.controller.rectTransformDragHandler != null && gameLevel.controller.rectTransformDragHandler.target != null ? gameLevel.controller.rectTransformDragHandler.target.gameObject : null;
+                        if (target != null) target.SetActive(false);
 
                         if (gameLevel.info.slider != null)
                         {
@@ -111,16 +111,16 @@ public class GameClientController : MasterLobbyBehaviour
                     {
                         if (gameLevel != null)
                         {
-                            var obj = gameLevel.controller.rectTransformDragHandler != null && gameLevel.controller.rectTransformDragHandler.target != null ? gameLevel.controller.rectTransformDragHandler.target.gameObject : null;
-                            if (obj != null) obj.SetActive(true);
+                            var target = gameLevel.controller.rectTransformDragHandler != null && gameLevel.controller.rectTransformDragHandler.target != null ? gameLevel.controller.rectTransformDragHandler.target.gameObject : null;
+                            if (target != null) target.SetActive(true);
                         }
                     }
                     __actionStatus |= ActionStatus.Hold;
                 }
                 else
                 {
-                    var obj = gameLevel != null && gameLevel.controller.rectTransformDragHandler != null && gameLevel.controller.rectTransformDragHandler.target != null ? gameLevel.controller.rectTransformDragHandler.target.gameObject : null;
-                    if (obj != null) obj.SetActive(false);
+                    var target = gameLevel != null && gameLevel.controller.rectTransformDragHandler != null && gameLevel.controller.rectTransformDragHandler.target != null ? gameLevel.controller.rectTransformDragHandler.target.gameObject : null;
+                    if (target != null) target.SetActive(false);
                 }
             }
         }
@@ -156,8 +156,8 @@ public class GameClientController : MasterLobbyBehaviour
         __actionStatus &= ~ActionStatus.Hold;
 
         var gameLevel = GameLevel.instance;
-        var obj = gameLevel == null ? null : gameLevel.controller.root;
-        if (obj != null) obj.SetActive(false);
+        var root = gameLevel == null ? null : gameLevel.controller.root;
+        if (root != null) root.SetActive(false);
 
         __offset.y = Mathf.Max(0.0f, __offset.y - playerOffset) / (1.0f - playerOffset);
         __actionType = ActionType.Shoot;
@@ -369,25 +369,25 @@ public class GameClientController : MasterLobbyBehaviour
             Text textComponent;
             if (isLocalPlayer)
             {
-                int oldScore = score;
+                int points = score;
                 textComponent = gameLevel.local.score;
                 if (textComponent != null)
                 {
-                    if (int.TryParse(textComponent.text, out oldScore)) oldScore = score - oldScore;
-                    else oldScore = score;
+                    if (int.TryParse(textComponent.text, out points)) points = score - points;
+                    else points = score;
                 }
 
                 if (__isRebound && __isSetBackboard)
                 {
-                    if (gameLevel.rebound != null) gameLevel.rebound.Set(oldScore);
+                    if (gameLevel.rebound != null) gameLevel.rebound.Set(points);
                 }
                 else if (__isCollision)
                 {
-                    if (gameLevel.normal != null) gameLevel.normal.Set(oldScore);
+                    if (gameLevel.normal != null) gameLevel.normal.Set(points);
                 }
                 else
                 {
-                    if (gameLevel.swish != null) gameLevel.swish.Set(oldScore);
+                    if (gameLevel.swish != null) gameLevel.swish.Set(points);
                 }
             }
             else
@@ -463,9 +463,9 @@ public class GameClientController : MasterLobbyBehaviour
                         var rt = gameLevel.info.slider.transform as RectTransform;
                         if (rt != null)
                         {
-                            var o = gameLevel.info.handle.anchoredPosition;
-                            o.y = ScrollRectHandler.GetSize(rt, RectTransform.Axis.Vertical) * (ratio * (1.0f - playerOffset) + playerOffset);
-                            gameLevel.info.handle.anchoredPosition = o;
+                            var position = gameLevel.info.handle.anchoredPosition;
+                            position.y = ScrollRectHandler.GetSize(rt, RectTransform.Axis.Vertical) * (ratio * (1.0f - playerOffset) + playerOffset);
+                            gameLevel.info.handle.anchoredPosition = position;
                         }
                     }
                 }
@@ -556,9 +556,9 @@ public class GameClientController : MasterLobbyBehaviour
                 gameClient.isWin = isLocal;
                 if (gameClient.players != null)
                 {
-                    foreach (var obj in gameClient.players)
+                    foreach (var behaviour in gameClient.players)
                     {
-                        var player = obj as GameClientController;
+                        var player = behaviour as GameClientController;
                         if (player != null)
                         {
                             if(player.isLocalPlayer) player.SendReadyMessage();
