@@ -68,10 +68,10 @@ public class GameClientPlayer : MasterLobbyBehaviour
             var clientLobby = GameClientLobby.instance;
             if (clientLobby != null)
             {
-                var obj = isLocalPlayer ? clientLobby.local.replay : clientLobby.opponent.replay;
-                if (obj != null)
+                var replay = isLocalPlayer ? clientLobby.local.replay : clientLobby.opponent.replay;
+                if (replay != null)
                 {
-                    obj.SetActive(true);
+                    replay.SetActive(true);
                 }
             }
         }
@@ -107,13 +107,13 @@ public class GameClientPlayer : MasterLobbyBehaviour
         onReady -= __Ready;
         onReady += __Ready;
 
-        var isPlayer = isLocalPlayer;
+        var isLocal = isLocalPlayer;
 
         if (__actor != null)
-            __actor.Stand(isPlayer);
+            __actor.Stand(isLocal);
 
         var clientLobby = GameClientLobby.instance;
-        if(isPlayer)
+        if(isLocal)
         { 
             if (clientLobby != null)
             {
