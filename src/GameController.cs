@@ -16,8 +16,7 @@ public class GameController : MonoBehaviour, IPointerClickHandler {
 	void IPointerClickHandler.OnPointerClick(PointerEventData eventData) {
 		if (eventData.position.x < Screen.width * 0.5f) {
 			if (__clickType == ClickType.Left) {
-				var time = Time.time;
-				if (time - __clickTime < clickTime && onLeft != null) {
+				if (Time.time - __clickTime < clickTime && onLeft != null) {
 					onLeft.Invoke();
 				}
 			}
@@ -28,8 +27,7 @@ public class GameController : MonoBehaviour, IPointerClickHandler {
 		}
 		else {
 			if (__clickType == ClickType.Right) {
-				var time = Time.time;
-				if (time - __clickTime < clickTime && onRight != null) {
+				if (Time.time - __clickTime < clickTime && onRight != null) {
 					onRight.Invoke();
 				}
 			}
