@@ -101,9 +101,9 @@ public class GameServerController : MasterLobbyBehaviour
 				return room.player;
 
 			var count = server.GetPlayerCount(node.roomIndex);
-			var x = Random.Range(0, count);
+			var start = Random.Range(0, count);
 
-			for (var i = x; i < count; ++i)
+			for (var i = start; i < count; ++i)
 			{
 				room.player = server.GetPlayer(node.roomIndex, i) as GameServerController;
 
@@ -113,7 +113,7 @@ public class GameServerController : MasterLobbyBehaviour
 
 			if (room.player == null)
 			{
-				for (var i = 0; i < x; ++i)
+				for (var i = 0; i < start; ++i)
 				{
 					room.player = server.GetPlayer(node.roomIndex, i) as GameServerController;
 
@@ -177,40 +177,40 @@ public class GameServerController : MasterLobbyBehaviour
 			if (data != null && data.database != null && data.database.parts != null)
 			{
 				GameDatabase.Part part;
-				var has = new GameDatabase.Part();
+				var total = new GameDatabase.Part();
 
 				foreach (var partName in partNames)
 				{
 					if (data.database.parts.TryGetValue(partName, out part))
 					{
-						has.accuracy += part.accuracy;
-						has.speed += part.speed;
-						has.luck += part.luck;
-						has.energy += part.energy;
-						has.jumpTime += part.jumpTime;
-						has.shootTime += part.shootTime;
-						has.catchRate += part.catchRate;
-						has.holdRate += part.holdRate;
+						total.accuracy += part.accuracy;
+						total.speed += part.speed;
+						total.luck += part.luck;
+						total.energy += part.energy;
+						total.jumpTime += part.jumpTime;
+						total.shootTime += part.shootTime;
+						total.catchRate += part.catchRate;
+						total.holdRate += part.holdRate;
 					}
 				}
 
-				accuracy += accuracy * has.accuracy * 0.015f;
-				moveTime *= 1 - has.speed * 0.01f;
-				critRate += has.luck * 0.01f;
+				accuracy += accuracy * total.accuracy * 0.015f;
+				moveTime *= 1 - total.speed * 0.01f;
+				critRate += total.luck * 0.01f;
 
-				var energy = has.energy * 0.01f;
+				var energy = total.energy * 0.01f;
 
 				powerNormalGrowth += energy;
 				powerNetGrowth += energy;
 
-				var shootTime = (shootEndTime - shootStartTime) * has.shootTime * 0.01f;
+				var shootTime = (shootEndTime - shootStartTime) * total.shootTime * 0.01f;
 
 				shootStartTime -= shootTime;
 				shootEndTime += shootTime;
 
-				jumpTime *= 1 - has.jumpTime * 0.01f;
-				catchRate += has.catchRate * 0.01f;
-				holdRate += has.holdRate * 0.01f;
+				jumpTime *= 1 - total.jumpTime * 0.01f;
+				catchRate += total.catchRate * 0.01f;
+				holdRate += total.holdRate * 0.01f;
 			}
 		}
 
@@ -253,13 +253,13 @@ public class GameServerController : MasterLobbyBehaviour
 
 		if (server.GetNode(index, out node) && server.GetRoomSceneData(node.roomIndex, out scene))
 		{
-			var enumerator = server.GetRoom(node.roomIndex);
+			var players = server.GetRoom(node.roomIndex);
 
-			if (enumerator != null)
+			if (players != null)
 			{
 				GameServerController opponent;
 
-				foreach (var pair in enumerator)
+				foreach (var pair in players)
 				{
 					opponent = pair.Value as GameServerController;
 
@@ -291,13 +291,13 @@ public class GameServerController : MasterLobbyBehaviour
 
 			if (__status != Status.Finish && server.GetNode(index, out node))
 			{
-				var enumerator = server.GetRoom(node.roomIndex);
+				var players = server.GetRoom(node.roomIndex);
 
-				if (enumerator != null)
+				if (players != null)
 				{
 					GameServerController player;
 
-					foreach (var pair in enumerator)
+					foreach (var pair in players)
 					{
 						player = pair.Value as GameServerController;
 
@@ -366,9 +366,9 @@ public class GameServerController : MasterLobbyBehaviour
 			return;
 
 		var index = this.index;
-		MasterServer.Node i;
+		MasterServer.Node own;
 
-		if (!server.GetNode(index, out i) || i.roomIndex != node.roomIndex)
+		if (!server.GetNode(index, out own) || own.roomIndex != node.roomIndex)
 			return;
 
 		server.Rpc(node.playerIndex, index, (short)EventCode.Init, __data, __data == null ? 0 : __data.Length);
@@ -587,11 +587,11 @@ public class GameServerController : MasterLobbyBehaviour
 
 			__Finish(true);
 
-			var enumerator = server.GetRoom(roomIndex);
+			var players = server.GetRoom(roomIndex);
 
-			if (enumerator != null)
+			if (players != null)
 			{
-				foreach (var pair in enumerator)
+				foreach (var pair in players)
 				{
 					opponent = pair.Value as GameServerController;
 
