@@ -310,7 +310,7 @@ public class GameClient : MasterLobbyClient
         {
             // The level label and onUpgrade are refreshed in the callback, not here, so they wait
             // until Finish reports back.
-            userData.Finish(__onUpgrade);
+            userData.Finish(__OnUpgrade);
         }
 
         var lobby = GameClientLobby.instance;
@@ -476,7 +476,7 @@ public class GameClient : MasterLobbyClient
         }
     }
 
-    void __onUpgrade(bool result)
+    void __OnUpgrade(bool result)
     {
         var lobby = GameClientLobby.instance;
         if (lobby != null)
