@@ -295,8 +295,8 @@ public class GameActor : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Stores the throw parameters for __Shoot, which runs later, presumably from an animation
-	/// event, and clears __isBreak so that throw can happen.
+	/// Stores the throw parameters for __Shoot, which the shoot animation's event calls later, and
+	/// clears __isBreak so that throw can happen.
 	/// </summary>
 	public void Shoot(int positionIndex, float moveTime, Vector2 offset) {
 		if (__animator != null) {
