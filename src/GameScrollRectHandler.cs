@@ -16,8 +16,8 @@ public class GameScrollRectHandler : ScrollRectHandler
     public override float GetIndex(float index)
     {
         // The +1 shift and the final -1 convert between list position and child index.
-        float floor = Mathf.Round(index = index + 1);
-        float center = floor > index ? floor - 1 : floor + 1;
+        float nearest = Mathf.Round(index = index + 1);
+        float neighbour = nearest > index ? nearest - 1 : nearest + 1;
 
         ScrollRect scrollRect = this.scrollRect;
         RectTransform rectTransform = ((scrollRect == null) ? null : scrollRect.content);
@@ -25,13 +25,13 @@ public class GameScrollRectHandler : ScrollRectHandler
         if (rectTransform != null)
         {
             int count = rectTransform.childCount;
-            int value = (int)center;
+            int value = (int)neighbour;
 
             Transform child = (value >= 0 && value < count) ? rectTransform.GetChild(value) : null;
 
             if (child != null)
             {
-                float scale = (this.scale - 1) * Mathf.Abs(floor - index) + 1;
+                float scale = (this.scale - 1) * Mathf.Abs(nearest - index) + 1;
                 Vector3 localScale = child.localScale;
 
                 localScale.x = scale;
@@ -40,13 +40,13 @@ public class GameScrollRectHandler : ScrollRectHandler
                 child.localScale = localScale;
             }
 
-            value = (int)floor;
+            value = (int)nearest;
 
             child = (value >= 0 && value < count) ? rectTransform.GetChild(value) : null;
 
             if (child != null)
             {
-                float scale = (this.scale - 1) * Mathf.Abs(center - index) + 1;
+                float scale = (this.scale - 1) * Mathf.Abs(neighbour - index) + 1;
                 Vector3 localScale = child.localScale;
 
                 localScale.x = scale;
@@ -86,19 +86,19 @@ public class GameScrollRectHandler : ScrollRectHandler
 
                     // Once the list reaches the target, initialising ends so the user can scroll
                     // freely.
-                    if (Mathf.RoundToInt(floor) == value)
+                    if (Mathf.RoundToInt(nearest) == value)
                     {
                         __isInit = false;
                     }
                     else
                     {
-                        floor = value;
+                        nearest = value;
                     }
                 }
             }
         }
 
-        return floor - 1;
+        return nearest - 1;
     }
     /// <summary>
     /// Any user drag ends the automatic positioning.
