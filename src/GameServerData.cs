@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using UnityEngine;
-using WWWForm = UnityEngine.WWWForm;
-using WWW = UnityEngine.WWW;
 
 /// <summary>
 /// Reaches a game server over HTTP forms. It also indexes the inspector-set positions by depth so
@@ -214,22 +212,22 @@ public class GameServerData :
       {
          Position position;
          List<int> list;
-         Dictionary<int, List<int>> dic = null;
+         Dictionary<int, List<int>> listsByDepth = null;
 
          for (int i = 0; i < count; ++i)
          {
             position = positions[i];
 
-            if (dic == null)
+            if (listsByDepth == null)
             {
-               dic = new Dictionary<int, List<int>>();
+               listsByDepth = new Dictionary<int, List<int>>();
             }
 
-            if (!dic.TryGetValue(position.depth, out list) || dic == null)
+            if (!listsByDepth.TryGetValue(position.depth, out list) || listsByDepth == null)
             {
                list = new List<int>();
 
-               dic.Add(position.depth, list);
+               listsByDepth.Add(position.depth, list);
             }
 
             list.Add(i);
@@ -239,9 +237,9 @@ public class GameServerData :
             __maxDepth = Mathf.Max(__maxDepth, position.depth);
          }
 
-         if (dic != null)
+         if (listsByDepth != null)
          {
-            foreach (KeyValuePair<int, List<int>> kvp in dic)
+            foreach (KeyValuePair<int, List<int>> kvp in listsByDepth)
             {
                list = kvp.Value;
 
