@@ -956,9 +956,9 @@ public class GameGuide : MonoBehaviour
                     }
                 }
 
-                var handler = challenge.next == null ? null : challenge.next.gameObject;
+                var next = challenge.next == null ? null : challenge.next.gameObject;
 
-                if (handler != null) handler.SetActive(true);
+                if (next != null) next.SetActive(true);
 
                 var level = GameLevel.instance;
 
@@ -993,9 +993,9 @@ public class GameGuide : MonoBehaviour
 
                 if (level.info.root != null) level.info.root.SetActive(false);
 
-                handler = tournament.next == null ? null : tournament.next.gameObject;
+                next = tournament.next == null ? null : tournament.next.gameObject;
 
-                if (handler != null) handler.SetActive(true);
+                if (next != null) next.SetActive(true);
                 break;
         }
     }
