@@ -74,8 +74,8 @@ public class GameClientController : MasterLobbyBehaviour
                 {
                     if (gameLevel != null)
                     {
-                        var obj = gameLevel != null && gameLevel.controller.rectTransformDragHandler != null && gameLevel.controller.rectTransformDragHandler.target != null ? gameLevel.controller.rectTransformDragHandler.target.gameObject : null;
-                        if (obj != null) obj.SetActive(false);
+                        var target = gameLevel != null && gameLevel.controller.rectTransformDragHandler != null && gameLevel.controller.rectTransformDragHandler.target != null ? gameLevel.controller.rectTransformDragHandler.target.gameObject : null;
+                        if (target != null) target.SetActive(false);
 
                         if (gameLevel.info.slider != null)
                         {
@@ -111,16 +111,16 @@ public class GameClientController : MasterLobbyBehaviour
                     {
                         if (gameLevel != null)
                         {
-                            var obj = gameLevel.controller.rectTransformDragHandler != null && gameLevel.controller.rectTransformDragHandler.target != null ? gameLevel.controller.rectTransformDragHandler.target.gameObject : null;
-                            if (obj != null) obj.SetActive(true);
+                            var target = gameLevel.controller.rectTransformDragHandler != null && gameLevel.controller.rectTransformDragHandler.target != null ? gameLevel.controller.rectTransformDragHandler.target.gameObject : null;
+                            if (target != null) target.SetActive(true);
                         }
                     }
                     __actionStatus |= ActionStatus.Hold;
                 }
                 else
                 {
-                    var obj = gameLevel != null && gameLevel.controller.rectTransformDragHandler != null && gameLevel.controller.rectTransformDragHandler.target != null ? gameLevel.controller.rectTransformDragHandler.target.gameObject : null;
-                    if (obj != null) obj.SetActive(false);
+                    var target = gameLevel != null && gameLevel.controller.rectTransformDragHandler != null && gameLevel.controller.rectTransformDragHandler.target != null ? gameLevel.controller.rectTransformDragHandler.target.gameObject : null;
+                    if (target != null) target.SetActive(false);
                 }
             }
         }
@@ -156,8 +156,8 @@ public class GameClientController : MasterLobbyBehaviour
         __actionStatus &= ~ActionStatus.Hold;
 
         var gameLevel = GameLevel.instance;
-        var obj = gameLevel == null ? null : gameLevel.controller.root;
-        if (obj != null) obj.SetActive(false);
+        var root = gameLevel == null ? null : gameLevel.controller.root;
+        if (root != null) root.SetActive(false);
 
         __offset.y = Mathf.Max(0.0f, __offset.y - playerOffset) / (1.0f - playerOffset);
         __actionType = ActionType.Shoot;
@@ -369,25 +369,25 @@ public class GameClientController : MasterLobbyBehaviour
             Text textComponent;
             if (isLocalPlayer)
             {
-                int oldScore = score;
+                int points = score;
                 textComponent = gameLevel.local.score;
                 if (textComponent != null)
                 {
-                    if (int.TryParse(textComponent.text, out oldScore)) oldScore = score - oldScore;
-                    else oldScore = score;
+                    if (int.TryParse(textComponent.text, out points)) points = score - points;
+                    else points = score;
                 }
 
                 if (__isRebound && __isSetBackboard)
                 {
-                    if (gameLevel.rebound != null) gameLevel.rebound.Set(oldScore);
+                    if (gameLevel.rebound != null) gameLevel.rebound.Set(points);
                 }
                 else if (__isCollision)
                 {
-                    if (gameLevel.normal != null) gameLevel.normal.Set(oldScore);
+                    if (gameLevel.normal != null) gameLevel.normal.Set(points);
                 }
                 else
                 {
-                    if (gameLevel.swish != null) gameLevel.swish.Set(oldScore);
+                    if (gameLevel.swish != null) gameLevel.swish.Set(points);
                 }
             }
             else
@@ -463,9 +463,9 @@ public class GameClientController : MasterLobbyBehaviour
                         var rt = gameLevel.info.slider.transform as RectTransform;
                         if (rt != null)
                         {
-                            var o = gameLevel.info.handle.anchoredPosition;
-                            o.y = ScrollRectHandler.GetSize(rt, RectTransform.Axis.Vertical) * (ratio * (1.0f - playerOffset) + playerOffset);
-                            gameLevel.info.handle.anchoredPosition = o;
+                            var position = gameLevel.info.handle.anchoredPosition;
+                            position.y = ScrollRectHandler.GetSize(rt, RectTransform.Axis.Vertical) * (ratio * (1.0f - playerOffset) + playerOffset);
+                            gameLevel.info.handle.anchoredPosition = position;
                         }
                     }
                 }
@@ -556,9 +556,9 @@ public class GameClientController : MasterLobbyBehaviour
                 gameClient.isWin = isLocal;
                 if (gameClient.players != null)
                 {
-                    foreach (var obj in gameClient.players)
+                    foreach (var behaviour in gameClient.players)
                     {
-                        var player = obj as GameClientController;
+                        var player = behaviour as GameClientController;
                         if (player != null)
                         {
                             if(player.isLocalPlayer) player.SendReadyMessage();
@@ -612,12 +612,12 @@ public class GameClientController : MasterLobbyBehaviour
         networkWriter.Write(isCollision);
         networkWriter.Write(isRebound);
         var bytes = networkWriter.ToArray();
-        Rpc(6, bytes, bytes == null ? 0 : bytes.Length);
+        Rpc((short)EventCode.Goal, bytes, bytes == null ? 0 : bytes.Length);
     }
 
     void CmdReset()
     {
-        Rpc(8, new EmptyMessage());
+        Rpc((short)EventCode.Reset, new EmptyMessage());
     }
 
     void CmdShoot(Vector2 offset)
@@ -625,55 +625,55 @@ public class GameClientController : MasterLobbyBehaviour
         var networkWriter = new NetworkWriter();
         networkWriter.Write(offset);
         var bytes = networkWriter.ToArray();
-        Rpc(10, bytes, bytes == null ? 0 : bytes.Length);
+        Rpc((short)EventCode.Shoot, bytes, bytes == null ? 0 : bytes.Length);
     }
 
     void CmdJump()
     {
-        Rpc(11, new EmptyMessage());
+        Rpc((short)EventCode.Jump, new EmptyMessage());
     }
 
     void CmdSquat()
     {
-        Rpc(12, new EmptyMessage());
+        Rpc((short)EventCode.Squat, new EmptyMessage());
     }
 
     void CmdMoveLeft()
     {
-        Rpc(13, new EmptyMessage());
+        Rpc((short)EventCode.MoveLeft, new EmptyMessage());
     }
 
     void CmdMoveRight()
     {
-        Rpc(14, new EmptyMessage());
+        Rpc((short)EventCode.MoveRight, new EmptyMessage());
     }
 
     void CmdTurnLeft()
     {
-        Rpc(15, new EmptyMessage());
+        Rpc((short)EventCode.TurnLeft, new EmptyMessage());
     }
 
     void CmdTurnRight()
     {
-        Rpc(16, new EmptyMessage());
+        Rpc((short)EventCode.TurnRight, new EmptyMessage());
     }
     #endregion
     #region Unity
     void Awake()
     {
-        RegisterHandler(5, __Start);
-        RegisterHandler(6, __Goal);
-        RegisterHandler(7, __Break);
-        RegisterHandler(8, __Reset);
-        RegisterHandler(9, __Hold);
-        RegisterHandler(10, __Shoot);
-        RegisterHandler(11, __Jump);
-        RegisterHandler(12, __Squat);
-        RegisterHandler(13, __MoveLeft);
-        RegisterHandler(14, __MoveRight);
-        RegisterHandler(15, __TurnLeft);
-        RegisterHandler(16, __TurnRight);
-        RegisterHandler(17, __Finish);
+        RegisterHandler((short)EventCode.Start, __Start);
+        RegisterHandler((short)EventCode.Goal, __Goal);
+        RegisterHandler((short)EventCode.Break, __Break);
+        RegisterHandler((short)EventCode.Reset, __Reset);
+        RegisterHandler((short)EventCode.Hold, __Hold);
+        RegisterHandler((short)EventCode.Shoot, __Shoot);
+        RegisterHandler((short)EventCode.Jump, __Jump);
+        RegisterHandler((short)EventCode.Squat, __Squat);
+        RegisterHandler((short)EventCode.MoveLeft, __MoveLeft);
+        RegisterHandler((short)EventCode.MoveRight, __MoveRight);
+        RegisterHandler((short)EventCode.TurnLeft, __TurnLeft);
+        RegisterHandler((short)EventCode.TurnRight, __TurnRight);
+        RegisterHandler((short)EventCode.Finish, __Finish);
 
         onCreate += __Create;
         onNotReady += __Destroy;

@@ -624,7 +624,7 @@ public class GameGuide : MonoBehaviour
     /// Only records the goal; the step moves on in __OnReset when the ball ends, so a goal and a
     /// reset stay paired.
     /// </summary>
-    private void __OnGoal(bool isCollistion, bool isRebound)
+    private void __OnGoal(bool isCollision, bool isRebound)
     {
         __isGoal = true;
 
@@ -840,11 +840,11 @@ public class GameGuide : MonoBehaviour
 
     private void __Load()
     {
-        var scene = GameClientMain.instance;
+        var main = GameClientMain.instance;
 
-        if (scene != null)
+        if (main != null)
         {
-            scene.ShowProgressbar();
+            main.ShowProgressbar();
         }
 
         __Next();
@@ -864,21 +864,21 @@ public class GameGuide : MonoBehaviour
 
     private void __OnPostScene()
     {
-        var scene = GameClientMain.instance;
-        if (scene == null) return;
+        var main = GameClientMain.instance;
+        if (main == null) return;
 
-        scene.LoadLobbyScene(0, null);
+        main.LoadLobbyScene(0, null);
     }
 
     private void __OnNextComplete(bool result)
     {
         if (result)
         {
-            var scene = GameClientMain.instance;
+            var main = GameClientMain.instance;
 
-            if (scene != null)
+            if (main != null)
             {
-                scene.LoadMainScene(null);
+                main.LoadMainScene(null);
             }
 
             return;
@@ -956,9 +956,9 @@ public class GameGuide : MonoBehaviour
                     }
                 }
 
-                var handler = challenge.next == null ? null : challenge.next.gameObject;
+                var next = challenge.next == null ? null : challenge.next.gameObject;
 
-                if (handler != null) handler.SetActive(true);
+                if (next != null) next.SetActive(true);
 
                 var level = GameLevel.instance;
 
@@ -993,9 +993,9 @@ public class GameGuide : MonoBehaviour
 
                 if (level.info.root != null) level.info.root.SetActive(false);
 
-                handler = tournament.next == null ? null : tournament.next.gameObject;
+                next = tournament.next == null ? null : tournament.next.gameObject;
 
-                if (handler != null) handler.SetActive(true);
+                if (next != null) next.SetActive(true);
                 break;
         }
     }
