@@ -143,7 +143,7 @@ public class OpenBag : MonoBehaviour
         }
 
         // Runs on both outcomes so the overlay never stays up after the server replies.
-        UIManager.instance.ClosLoading();
+        UIManager.instance.CloseLoading();
     }
 
     private void BuyMediumBag(Boolean success)
@@ -159,7 +159,7 @@ public class OpenBag : MonoBehaviour
             TipsPanel.SetActive(true);
         }
 
-        UIManager.instance.ClosLoading();
+        UIManager.instance.CloseLoading();
     }
     private void BuyHighBag(Boolean success)
     {
@@ -174,7 +174,7 @@ public class OpenBag : MonoBehaviour
             TipsPanel.SetActive(true);
         }
 
-        UIManager.instance.ClosLoading();
+        UIManager.instance.CloseLoading();
     }
 
     private void _On_Buybag(GameUserData.Item item)

@@ -235,7 +235,7 @@ public class OpengBagControl : MonoBehaviour
 
             TipsPanel.SetActive(true);
         }
-        UIManager.instance.ClosLoading();
+        UIManager.instance.CloseLoading();
         // The card panel opens even on failure, so the exit button can clear isOpen.
         cardPanl.SetActive(true);
 

@@ -112,7 +112,7 @@ public class ShopLoad : MonoBehaviour
         }
         // Opens on the cash tab once the list exists, then drops the loading overlay.
         OnClick_Ball();
-        UIManager.instance.ClosLoading();
+        UIManager.instance.CloseLoading();
     }
     //点击钞票按钮
     public void OnClick_Ball()

@@ -79,11 +79,11 @@ public class TimeReceive : MonoBehaviour {
             ok_Receiv.SetActive(true);
             no_Receiv.SetActive(false);
         }
-        UIManager.instance.ClosLoading();
+        UIManager.instance.CloseLoading();
     }
     void _Receive(bool receive)
     {
-        UIManager.instance.ClosLoading();
+        UIManager.instance.CloseLoading();
         ok_Receiv.SetActive(false);
         no_Receiv.SetActive(true);
         // A refused claim gives nothing: no reward, no effect, and the panel stays.

@@ -115,7 +115,7 @@ public class TurintableControl : MonoBehaviour {
     /// </summary>
     void _OnComplete(GameUserData.Item item)
     {
-        UIManager.instance.ClosLoading();
+        UIManager.instance.CloseLoading();
         if (item.gold > 0)
         {
             spr = rewordSprite[0];

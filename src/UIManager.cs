@@ -101,7 +101,7 @@ public class UIManager : MonoBehaviour {
 	public void OpenLoading() {
 		Loading.SetActive(true);
     }
-    public void ClosLoading()
+    public void CloseLoading()
     {
         Loading.SetActive(false);
     }
@@ -474,7 +474,7 @@ public class UIManager : MonoBehaviour {
 		if (ActivityControl.isFirst) {
 			ActivityControl.Instance.OnClick_First();
 		}
-		ClosLoading();
+		CloseLoading();
 	}
 	void pay_OnComplete(GameUserData.Good[] goods) {
 		PayIsOpen = true;
@@ -504,12 +504,12 @@ public class UIManager : MonoBehaviour {
 			}
 		}
 		PayPanel.SetActive(true);
-		ClosLoading();
+		CloseLoading();
 		// PayControl is told to show the money tab after the panel becomes active.
 		PayControl.instance.OnClick_isMonery();
 	}
 	void gifts_OnComplete(GameUserData.Good[] goods) {
-        ClosLoading();
+        CloseLoading();
         // giftsNum values 17 to 20 map to catalogue indices 16 to 19 and GiftsGroup slots 0 to 3;
         // any other value shows nothing, but loading has already closed.
         switch (giftsNum) {
