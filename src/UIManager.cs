@@ -239,8 +239,8 @@ public class UIManager : MonoBehaviour {
 		Activity_isOpen = false;
 		SoundsManager.instance.Built_PlayBuilt();
 		// The first panel's sprite is unloaded separately because it sits outside Group.
-		Sprite error = FirstPanel_Info.GetComponent<Image>().sprite;
-		UnityEngine.Resources.UnloadAsset(error);
+		Sprite firstSprite = FirstPanel_Info.GetComponent<Image>().sprite;
+		UnityEngine.Resources.UnloadAsset(firstSprite);
 		for (int i = 0; i < Group.childCount; i++) {
 			Sprite sprite = Group.GetChild(i).GetComponent<Image>().sprite;
 			UnityEngine.Resources.UnloadAsset(sprite);
@@ -405,11 +405,11 @@ public class UIManager : MonoBehaviour {
 		//设置数据，并且read每一项的状态
 		for (int i = 0; i < database.goods.Length; i++) {
 			if (database.goods[i].id == 0) {
-				GameObject obj3 = Instantiate(NewsItem);
-				obj3.transform.SetParent(Group);
-				obj3.transform.localScale = new Vector2(1, 1);
-				obj3.transform.GetChild(0).GetComponent<TypeID>().news = 1;
-				obj3.GetComponent<Image>().sprite = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
+				GameObject item = Instantiate(NewsItem);
+				item.transform.SetParent(Group);
+				item.transform.localScale = new Vector2(1, 1);
+				item.transform.GetChild(0).GetComponent<TypeID>().news = 1;
+				item.GetComponent<Image>().sprite = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
 			}
 
 			// Timed catalogue entries fill GiftsGroup slots in order, so GiftsGroup needs at least
@@ -439,7 +439,7 @@ public class UIManager : MonoBehaviour {
 		// The upper bound is fixed at 16, so both arrays need at least 16 entries, and only
 		// indices 1 to 15 are shown.
 		for (int i = 1; i < 16; i++) {
-			Sprite error = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
+			Sprite sprite = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
 			GameObject obj = Instantiate(ActivityItem);
 			obj.transform.SetParent(Group);
 			obj.transform.localScale = new Vector2(1, 1);
@@ -452,17 +452,17 @@ public class UIManager : MonoBehaviour {
 			typeID.count = goods[i].count;
 			typeID.capacity = goods[i].capacity;
 
-			obj.GetComponent<Image>().sprite = error;
+			obj.GetComponent<Image>().sprite = sprite;
 		}
 
 		for (int i = 0; i < database.goods.Length; i++) {
 			if (database.goods[i].id == 0) {
 				Sprite sprite = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
-				GameObject obj3 = Instantiate(NewsItem);
-				obj3.transform.SetParent(Group);
-				obj3.transform.localScale = new Vector2(1, 1);
-				obj3.transform.GetChild(0).GetComponent<TypeID>().news = 1;
-				obj3.GetComponent<Image>().sprite = sprite;
+				GameObject item = Instantiate(NewsItem);
+				item.transform.SetParent(Group);
+				item.transform.localScale = new Vector2(1, 1);
+				item.transform.GetChild(0).GetComponent<TypeID>().news = 1;
+				item.GetComponent<Image>().sprite = sprite;
 			}
 		}
 		ActivityPanel.SetActive(true);
@@ -482,13 +482,13 @@ public class UIManager : MonoBehaviour {
 		for (int i = 0; i < goods.Length; i++) {
 			if (goods[i].type == GameUserData.GoodType.Normal
 				&& database.goods[i].time == string.Empty && payTime <= 5) {
-				Sprite error = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
+				Sprite sprite = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
 				GameObject obj = Instantiate(PayItem);
 				obj.transform.SetParent(Group_pay);
 				obj.transform.localScale = new Vector2(1, 1);
 				obj.GetComponent<Pay>().payID = i;
 				obj.GetComponent<Pay>().MoneryOrGold = 1;
-				obj.GetComponent<Image>().sprite = error;
+				obj.GetComponent<Image>().sprite = sprite;
 				payTime++;
 			}
 			else if (goods[i].type == GameUserData.GoodType.Normal
@@ -530,12 +530,12 @@ public class UIManager : MonoBehaviour {
 		}
 	}
 	void Gifts_Num(int count, int num, GameUserData.Good[] goods) {
-		Sprite error = assetBundle.LoadAsset<Sprite>(database.goods[count].imageName);
+		Sprite sprite = assetBundle.LoadAsset<Sprite>(database.goods[count].imageName);
 
 		Transform trans = GiftsGroup.GetChild(num);
 
 		TypeID typeID = trans.GetComponent<TypeID>();
-		trans.GetComponent<Image>().sprite = error;
+		trans.GetComponent<Image>().sprite = sprite;
 		trans.GetChild(1).GetComponent<Pay>().payID = count;
 
 		// The server entry one index ahead of the catalogue index holds this gift's count and
@@ -644,7 +644,7 @@ public class UIManager : MonoBehaviour {
     #endregion
 
 
-    static void qu(int isFree)
+    static void OnTurntableChecked(int isFree)
     {
 		TurintableControl.cost_gold = isFree;
 		Turntable.instance.isDays();
