@@ -158,29 +158,25 @@ public class TurintableControl : MonoBehaviour {
     /// </summary>
     void startReadList()
     {
-        int star;
+        int first;
         if (Turntable.isDay)
-            star = 0;
+            first = 0;
         else
-            star = 1;
-        for (int i = star; i < rewordList.Count; i++)
+            first = 1;
+        for (int i = first; i < rewordList.Count; i++)
         {
-            int iteml=UnityEngine.Random.Range(0, rewordSprite.Count);
-            spr = rewordSprite[iteml];
+            spr = rewordSprite[UnityEngine.Random.Range(0, rewordSprite.Count)];
             if (spr == gold)
             {
-                int yun = UnityEngine.Random.Range(0, goldValue.Count);
-                val = goldValue[yun];
+                val = goldValue[UnityEngine.Random.Range(0, goldValue.Count)];
             }
             else if (spr == monery)
             {
-                int yun2 = UnityEngine.Random.Range(0, moneryValue.Count);
-                val = moneryValue[yun2];
+                val = moneryValue[UnityEngine.Random.Range(0, moneryValue.Count)];
             }
             else
             {
-                int yun3 = UnityEngine.Random.Range(0, bagValue.Count);
-                val = bagValue[yun3];
+                val = bagValue[UnityEngine.Random.Range(0, bagValue.Count)];
             }
             rewordList[i].transform.GetChild(0).GetComponent<Image>().sprite = spr.sprite;
             rewordList[i].transform.GetChild(1).GetComponent<Text>().text = val.ToString();
