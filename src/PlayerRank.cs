@@ -37,15 +37,15 @@ public class PlayerRank : MonoBehaviour
     /// <summary>
     /// 玩家当前经验
     /// </summary>
-    private float exp0;
+    private float experience;
     /// <summary>
     /// 玩家最大经验
     /// </summary>
-    private float exp1;
+    private float maxExperience;
     /// <summary>
     /// 进度条初始值
     /// </summary>
-    private float exe;
+    private float progress;
 	#endregion
 	#region Unity function
 	private void Start()
@@ -68,12 +68,12 @@ public class PlayerRank : MonoBehaviour
         }
         PlayerName.text = GameUserData.instance.username;
         PlayerRankText.text = PlayerPanelText.text = GameUserData.instance.level + "";
-        exp0 = GameUserData.instance.experience;
-        exp1 = GameUserData.instance.maxExperience;
+        experience = GameUserData.instance.experience;
+        maxExperience = GameUserData.instance.maxExperience;
         // Both values are floats, so 30 out of 120 gives 0.25 on the slider instead of being cut
         // to zero by integer division.
-        exe = exp0 / exp1;
-        PlayerExe.value = exe;
+        progress = experience / maxExperience;
+        PlayerExe.value = progress;
         PlayerPanelNExe.text = GameUserData.instance.experience + "/" + GameUserData.instance.maxExperience;
 	}
 	#endregion
