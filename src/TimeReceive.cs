@@ -16,7 +16,7 @@ public class TimeReceive : MonoBehaviour {
     [SerializeField] private GameObject texiao;
 
     TimeSpan ts;
-    private int ts_time;
+    private int secondsLeft;
     private float time;
     public static TimeReceive instance;
 
@@ -27,19 +27,19 @@ public class TimeReceive : MonoBehaviour {
 	
 	
 	/// <summary>
-	/// Takes off one second each time a full second has built up. Stops once ts_time reaches 0,
+	/// Takes off one second each time a full second has built up. Stops once secondsLeft reaches 0,
 	/// and then shows the claim button.
 	/// </summary>
 	void Update () {
         time += Time.deltaTime;
-        if (ts_time > 0 && time >= 1)
+        if (secondsLeft > 0 && time >= 1)
         {
-            ts_time --;
-            ts = new TimeSpan(0, 0, ts_time);
+            secondsLeft --;
+            ts = new TimeSpan(0, 0, secondsLeft);
             // No zero padding: 3725 seconds shows as "1:2:5". Hours leaves out whole days.
             Receive_time.text = ts.Hours + ":" + ts.Minutes + ":" + ts.Seconds;
             time = 0;
-            if (ts_time == 0)
+            if (secondsLeft == 0)
             {
                 ok_Receiv.SetActive(true);
                 no_Receiv.SetActive(false);
@@ -64,12 +64,12 @@ public class TimeReceive : MonoBehaviour {
     /// A positive time means the reward is still counting down, so the not-ready state shows. Zero
     /// or less shows the claim button.
     /// </summary>
-    void _OnComplete(int time)
+    void _OnComplete(int seconds)
     {
-        ts_time = time;
-        ts = new TimeSpan(0, 0, time);
+        secondsLeft = seconds;
+        ts = new TimeSpan(0, 0, seconds);
         Receive_time.text = ts.Hours + ":" + ts.Minutes + ":" + ts.Seconds;
-        if (time > 0)
+        if (seconds > 0)
         {
             ok_Receiv.SetActive(false);
             no_Receiv.SetActive(true);
