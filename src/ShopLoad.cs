@@ -179,7 +179,7 @@ public class ShopLoad : MonoBehaviour
     {
         // Old MyBall items are only destroyed at frame end, so for this frame they sit beside the
         // new ones.
-        DestoryItem();
+        DestroyItem();
         string[] id = GameUserData.instance.partNames;
         string[] items = GameUserData.instance.usedPartNames;
         var database = GameAvatarSystem.database;
@@ -286,7 +286,7 @@ public class ShopLoad : MonoBehaviour
         }
     }
     //摧毁所有MyBallItem
-    public void DestoryItem()
+    public void DestroyItem()
     {
         for (int i = 0; i < ShopGroup.childCount; i++)
         {
