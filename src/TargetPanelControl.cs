@@ -33,13 +33,13 @@ public class TargetPanelControl : MonoBehaviour
     public void OnClick_ExitTargetPanel()
     {
         SoundsManager.instance.Built_PlayBuilt();
-        DestoryItem();
+        DestroyItem();
         TargetPanel.SetActive(false);
     }
 
     public void OnClick_ExitTargetPanelScene()
     {
-        DestoryItem();
+        DestroyItem();
         TargetPanel.SetActive(false);
     }
     #endregion
@@ -50,10 +50,10 @@ public class TargetPanelControl : MonoBehaviour
     /// </summary>
     private void InitTargetList(GameUserData.Task[] task)
     {
-        DestoryItem();
+        DestroyItem();
         string normalShoot = "累计进球";
-        string iron = "打板进球";
-        string circle = "空心进球";
+        string rebound = "打板进球";
+        string net = "空心进球";
         for (int i = 0; i < task.Length; i++)
         {
             GameObject item = Instantiate(targetItem);
@@ -67,11 +67,11 @@ public class TargetPanelControl : MonoBehaviour
             }
             else if (task[i].type == GameUserData.TaskType.Rebound)
             {
-                ReadTargetList(id, task, i, item, iron);
+                ReadTargetList(id, task, i, item, rebound);
             }
             else
             {
-                ReadTargetList(id, task, i, item, circle);
+                ReadTargetList(id, task, i, item, net);
             }
         }
         Loading.SetActive(false);
@@ -96,7 +96,7 @@ public class TargetPanelControl : MonoBehaviour
                                                                   + task[i].count + ")";
     }
 
-    private void DestoryItem()
+    private void DestroyItem()
     {
         // With no children the loop would not run anyway, so both branches end the same way.
         if (Group.childCount > 0)
