@@ -54,9 +54,9 @@ public class SaleControl : MonoBehaviour
             PartID partID = s_PartID;
 
 
-            GameAvatarDatabase.Part itemCar = database.parts[part.name];
-            BallIcon.sprite = itemCar.sprite;
-            BallNameText.text = itemCar.name;
+            GameAvatarDatabase.Part avatarPart = database.parts[part.name];
+            BallIcon.sprite = avatarPart.sprite;
+            BallNameText.text = avatarPart.name;
             // Shown as tenths of the full price: 0.76 gives "7.6".
             SaleText.text = (SaleNumber * 10).ToString("f1") + "折";
             // A coin price above zero makes it a coin offer; otherwise it is priced in gems.
@@ -81,9 +81,9 @@ public class SaleControl : MonoBehaviour
             GameDatabase.Part _part;
             if (_database.parts.TryGetValue(part.name, out _part))
             {
-                Writ_Property(_part.accuracy, accuracyText, accSlider, ACC_MAX, "精准度: +");
-                Writ_Property(_part.luck, luckText, luckSlider, LUC_MAX, "幸运值: +");
-                Writ_Property(_part.speed, speedText, speedSlider, SPE_MAX, "出手速度: +");
+                WriteProperty(_part.accuracy, accuracyText, accSlider, ACC_MAX, "精准度: +");
+                WriteProperty(_part.luck, luckText, luckSlider, LUC_MAX, "幸运值: +");
+                WriteProperty(_part.speed, speedText, speedSlider, SPE_MAX, "出手速度: +");
             }
             else
             {
@@ -100,28 +100,28 @@ public class SaleControl : MonoBehaviour
     /// <summary>
     /// Hides the label when a stat is zero or negative, but the slider is still set.
     /// </summary>
-    private void Writ_Property(float value, Text property, Slider slider, float MaxValue, string proName)
+    private void WriteProperty(float value, Text property, Slider slider, float MaxValue, string proName)
     {
 
-        string count;
-        float _count = 0;
+        string text;
+        float fill = 0;
         if (value > 0)
         {
-            count = proName + value;
+            text = proName + value;
             property.gameObject.SetActive(true);
         }
         else
         {
-            count = null;
+            text = null;
             property.gameObject.SetActive(false);
         }
-        property.text = count;
+        property.text = text;
 
         if (slider != null)
         {
             // E.g. luck 3 over a max of 6 fills half the bar.
-            _count = value / MaxValue;
-            slider.value = _count;
+            fill = value / MaxValue;
+            slider.value = fill;
         }
 
     }
