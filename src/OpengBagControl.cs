@@ -58,7 +58,7 @@ public class OpengBagControl : MonoBehaviour
     {
         if (!isOpen)
         {
-            MouseDrag();
+            CheckTap();
         }
         if (!Panel_isOpen)
         {
@@ -71,7 +71,7 @@ public class OpengBagControl : MonoBehaviour
         }
 
     }
-    private void MouseDrag()
+    private void CheckTap()
     {
 
         if (Input.GetMouseButtonDown(0))
@@ -138,10 +138,10 @@ public class OpengBagControl : MonoBehaviour
 
     }
 
-    private IEnumerator wait(float time, Image direction, Sprite sprite)
+    private IEnumerator wait(float time, Image image, Sprite sprite)
     {
         yield return new WaitForSeconds(time);
-        direction.sprite = sprite;
+        image.sprite = sprite;
 
     }
 
