@@ -509,8 +509,8 @@ public class GameAvatarSystem : MonoBehaviour {
                         toggleGroup.allowSwitchOff = group.isAllowSwitchOff;
                     }
 
-                    Part allb;
-                    if (__partMap != null && __partMap.TryGetValue(groupName, out allb) && allb.name == name) {
+                    Part worn;
+                    if (__partMap != null && __partMap.TryGetValue(groupName, out worn) && worn.name == name) {
                         // Set before the listener is added, so marking the worn part does not call
                         // AddPart again.
                         partStyle.toggle.isOn = true;
