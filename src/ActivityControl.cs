@@ -133,11 +133,11 @@ public class ActivityControl : MonoBehaviour {
     /// <summary>
     /// 打开隐藏不同的页
     /// </summary>
-    /// <param name="bol">FirstPanel:OtherPanel</param>
-    private void OpenOther(bool bol)
+    /// <param name="showFirst">FirstPanel:OtherPanel</param>
+    private void OpenOther(bool showFirst)
     {
-        OtherPanel.SetActive(!bol);
-        FirstPanel.SetActive(bol);
+        OtherPanel.SetActive(!showFirst);
+        FirstPanel.SetActive(showFirst);
         for (int i = 0; i < Info.childCount; i++)
         {
             Info.GetChild(i).gameObject.SetActive(false);
