@@ -55,9 +55,9 @@ public class ShopLoad : MonoBehaviour
         //实例化所有的ShopItem
         for (int i = 0; i < part.Length; i++)
         {
-            GameAvatarDatabase.Part items;
+            GameAvatarDatabase.Part avatarPart;
             // A part missing from the local avatar database is left out of the list.
-            if (!gameAvatarDatabase.parts.TryGetValue(part[i].name, out items))
+            if (!gameAvatarDatabase.parts.TryGetValue(part[i].name, out avatarPart))
             {
                 continue;
             }
@@ -68,8 +68,8 @@ public class ShopLoad : MonoBehaviour
             PartID AddItem = items1.GetComponent<PartID>();
             items1.SetParent(ShopGroup);
             items1.localScale = new Vector2(1, 1);
-            items1.GetChild(0).GetComponent<Image>().sprite = items.sprite;
-            items1.GetChild(0).GetChild(0).GetComponent<Text>().text = items.name;
+            items1.GetChild(0).GetComponent<Image>().sprite = avatarPart.sprite;
+            items1.GetChild(0).GetChild(0).GetComponent<Text>().text = avatarPart.name;
             AddItem.BuyID = i;
             // A part priced in both currencies is shown only as a cash item.
             if (part[i].money > 0)
@@ -88,19 +88,19 @@ public class ShopLoad : MonoBehaviour
                 items1.GetChild(1).GetChild(1).gameObject.SetActive(true);
                 AddItem.Value = part[i].gold;
             }
-            if (database.parts.TryGetValue(part[i].name, out GameDatabase.Part items2))
+            if (database.parts.TryGetValue(part[i].name, out GameDatabase.Part stats))
             {
                 // Stats are listed only when positive; a null piece adds nothing to the
                 // concatenation.
                 var accuracy = (GameServerData.instance.database.parts[part[i].name].accuracy) > 0 ?
-                    ("精准度: +" + items2.accuracy + "  ") : null;
-                var catchRate = (items2.catchRate) > 0 ? ("抢断: +" + items2.catchRate + "  ") : null;
-                var energy = (items2.energy) > 0 ? ("能量值: +" + items2.energy + "  ") : null;
-                var holdRate = (items2.holdRate) > 0 ? ("护球: +" + items2.holdRate + "  ") : null;
-                var jumpTime = (items2.jumpTime) > 0 ? ("封盖: +" + items2.jumpTime + "    ") : null;
-                var luck = (items2.luck) > 0 ? ("幸运值: +" + items2.luck + "  ") : null;
-                var shootTime = (items2.shootTime) > 0 ? ("滞空: +" + items2.shootTime + "  ") : null;
-                var speed = (items2.speed) > 0 ? ("出手速度: +" + items2.speed + "    ") : null;
+                    ("精准度: +" + stats.accuracy + "  ") : null;
+                var catchRate = (stats.catchRate) > 0 ? ("抢断: +" + stats.catchRate + "  ") : null;
+                var energy = (stats.energy) > 0 ? ("能量值: +" + stats.energy + "  ") : null;
+                var holdRate = (stats.holdRate) > 0 ? ("护球: +" + stats.holdRate + "  ") : null;
+                var jumpTime = (stats.jumpTime) > 0 ? ("封盖: +" + stats.jumpTime + "    ") : null;
+                var luck = (stats.luck) > 0 ? ("幸运值: +" + stats.luck + "  ") : null;
+                var shootTime = (stats.shootTime) > 0 ? ("滞空: +" + stats.shootTime + "  ") : null;
+                var speed = (stats.speed) > 0 ? ("出手速度: +" + stats.speed + "    ") : null;
                 items1.GetChild(2).GetComponent<Text>().text = (
                     accuracy + catchRate + energy + holdRate + jumpTime + luck + shootTime + speed);
             }
@@ -180,26 +180,26 @@ public class ShopLoad : MonoBehaviour
         // Old MyBall items are only destroyed at frame end, so for this frame they sit beside the
         // new ones.
         DestroyItem();
-        string[] id = GameUserData.instance.partNames;
-        string[] items = GameUserData.instance.usedPartNames;
+        string[] partNames = GameUserData.instance.partNames;
+        string[] usedPartNames = GameUserData.instance.usedPartNames;
         var database = GameAvatarSystem.database;
-        var database1 = GameServerData.instance.database;
-        GameDatabase.Part items2;
+        var serverDatabase = GameServerData.instance.database;
+        GameDatabase.Part stats;
         // usedId counts every entry of usedPartNames, including skipped ones, so it stays that
         // entry's index.
         var usedId = 0;
-        for (int i = 0; i < items.Length; i++)
+        for (int i = 0; i < usedPartNames.Length; i++)
         {
-            if (database.parts.TryGetValue(items[i], out GameAvatarDatabase.Part items1)
-                && string.IsNullOrEmpty(items1.group))
+            if (database.parts.TryGetValue(usedPartNames[i], out GameAvatarDatabase.Part avatarPart)
+                && string.IsNullOrEmpty(avatarPart.group))
             {
                 var item = Instantiate(ShopItem).transform;
                 item.SetParent(ShopGroup);
                 item.localScale = new Vector2(1, 1);
                 item.GetComponent<PartID>().shopType = PartID.ShopType.MyBall;
                 item.GetChild(1).gameObject.SetActive(false);
-                item.GetChild(0).GetComponent<Image>().sprite = items1.sprite;
-                item.GetChild(0).GetChild(0).GetComponent<Text>().text = items1.name;
+                item.GetChild(0).GetComponent<Image>().sprite = avatarPart.sprite;
+                item.GetChild(0).GetChild(0).GetComponent<Text>().text = avatarPart.name;
                 item.GetChild(3).gameObject.SetActive(false);
                 item.GetChild(4).gameObject.SetActive(false);
                 // Child 5 on and child 4 off marks an item as equipped; the second pass sets the
@@ -208,17 +208,17 @@ public class ShopLoad : MonoBehaviour
                 // UseID here indexes usedPartNames, while UseBall reads it as an index into
                 // partNames.
                 item.GetComponent<PartID>().UseID = usedId;
-                if (database1.parts.TryGetValue(items[i], out items2))
+                if (serverDatabase.parts.TryGetValue(usedPartNames[i], out stats))
                 {
-                    var accuracy = (GameServerData.instance.database.parts[items[i]].accuracy) > 0 ?
-                    ("精准度: +" + items2.accuracy + "  ") : null;
-                    var catchRate = (items2.catchRate) > 0 ? ("抢断: +" + items2.catchRate + "  ") : null;
-                    var energy = (items2.energy) > 0 ? ("能量值: +" + items2.energy + "  ") : null;
-                    var holdRate = (items2.holdRate) > 0 ? ("护球: +" + items2.holdRate + "  ") : null;
-                    var jumpTime = (items2.jumpTime) > 0 ? ("封盖: +" + items2.jumpTime + "    ") : null;
-                    var luck = (items2.luck) > 0 ? ("幸运值: +" + items2.luck + "  ") : null;
-                    var shootTime = (items2.shootTime) > 0 ? ("滞空: +" + items2.shootTime + "  ") : null;
-                    var speed = (items2.speed) > 0 ? ("出手速度: +" + items2.speed + "    ") : null;
+                    var accuracy = (GameServerData.instance.database.parts[usedPartNames[i]].accuracy) > 0 ?
+                    ("精准度: +" + stats.accuracy + "  ") : null;
+                    var catchRate = (stats.catchRate) > 0 ? ("抢断: +" + stats.catchRate + "  ") : null;
+                    var energy = (stats.energy) > 0 ? ("能量值: +" + stats.energy + "  ") : null;
+                    var holdRate = (stats.holdRate) > 0 ? ("护球: +" + stats.holdRate + "  ") : null;
+                    var jumpTime = (stats.jumpTime) > 0 ? ("封盖: +" + stats.jumpTime + "    ") : null;
+                    var luck = (stats.luck) > 0 ? ("幸运值: +" + stats.luck + "  ") : null;
+                    var shootTime = (stats.shootTime) > 0 ? ("滞空: +" + stats.shootTime + "  ") : null;
+                    var speed = (stats.speed) > 0 ? ("出手速度: +" + stats.speed + "    ") : null;
                     item.GetChild(2).GetComponent<Text>().text = (accuracy + catchRate + energy + holdRate +
                         jumpTime + luck + shootTime + speed);
                 }
@@ -233,40 +233,40 @@ public class ShopLoad : MonoBehaviour
 
         // noUsedId is the index in partNames, which is what UseBall expects.
         var noUsedId = 0;
-        for (int i = 0; i < id.Length; i++)
+        for (int i = 0; i < partNames.Length; i++)
         {
-            if (database.parts.TryGetValue(id[i], out GameAvatarDatabase.Part item)
-                && string.IsNullOrEmpty(item.group) && Array.IndexOf(items, id[i]) == -1)
+            if (database.parts.TryGetValue(partNames[i], out GameAvatarDatabase.Part avatarPart)
+                && string.IsNullOrEmpty(avatarPart.group) && Array.IndexOf(usedPartNames, partNames[i]) == -1)
             {
-                var item1 = Instantiate(ShopItem).transform;
+                var unusedItem = Instantiate(ShopItem).transform;
 
-                item1.SetParent(ShopGroup);
-                item1.localScale = new Vector2(1, 1);
-                item1.GetComponent<PartID>().shopType = PartID.ShopType.MyBall;
-                item1.GetChild(1).gameObject.SetActive(false);
-                item1.GetChild(0).GetComponent<Image>().sprite = item.sprite;
-                item1.GetChild(0).GetChild(0).GetComponent<Text>().text = item.name;
-                item1.GetChild(3).gameObject.SetActive(false);
-                item1.GetChild(4).gameObject.SetActive(true);
-                item1.GetChild(5).gameObject.SetActive(false);
-                item1.GetComponent<PartID>().UseID = noUsedId;
-                if (database1.parts.TryGetValue(id[i], out items2))
+                unusedItem.SetParent(ShopGroup);
+                unusedItem.localScale = new Vector2(1, 1);
+                unusedItem.GetComponent<PartID>().shopType = PartID.ShopType.MyBall;
+                unusedItem.GetChild(1).gameObject.SetActive(false);
+                unusedItem.GetChild(0).GetComponent<Image>().sprite = avatarPart.sprite;
+                unusedItem.GetChild(0).GetChild(0).GetComponent<Text>().text = avatarPart.name;
+                unusedItem.GetChild(3).gameObject.SetActive(false);
+                unusedItem.GetChild(4).gameObject.SetActive(true);
+                unusedItem.GetChild(5).gameObject.SetActive(false);
+                unusedItem.GetComponent<PartID>().UseID = noUsedId;
+                if (serverDatabase.parts.TryGetValue(partNames[i], out stats))
                 {
-                    var accuracy = (GameServerData.instance.database.parts[id[i]].accuracy) > 0 ?
-                    ("精准度: +" + items2.accuracy + "  ") : null;
-                    var catchRate = (items2.catchRate) > 0 ? ("抢断: +" + items2.catchRate + "  ") : null;
-                    var energy = (items2.energy) > 0 ? ("能量值: +" + items2.energy + "  ") : null;
-                    var holdRate = (items2.holdRate) > 0 ? ("护球: +" + items2.holdRate + "  ") : null;
-                    var jumpTime = (items2.jumpTime) > 0 ? ("封盖: +" + items2.jumpTime + "    ") : null;
-                    var luck = (items2.luck) > 0 ? ("幸运值: +" + items2.luck + "  ") : null;
-                    var shootTime = (items2.shootTime) > 0 ? ("滞空: +" + items2.shootTime + "  ") : null;
-                    var speed = (items2.speed) > 0 ? ("出手速度: +" + items2.speed + "    ") : null;
-                    item1.GetChild(2).GetComponent<Text>().text = (accuracy + catchRate + energy + holdRate +
+                    var accuracy = (GameServerData.instance.database.parts[partNames[i]].accuracy) > 0 ?
+                    ("精准度: +" + stats.accuracy + "  ") : null;
+                    var catchRate = (stats.catchRate) > 0 ? ("抢断: +" + stats.catchRate + "  ") : null;
+                    var energy = (stats.energy) > 0 ? ("能量值: +" + stats.energy + "  ") : null;
+                    var holdRate = (stats.holdRate) > 0 ? ("护球: +" + stats.holdRate + "  ") : null;
+                    var jumpTime = (stats.jumpTime) > 0 ? ("封盖: +" + stats.jumpTime + "    ") : null;
+                    var luck = (stats.luck) > 0 ? ("幸运值: +" + stats.luck + "  ") : null;
+                    var shootTime = (stats.shootTime) > 0 ? ("滞空: +" + stats.shootTime + "  ") : null;
+                    var speed = (stats.speed) > 0 ? ("出手速度: +" + stats.speed + "    ") : null;
+                    unusedItem.GetChild(2).GetComponent<Text>().text = (accuracy + catchRate + energy + holdRate +
                         jumpTime + luck + shootTime + speed);
                 }
                 else
                 {
-                    item1.GetChild(2).GetComponent<Text>().text = " ";
+                    unusedItem.GetChild(2).GetComponent<Text>().text = " ";
                 }
 
             }
