@@ -222,7 +222,7 @@ public class TurintableControl : MonoBehaviour {
     {
         yield return new WaitForSeconds(time);
         StartTurntable.enabled = true;
-        Turntable.instance.isDays();
+        Turntable.instance.ShowWheel();
         if(!Turntable.isDay)
             Exit.gameObject.SetActive(true);
         Tips.SetActive(false);

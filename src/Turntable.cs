@@ -18,14 +18,14 @@ public class Turntable : MonoBehaviour {
     {
         instance = this;
         Debug.Log(isDay);
-        isDays();
+        ShowWheel();
     }
 
     /// <summary>
     /// Shows the ordinary wheel in daily mode and the gold wheel otherwise. Exactly one of the two
     /// stays active.
     /// </summary>
-    public void isDays()
+    public void ShowWheel()
     {
         if (isDay)
         {

@@ -115,7 +115,7 @@ public class UIManager : MonoBehaviour {
 		if (!Turntable.isDay)
 		StartCoroutine(GameUserData.instance.CheckTurntable(isFree => {
 			TurintableControl.cost_gold = isFree;
-			Turntable.instance.isDays();
+			Turntable.instance.ShowWheel();
 		}));
 
 		TurnTable.SetActive(true);
@@ -647,7 +647,7 @@ public class UIManager : MonoBehaviour {
     static void OnTurntableChecked(int isFree)
     {
 		TurintableControl.cost_gold = isFree;
-		Turntable.instance.isDays();
+		Turntable.instance.ShowWheel();
 	}
 
 }
