@@ -356,7 +356,7 @@ public class UIManager : MonoBehaviour {
 		FirstPanel_Info.GetChild(0).GetComponent<TypeID>().count = goods[0].count;
 		FirstPanel_Info.GetChild(0).GetComponent<TypeID>().capacity = goods[0].capacity;
 
-		int gifTime = 0;
+		int giftSlot = 0;
 		// Index 0 is skipped because it belongs to FirstPanel_Info; every other good gets an
 		// activity item.
 		for (int i = 1; i < goods.Length; i++) {
@@ -416,7 +416,7 @@ public class UIManager : MonoBehaviour {
 			// as many children as there are timed entries.
 			if (database.goods[i].time != string.Empty) {
 
-				Transform trans = GiftsGroup.GetChild(gifTime);
+				Transform trans = GiftsGroup.GetChild(giftSlot);
 				TypeID typeID = trans.GetComponent<TypeID>();
 				trans.GetComponent<Image>().sprite = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
 				trans.GetChild(1).GetComponent<Pay>().payID = i;
@@ -426,7 +426,7 @@ public class UIManager : MonoBehaviour {
 				typeID.count = goods[i + 1].count;        //count为0只显示领取，数字大于0可以显示购买按钮
 				typeID.capacity = goods[i + 1].capacity;
 				typeID.time = database.goods[i].time;
-				gifTime++;
+				giftSlot++;
 			}
 		}
 
