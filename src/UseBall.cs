@@ -10,9 +10,9 @@ public class UseBall : MonoBehaviour
     {
         SoundsManager.instance.Built_PlayBuilt();
         var gameAvatarSystem = ShopLoad.instance.gameAva;
-        string[] id = GameUserData.instance.partNames;
+        string[] partNames = GameUserData.instance.partNames;
         var usedId = transform.parent.GetComponent<PartID>().UseID;
-        gameAvatarSystem.AddPart(id[usedId]);
+        gameAvatarSystem.AddPart(partNames[usedId]);
         ShopLoad.instance.OnClick_MyBall();
         transform.parent.GetChild(5).gameObject.SetActive(true);
     }
