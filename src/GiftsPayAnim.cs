@@ -4,15 +4,15 @@ using UnityEngine.UI;
 public class GiftsPayAnim : MonoBehaviour {
 
     [SerializeField] private Animator anim;
-    float time;
+    float frames;
 	// Update is called once per frame
 	void Update () {
         // Counts frames, not seconds: at 60 fps the trigger fires every 3 seconds.
-        time++;
-        if(time >= 180 && anim != null)
+        frames++;
+        if(frames >= 180 && anim != null)
         {
             anim.SetTrigger("start");
-            time = 0;
+            frames = 0;
         }
 	}
 }
