@@ -71,34 +71,34 @@ public class ShopControl : MonoBehaviour
         RefreshBtn(2);
         // Slot i is tied to the index in partNames, so an owned part with a group leaves its slot
         // hidden and the next shown ball keeps its own index.
-        string[] id = GameUserData.instance.partNames;
+        string[] partNames = GameUserData.instance.partNames;
         var database = GameAvatarSystem.database;
         GameAvatarDatabase.Part item;
-        var database1 = GameServerData.instance.database;
-        GameDatabase.Part items1;
-        for (int i = 0; i < id.Length; i++)
+        var serverDatabase = GameServerData.instance.database;
+        GameDatabase.Part stats;
+        for (int i = 0; i < partNames.Length; i++)
         {
             // Only parts with an empty group count as balls here; grouped parts are left out.
-            if(database.parts.TryGetValue(id[i], out item) && string.IsNullOrEmpty(item.group))
+            if(database.parts.TryGetValue(partNames[i], out item) && string.IsNullOrEmpty(item.group))
             {
                 Grid[i].gameObject.SetActive(true);
-                item = database.parts[id[i]];
+                item = database.parts[partNames[i]];
                 Grid[i].GetChild(0).GetComponent<UnityEngine.UI.Image>().sprite = item.sprite;
                 Grid[i].GetChild(0).GetChild(0).GetComponent<UnityEngine.UI.Text>().text = item.name;
                 Grid[i].GetChild(2).gameObject.SetActive(false);
                 Grid[i].GetChild(4).gameObject.SetActive(false);
-                if (database1.parts.TryGetValue(id[i], out items1))
+                if (serverDatabase.parts.TryGetValue(partNames[i], out stats))
                 {
                     // A stat appears only when above zero; a null piece concatenates as nothing,
                     // so only positive stats show.
-                    var accuracy = (items1.accuracy) > 0 ? ("精准度: +" + items1.accuracy+ "  ") : null;
-                    var catchRate = (items1.catchRate) > 0 ? ("抢断: +" + items1.catchRate+ "  ") : null;
-                    var energy = (items1.energy) > 0 ? ("能量值: +" + items1.energy+ "  ") : null;
-                    var holdRate = (items1.holdRate) > 0 ? ("护球: +" + items1.holdRate+ "  ") : null;
-                    var jumpTime = (items1.jumpTime) > 0 ? ("封盖: +" + items1.jumpTime+ "  ") : null;
-                    var luck = (items1.luck) > 0 ? ("幸运值: +" + items1.luck + "  ") : null;
-                    var shootTime = (items1.shootTime) > 0 ? ("滞空: +" + items1.shootTime + "  ") : null;
-                    var speed = (items1.speed) > 0 ? ("出手速度: +" + items1.speed + "  ") : null;
+                    var accuracy = (stats.accuracy) > 0 ? ("精准度: +" + stats.accuracy+ "  ") : null;
+                    var catchRate = (stats.catchRate) > 0 ? ("抢断: +" + stats.catchRate+ "  ") : null;
+                    var energy = (stats.energy) > 0 ? ("能量值: +" + stats.energy+ "  ") : null;
+                    var holdRate = (stats.holdRate) > 0 ? ("护球: +" + stats.holdRate+ "  ") : null;
+                    var jumpTime = (stats.jumpTime) > 0 ? ("封盖: +" + stats.jumpTime+ "  ") : null;
+                    var luck = (stats.luck) > 0 ? ("幸运值: +" + stats.luck + "  ") : null;
+                    var shootTime = (stats.shootTime) > 0 ? ("滞空: +" + stats.shootTime + "  ") : null;
+                    var speed = (stats.speed) > 0 ? ("出手速度: +" + stats.speed + "  ") : null;
                     // With every stat at zero this gives a single space, the same as the
                     // missing-entry branch.
                     Grid[i].GetChild(1).GetComponent<UnityEngine.UI.Text>().text = (accuracy + catchRate + energy + holdRate +
@@ -137,22 +137,22 @@ public class ShopControl : MonoBehaviour
         for (int i = 0; i < part.Count; i++)
         {
             // Throws if a listed part name is absent from the avatar database.
-            GameAvatarDatabase.Part file = database.parts[part[i].name];
-            var database1 = GameServerData.instance.database;
+            GameAvatarDatabase.Part avatarPart = database.parts[part[i].name];
+            var serverDatabase = GameServerData.instance.database;
             Grid[i].gameObject.SetActive(true);
-            Grid[i].GetChild(0).GetComponent<UnityEngine.UI.Image>().sprite = file.sprite;
-            Grid[i].GetChild(0).GetChild(0).GetComponent<UnityEngine.UI.Text>().text = file.name;
+            Grid[i].GetChild(0).GetComponent<UnityEngine.UI.Image>().sprite = avatarPart.sprite;
+            Grid[i].GetChild(0).GetChild(0).GetComponent<UnityEngine.UI.Text>().text = avatarPart.name;
             Grid[i].GetChild(2).gameObject.SetActive(true);
-            if (database1.parts.TryGetValue(part[i].name, out GameDatabase.Part items1))
+            if (serverDatabase.parts.TryGetValue(part[i].name, out GameDatabase.Part stats))
             {
-                var accuracy = (GameServerData.instance.database.parts[part[i].name].accuracy) > 0? ("精准度: +" + items1.accuracy+ "  ") : null;
-                var catchRate = (items1.catchRate) > 0 ? ("抢断: +" + items1.catchRate+ "  ") : null;
-                var energy = (items1.energy) > 0? ("能量值: +" + items1.energy+ "  ") : null;
-                var holdRate = (items1.holdRate) > 0? ("护球: +" + items1.holdRate+ "  ") : null;
-                var jumpTime = (items1.jumpTime) > 0? ("封盖: +" + items1.jumpTime+ "    ") : null;
-                var luck = (items1.luck) > 0? ("幸运值: +" + items1.luck+ "  ") : null;
-                var shootTime = (items1.shootTime) > 0? ("滞空: +" + items1.shootTime+ "  ") : null;
-                var speed = (items1.speed) > 0?("出手速度: +" + items1.speed+ "    ") : null; 
+                var accuracy = (GameServerData.instance.database.parts[part[i].name].accuracy) > 0? ("精准度: +" + stats.accuracy+ "  ") : null;
+                var catchRate = (stats.catchRate) > 0 ? ("抢断: +" + stats.catchRate+ "  ") : null;
+                var energy = (stats.energy) > 0? ("能量值: +" + stats.energy+ "  ") : null;
+                var holdRate = (stats.holdRate) > 0? ("护球: +" + stats.holdRate+ "  ") : null;
+                var jumpTime = (stats.jumpTime) > 0? ("封盖: +" + stats.jumpTime+ "    ") : null;
+                var luck = (stats.luck) > 0? ("幸运值: +" + stats.luck+ "  ") : null;
+                var shootTime = (stats.shootTime) > 0? ("滞空: +" + stats.shootTime+ "  ") : null;
+                var speed = (stats.speed) > 0?("出手速度: +" + stats.speed+ "    ") : null; 
                 Grid[i].GetChild(1).GetComponent<UnityEngine.UI.Text>().text = (accuracy + catchRate + energy + holdRate +
                     jumpTime + luck + shootTime + speed);
             }
