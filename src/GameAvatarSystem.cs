@@ -192,7 +192,7 @@ public class GameAvatarSystem : MonoBehaviour {
         partMap.Remove(part.group);
 
         int i, n;
-        bool b;
+        bool visible;
         n = part.infos == null ? 0 : part.infos.Length;
         if (n > 0) {
             p.gameObjects = new GameObject[n];
@@ -202,40 +202,40 @@ public class GameAvatarSystem : MonoBehaviour {
                 // A failed load leaves its slot null and the loop goes on with the next info.
                 // Later loops therefore null-check each slot.
                 var avatarInfo = assetBundle.LoadAsset<AvatarInfo> (info.avatarName);
-                var instance_ = instance.Add(avatarInfo);
+                var spawned = instance.Add(avatarInfo);
                 // Runs after Add has used the info, so only the loaded asset is freed.
                 Resources.UnloadAsset(avatarInfo);
-                if (instance_ == null) {
+                if (spawned == null) {
                     Debug.LogError(info.avatarName + " loaded fail.(Part Name: " + partName + ')');
                     continue;
                 }
                 else {
-                    b = true;
-                    // Visibility rule: b starts at isNegative and flips to its opposite, then
+                    visible = true;
+                    // Visibility rule: visible starts at isNegative and flips to its opposite, then
                     // stops, at the first condition that holds. A plain condition holds when a
                     // worn part has its label. A negative condition holds when none does. With no
                     // conditions the object is always shown.
                     if (info.conditions != null && info.conditions.Length > 0) {
-                        b = info.isNegative;
+                        visible = info.isNegative;
                         foreach(var condition in info.conditions) {
                             // partMap holds neither the new part nor the one it replaces here.
                             // The check sees only the other parts worn before this call.
                             if (__Check(partMap.Values, condition.label)) {
                                 if (!condition.isNegative) {
-                                    b = !info.isNegative;
+                                    visible = !info.isNegative;
                                 }
                             }
                             else if (condition.isNegative) {
-                                b = !info.isNegative;
+                                visible = !info.isNegative;
                             }
-                            if (b != info.isNegative) {
+                            if (visible != info.isNegative) {
                                 break;
                             }
                         }
                     }
-                    instance_.SetActive(b);
+                    spawned.SetActive(visible);
                 }
-                p.gameObjects[i] = instance_;
+                p.gameObjects[i] = spawned;
             }
         }
 
@@ -259,28 +259,28 @@ public class GameAvatarSystem : MonoBehaviour {
                         if (info_.conditions != null && info_.conditions.Length > 0 && p_.gameObjects != null && p_.gameObjects.Length > i) {
                             gameObject = p_.gameObjects[i];
                             if (gameObject != null) {
-                                b = info_.isNegative;
+                                visible = info_.isNegative;
                                 foreach(var condition in info_.conditions) {
                                     // Here the new part's label counts as worn, because the new
                                     // part is not in partMap yet.
                                     if (condition.label == label) {
                                         if (!condition.isNegative) {
-                                            b = !info_.isNegative;
+                                            visible = !info_.isNegative;
                                         }
                                     }
                                     else if (__Check(partMap.Values, condition.label)) {
                                         if (!condition.isNegative) {
-                                            b = !info_.isNegative;
+                                            visible = !info_.isNegative;
                                         }
                                     }
                                     else if (condition.isNegative) {
-                                        b = !info_.isNegative;
+                                        visible = !info_.isNegative;
                                     }
-                                    if (b != info_.isNegative) {
+                                    if (visible != info_.isNegative) {
                                         break;
                                     }
                                 }
-                                gameObject.SetActive(b);
+                                gameObject.SetActive(visible);
                             }
                         }
                     }
@@ -320,7 +320,7 @@ public class GameAvatarSystem : MonoBehaviour {
         if (__database != null && __database.parts != null && __database.parts.TryGetValue(part.name, out part_)) {
             var label = part_.label;
             if (!string.IsNullOrEmpty(part_.label)) {
-                bool b;
+                bool visible;
                 int i, n;
                 GameAvatarDatabase.Info info_;
                 GameObject gameObject;
@@ -333,31 +333,31 @@ public class GameAvatarSystem : MonoBehaviour {
                             if (info_.conditions != null && info_.conditions.Length > 0) {
                                 gameObject = part.gameObjects[i];
                                 if (gameObject != null) {
-                                    b = info_.isNegative;
+                                    visible = info_.isNegative;
                                     foreach(var condition in info_.conditions) {
                                         // The removed label now counts as absent: only a negative
-                                        // condition on it holds. A plain condition on it leaves b
+                                        // condition on it holds. A plain condition on it leaves visible
                                         // unchanged.
                                         if (condition.label == label) {
                                             if (condition.isNegative) {
-                                                b = !info_.isNegative;
+                                                visible = !info_.isNegative;
                                             }
                                         }
                                         else if (__Check(partMap.Values, condition.label)) {
                                             if (!condition.isNegative) {
-                                                b = !info_.isNegative;
+                                                visible = !info_.isNegative;
                                             }
                                         }
                                         else if (condition.isNegative) {
-                                            b = !info_.isNegative;
+                                            visible = !info_.isNegative;
                                         }
-                                        if (b != info_.isNegative) {
+                                        if (visible != info_.isNegative) {
                                             break;
                                         }
                                     }
                                     gameObject = part.gameObjects[i];
                                     if (gameObject != null) {
-                                        gameObject.SetActive(b);
+                                        gameObject.SetActive(visible);
                                     }
                                 }
                             }
