@@ -9,13 +9,13 @@ public class FinishBtn : MonoBehaviour
     public void OnClick_Finish()
     {
         // The reward animation and the claim button hide only run after SubmitTask calls back.
-        StartCoroutine(GameUserData.instance.SubmitTask(targetId, new Action(() =>
+        StartCoroutine(GameUserData.instance.SubmitTask(targetId, () =>
         {
             if (resources != null)
             {
                 resources.Collect();
             }
             transform.GetChild(1).gameObject.SetActive(false);
-        })));
+        }));
     }
 }

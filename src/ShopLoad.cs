@@ -33,8 +33,7 @@ public class ShopLoad : MonoBehaviour
             Button.GetChild(i).GetChild(0).gameObject.SetActive(false);
         }
         Button.GetChild(0).GetChild(0).gameObject.SetActive(true);
-        StartCoroutine(GameUserData.instance.GetItems(
-                            new Action<GameUserData.Part[]>(LoadEquipList)));
+        StartCoroutine(GameUserData.instance.GetItems(LoadEquipList));
     }
 
     /// <summary>

@@ -19,14 +19,14 @@ public class TargetPanelControl : MonoBehaviour
         if (isStart)
         {
             isStart = false;
-            StartCoroutine(GameUserData.instance.GetTasks(new Action<GameUserData.Task[]>(InitTargetList)));
+            StartCoroutine(GameUserData.instance.GetTasks(InitTargetList));
         }
     }
 
     public void OnClick_Target()
     {
         Loading.SetActive(true);
-        StartCoroutine(GameUserData.instance.GetTasks(new Action<GameUserData.Task[]>(InitTargetList)));
+        StartCoroutine(GameUserData.instance.GetTasks(InitTargetList));
     }
 
     #region 退出界面
