@@ -5,8 +5,6 @@ public class SliderControl : MonoBehaviour
 {
     [SerializeField] private Slider slider;
     [SerializeField] private Scrollbar scrollbar;
-    private float sliValue;
-    private float scrValue;
     private bool isOnclick;
 
     /// <summary>
@@ -22,14 +20,12 @@ public class SliderControl : MonoBehaviour
 
     private void SliderToScrollBar()
     {
-        sliValue = slider.value;
-        scrollbar.value = sliValue;
+        scrollbar.value = slider.value;
     }
 
     private void ScrollBarToSlider()
     {
-        scrValue = scrollbar.value;
-        slider.value = scrValue;
+        slider.value = scrollbar.value;
     }
 
     /// <summary>
