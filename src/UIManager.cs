@@ -101,7 +101,7 @@ public class UIManager : MonoBehaviour {
 	public void OpenLoading() {
 		Loading.SetActive(true);
     }
-    public void ClosLoading()
+    public void CloseLoading()
     {
         Loading.SetActive(false);
     }
@@ -115,7 +115,7 @@ public class UIManager : MonoBehaviour {
 		if (!Turntable.isDay)
 		StartCoroutine(GameUserData.instance.CheckTurntable(isFree => {
 			TurintableControl.cost_gold = isFree;
-			Turntable.instance.isDays();
+			Turntable.instance.ShowWheel();
 		}));
 
 		TurnTable.SetActive(true);
@@ -239,8 +239,8 @@ public class UIManager : MonoBehaviour {
 		Activity_isOpen = false;
 		SoundsManager.instance.Built_PlayBuilt();
 		// The first panel's sprite is unloaded separately because it sits outside Group.
-		Sprite error = FirstPanel_Info.GetComponent<Image>().sprite;
-		UnityEngine.Resources.UnloadAsset(error);
+		Sprite firstSprite = FirstPanel_Info.GetComponent<Image>().sprite;
+		UnityEngine.Resources.UnloadAsset(firstSprite);
 		for (int i = 0; i < Group.childCount; i++) {
 			Sprite sprite = Group.GetChild(i).GetComponent<Image>().sprite;
 			UnityEngine.Resources.UnloadAsset(sprite);
@@ -356,7 +356,7 @@ public class UIManager : MonoBehaviour {
 		FirstPanel_Info.GetChild(0).GetComponent<TypeID>().count = goods[0].count;
 		FirstPanel_Info.GetChild(0).GetComponent<TypeID>().capacity = goods[0].capacity;
 
-		int gifTime = 0;
+		int giftSlot = 0;
 		// Index 0 is skipped because it belongs to FirstPanel_Info; every other good gets an
 		// activity item.
 		for (int i = 1; i < goods.Length; i++) {
@@ -405,18 +405,18 @@ public class UIManager : MonoBehaviour {
 		//设置数据，并且read每一项的状态
 		for (int i = 0; i < database.goods.Length; i++) {
 			if (database.goods[i].id == 0) {
-				GameObject obj3 = Instantiate(NewsItem);
-				obj3.transform.SetParent(Group);
-				obj3.transform.localScale = new Vector2(1, 1);
-				obj3.transform.GetChild(0).GetComponent<TypeID>().news = 1;
-				obj3.GetComponent<Image>().sprite = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
+				GameObject item = Instantiate(NewsItem);
+				item.transform.SetParent(Group);
+				item.transform.localScale = new Vector2(1, 1);
+				item.transform.GetChild(0).GetComponent<TypeID>().news = 1;
+				item.GetComponent<Image>().sprite = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
 			}
 
 			// Timed catalogue entries fill GiftsGroup slots in order, so GiftsGroup needs at least
 			// as many children as there are timed entries.
 			if (database.goods[i].time != string.Empty) {
 
-				Transform trans = GiftsGroup.GetChild(gifTime);
+				Transform trans = GiftsGroup.GetChild(giftSlot);
 				TypeID typeID = trans.GetComponent<TypeID>();
 				trans.GetComponent<Image>().sprite = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
 				trans.GetChild(1).GetComponent<Pay>().payID = i;
@@ -426,7 +426,7 @@ public class UIManager : MonoBehaviour {
 				typeID.count = goods[i + 1].count;        //count为0只显示领取，数字大于0可以显示购买按钮
 				typeID.capacity = goods[i + 1].capacity;
 				typeID.time = database.goods[i].time;
-				gifTime++;
+				giftSlot++;
 			}
 		}
 
@@ -439,7 +439,7 @@ public class UIManager : MonoBehaviour {
 		// The upper bound is fixed at 16, so both arrays need at least 16 entries, and only
 		// indices 1 to 15 are shown.
 		for (int i = 1; i < 16; i++) {
-			Sprite error = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
+			Sprite sprite = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
 			GameObject obj = Instantiate(ActivityItem);
 			obj.transform.SetParent(Group);
 			obj.transform.localScale = new Vector2(1, 1);
@@ -452,17 +452,17 @@ public class UIManager : MonoBehaviour {
 			typeID.count = goods[i].count;
 			typeID.capacity = goods[i].capacity;
 
-			obj.GetComponent<Image>().sprite = error;
+			obj.GetComponent<Image>().sprite = sprite;
 		}
 
 		for (int i = 0; i < database.goods.Length; i++) {
 			if (database.goods[i].id == 0) {
 				Sprite sprite = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
-				GameObject obj3 = Instantiate(NewsItem);
-				obj3.transform.SetParent(Group);
-				obj3.transform.localScale = new Vector2(1, 1);
-				obj3.transform.GetChild(0).GetComponent<TypeID>().news = 1;
-				obj3.GetComponent<Image>().sprite = sprite;
+				GameObject item = Instantiate(NewsItem);
+				item.transform.SetParent(Group);
+				item.transform.localScale = new Vector2(1, 1);
+				item.transform.GetChild(0).GetComponent<TypeID>().news = 1;
+				item.GetComponent<Image>().sprite = sprite;
 			}
 		}
 		ActivityPanel.SetActive(true);
@@ -474,7 +474,7 @@ public class UIManager : MonoBehaviour {
 		if (ActivityControl.isFirst) {
 			ActivityControl.Instance.OnClick_First();
 		}
-		ClosLoading();
+		CloseLoading();
 	}
 	void pay_OnComplete(GameUserData.Good[] goods) {
 		PayIsOpen = true;
@@ -482,13 +482,13 @@ public class UIManager : MonoBehaviour {
 		for (int i = 0; i < goods.Length; i++) {
 			if (goods[i].type == GameUserData.GoodType.Normal
 				&& database.goods[i].time == string.Empty && payTime <= 5) {
-				Sprite error = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
+				Sprite sprite = assetBundle.LoadAsset<Sprite>(database.goods[i].imageName);
 				GameObject obj = Instantiate(PayItem);
 				obj.transform.SetParent(Group_pay);
 				obj.transform.localScale = new Vector2(1, 1);
 				obj.GetComponent<Pay>().payID = i;
 				obj.GetComponent<Pay>().MoneryOrGold = 1;
-				obj.GetComponent<Image>().sprite = error;
+				obj.GetComponent<Image>().sprite = sprite;
 				payTime++;
 			}
 			else if (goods[i].type == GameUserData.GoodType.Normal
@@ -504,12 +504,12 @@ public class UIManager : MonoBehaviour {
 			}
 		}
 		PayPanel.SetActive(true);
-		ClosLoading();
+		CloseLoading();
 		// PayControl is told to show the money tab after the panel becomes active.
 		PayControl.instance.OnClick_isMonery();
 	}
 	void gifts_OnComplete(GameUserData.Good[] goods) {
-        ClosLoading();
+        CloseLoading();
         // giftsNum values 17 to 20 map to catalogue indices 16 to 19 and GiftsGroup slots 0 to 3;
         // any other value shows nothing, but loading has already closed.
         switch (giftsNum) {
@@ -530,12 +530,12 @@ public class UIManager : MonoBehaviour {
 		}
 	}
 	void Gifts_Num(int count, int num, GameUserData.Good[] goods) {
-		Sprite error = assetBundle.LoadAsset<Sprite>(database.goods[count].imageName);
+		Sprite sprite = assetBundle.LoadAsset<Sprite>(database.goods[count].imageName);
 
 		Transform trans = GiftsGroup.GetChild(num);
 
 		TypeID typeID = trans.GetComponent<TypeID>();
-		trans.GetComponent<Image>().sprite = error;
+		trans.GetComponent<Image>().sprite = sprite;
 		trans.GetChild(1).GetComponent<Pay>().payID = count;
 
 		// The server entry one index ahead of the catalogue index holds this gift's count and
@@ -644,10 +644,10 @@ public class UIManager : MonoBehaviour {
     #endregion
 
 
-    static void qu(int isFree)
+    static void OnTurntableChecked(int isFree)
     {
 		TurintableControl.cost_gold = isFree;
-		Turntable.instance.isDays();
+		Turntable.instance.ShowWheel();
 	}
 
 }
