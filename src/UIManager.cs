@@ -113,8 +113,8 @@ public class UIManager : MonoBehaviour {
 		// The server check runs only when Turntable.isDay is false; the panel is shown at once
 		// either way, so its state may change after the coroutine returns.
 		if (!Turntable.isDay)
-		StartCoroutine(GameUserData.instance.CheckTurntable(isFree => {
-			TurintableControl.cost_gold = isFree;
+		StartCoroutine(GameUserData.instance.CheckTurntable(cost => {
+			TurintableControl.cost_gold = cost;
 			Turntable.instance.ShowWheel();
 		}));
 
@@ -644,9 +644,9 @@ public class UIManager : MonoBehaviour {
     #endregion
 
 
-    static void OnTurntableChecked(int isFree)
+    static void OnTurntableChecked(int cost)
     {
-		TurintableControl.cost_gold = isFree;
+		TurintableControl.cost_gold = cost;
 		Turntable.instance.ShowWheel();
 	}
 
