@@ -305,7 +305,10 @@ public class GameServerController : MasterLobbyBehaviour
 						{
 							player.CancelInvoke("__Timeout");
 							player.__status = Status.Finish;
-							player.__Finish(true);
+							if (__isStart)
+								player.__Finish(true);
+							else
+								player.RpcFinish(true);
 						}
 					}
 				}

@@ -797,9 +797,12 @@ public class MatchTests : GameTest
         Until(() => __Shown("Level/Lose"), 20f);
         HostConsole.Click(HostConsole.Find("Level/Gifts/Close"), Vector2.zero);
         Until(() => __Shown("Lobby/Replay"), 20f);
+        int money = backend.game.Get("ace").money;
         c.Shutdown();
         HostConsole.Click(HostConsole.Find("Lobby/Replay"), Vector2.zero);
         Until(() => __Shown("Lobby/Finish"));
+        // No match was running: the leave pays the one who stays nothing.
+        Assert.Equal(money, backend.game.Get("ace").money);
     }
 
     [Fact]
